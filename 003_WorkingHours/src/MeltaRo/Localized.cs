@@ -1,0 +1,11 @@
+namespace MeltaRo;
+using static Android.App.Application;
+
+public static class Localized
+{
+    public static string L(int stringId) => Context.GetString(stringId);
+    /// <summary>
+    /// Resolves a resource name at run time; an unknown name yields id 0.
+    /// </summary>
+    public static string L(string stringId) => L(Context.Resources.GetIdentifier(stringId, "string", Context.PackageName));
+}

@@ -1,0 +1,14 @@
+namespace WorkingHours;
+
+sealed class ChartEntry
+{
+    /// <summary>
+    /// Value is fixed at construction.
+    /// </summary>
+    public ChartEntry(float value)
+    {
+        Value = value;
+    }
+
+    public float Value { get; }
+}

@@ -1,0 +1,16 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace WorkingHours;
+
+[JsonSourceGenerationOptions(
+    GenerationMode = JsonSourceGenerationMode.Metadata,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingDefault,
+    NumberHandling = JsonNumberHandling.AllowReadingFromString)]
+[JsonSerializable(typeof(GoogleAbout))]
+[JsonSerializable(typeof(GoogleFileList))]
+[JsonSerializable(typeof(GoogleError))]
+[JsonSerializable(typeof(GoogleOAuthResponse))]
+internal sealed partial class GoogleJsonContext : JsonSerializerContext
+{
+}
