@@ -14,7 +14,7 @@ namespace WorkingHours;
 [MetaData("com.google.android.gms.version", Value = "@integer/google_play_services_version")]
 [MetaData("com.google.android.gms.ads.APPLICATION_ID", Value = "YOUR_ADMOB_APP_ID")]
 [MetaData("com.google.android.gms.ads.DELAY_APP_MEASUREMENT_INIT", Value = "true")]
-internal class App : Application, Application.IActivityLifecycleCallbacks
+internal sealed class App : Application, Application.IActivityLifecycleCallbacks
 {
     /// <summary>
     /// Evaluated on first access to App, so Application.Context must already be available by then.
@@ -71,6 +71,9 @@ internal class App : Application, Application.IActivityLifecycleCallbacks
         activity.SetTheme(first.Value);
     }
 
+    /// <summary>
+    /// Required by IActivityLifecycleCallbacks; destroy, pause and resume events are ignored.
+    /// </summary>
     public void OnActivityDestroyed(Activity activity)
     {
     }
@@ -83,6 +86,9 @@ internal class App : Application, Application.IActivityLifecycleCallbacks
     {
     }
 
+    /// <summary>
+    /// Nothing is written to outState, so this hook saves no state.
+    /// </summary>
     public void OnActivitySaveInstanceState(Activity activity, Bundle outState)
     {
     }

@@ -1,13 +1,17 @@
+using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace WorkingHours;
 
-[JsonSourceGenerationOptions(PropertyNamingPolicy = JsonKnownNamingPolicy.SnakeCaseLower, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull)]
+[JsonSourceGenerationOptions(
+    GenerationMode = JsonSourceGenerationMode.Metadata,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingDefault,
+    NumberHandling = JsonNumberHandling.AllowReadingFromString)]
 [JsonSerializable(typeof(GoogleAbout))]
 [JsonSerializable(typeof(GoogleFileList))]
 [JsonSerializable(typeof(GoogleOAuthResponse))]
 [JsonSerializable(typeof(GoogleError))]
 [JsonSerializable(typeof(GFile))]
-partial class GoogleJsonContext : JsonSerializerContext
+internal sealed partial class GoogleJsonContext : JsonSerializerContext
 {
 }
