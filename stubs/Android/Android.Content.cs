@@ -1,6 +1,10 @@
 // Stands in for Android.Content: Context (the app's handle on the device: its files, resources,
-// preferences), ContextWrapper, and SharedPreferences with its editor and listener.
+// preferences, system services, activities, broadcasts and services), ContextWrapper, components
+// and receivers, the content resolver, dialog interfaces, and SharedPreferences.
+using Android.Content.PM;
 using Android.Content.Res;
+using Android.OS;
+using Uri = Android.Net.Uri;
 
 namespace Android.Content
 {
@@ -25,11 +29,49 @@ namespace Android.Content
 
         public virtual Resources Resources => Resources.Instance;
 
+        Resources.Theme theme;
+        internal int themeResId;
+
+        public virtual Resources.Theme Theme => theme ??= Resources.NewTheme();
+
+        public virtual void SetTheme(int resid) => themeResId = resid;
+
         public string GetString(int resId) => Resources.GetString(resId);
 
         public string GetString(int resId, params object[] formatArgs) => Resources.GetString(resId, formatArgs);
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => global::Device.SharedPreferences.Get(name);
+
+        public const string AlarmService = "alarm";
+        public const string InputMethodService = "input_method";
+        public const string JobSchedulerService = "jobscheduler";
+        public const string LocationService = "location";
+        public const string NotificationService = "notification";
+        public const string PowerService = "power";
+        public const string ShortcutService = "shortcut";
+        public const string VibratorService = "vibrator";
+        public const string VibratorManagerService = "vibrator_manager";
+
+        /// <summary>The device's system service of that name, or null.</summary>
+        public virtual Java.Lang.Object GetSystemService(string name) => global::Device.Device.SystemService(name);
+
+        public virtual ContentResolver ContentResolver => ContentResolver.Instance;
+
+        public virtual PackageManager PackageManager => PackageManager.Instance;
+
+        public virtual ApplicationInfo ApplicationInfo => new();
+
+        public virtual Permission CheckSelfPermission(string permission) => global::Device.Device.CheckPermission(permission);
+
+        public virtual void StartActivity(Intent intent) => global::Device.Device.StartActivity(intent, null, -1);
+
+        public virtual void SendBroadcast(Intent intent) => global::Device.Device.SendBroadcast(intent);
+
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => global::Device.Device.RegisterReceiver(receiver, filter);
+
+        public virtual ComponentName StartService(Intent service) => global::Device.Device.StartService(service);
+
+        public virtual ComponentName StartForegroundService(Intent service) => global::Device.Device.StartService(service);
     }
 
     public class ContextWrapper : Context
@@ -88,24 +130,119 @@ namespace Android.Content
     {
         void OnSharedPreferenceChanged(ISharedPreferences sharedPreferences, string key);
     }
+
+    /// <summary>Names an activity, service or receiver of a package.</summary>
+    public sealed class ComponentName : Java.Lang.Object, IParcelable
+    {
+        public ComponentName(string pkg, string cls)
+        {
+            PackageName = pkg;
+            ClassName = cls;
+        }
+
+        public ComponentName(Context pkg, Java.Lang.Class cls) : this(pkg.PackageName, cls.Name) => Type = cls.Type;
+
+        internal Type Type { get; }
+        public string PackageName { get; }
+        public string ClassName { get; }
+        public string ShortClassName => ClassName.StartsWith(PackageName + ".") ? ClassName[PackageName.Length..] : ClassName;
+
+        public override bool Equals(object obj) => obj is ComponentName c && c.PackageName == PackageName && c.ClassName == ClassName;
+        public override int GetHashCode() => HashCode.Combine(PackageName, ClassName);
+        public override string ToString() => "ComponentInfo{" + PackageName + "/" + ClassName + "}";
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ContentProviderAttribute(string[] authorities) : Attribute
+    {
+        public string[] Authorities => authorities;
+        public bool Exported { get; set; }
+        public bool GrantUriPermissions { get; set; }
+        public string Name { get; set; }
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public class ActivityNotFoundException(string message) : Java.Lang.RuntimeException(message);
+
+    /// <summary>The device's content providers: documents by path (Device.DocumentUri) and those in Device.Providers.</summary>
+    public sealed class ContentResolver : Java.Lang.Object
+    {
+        internal static readonly ContentResolver Instance = new();
+
+        ContentResolver()
+        {
+        }
+
+        public Stream OpenInputStream(Uri uri) => OpenAssetFileDescriptor(uri, "r").CreateInputStream();
+
+        public Stream OpenOutputStream(Uri uri) => OpenAssetFileDescriptor(uri, "w").FileDescriptor.Stream;
+
+        public AssetFileDescriptor OpenAssetFileDescriptor(Uri uri, string mode)
+        {
+            var path = global::Device.Device.DocumentPath(uri) ?? throw new Java.IO.FileNotFoundException("No content provider: " + uri);
+            var stream = Java.IO.FileInputStream.Open(path, mode.Contains('w') ? (mode.Contains('r') ? FileMode.OpenOrCreate : FileMode.Create) : FileMode.Open,
+                mode.Contains('w') ? (mode.Contains('r') ? FileAccess.ReadWrite : FileAccess.Write) : FileAccess.Read);
+            return new AssetFileDescriptor(new Java.IO.FileDescriptor(stream));
+        }
+
+        public Android.Database.ICursor Query(Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) =>
+            global::Device.Device.Query(uri, projection, selection, selectionArgs, sortOrder);
+    }
+
+    public static class ContentUris
+    {
+        public static Uri.Builder AppendId(Uri.Builder builder, long id) => builder.AppendPath(id.ToString());
+    }
+
+    public interface IDialogInterface : Android.Runtime.IJavaObject
+    {
+        void Cancel();
+        void Dismiss();
+    }
+
+    public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
+    {
+        void OnClick(IDialogInterface dialog, int which);
+    }
+
+    public interface IDialogInterfaceOnCancelListener : Android.Runtime.IJavaObject
+    {
+        void OnCancel(IDialogInterface dialog);
+    }
+
+    public interface IDialogInterfaceOnDismissListener : Android.Runtime.IJavaObject
+    {
+        void OnDismiss(IDialogInterface dialog);
+    }
+
+    public class DialogClickEventArgs(int which) : EventArgs
+    {
+        public int Which { get; } = which;
+    }
+
+    public enum DialogButtonType
+    {
+        Positive = -1,
+        Negative = -2,
+        Neutral = -3,
+    }
 }
 
 namespace Android.Content.Res
 {
-    /// <summary>The app's resources, answered from the device's resource table.</summary>
-    public class Resources : Java.Lang.Object
+    /// <summary>An open file of a content provider.</summary>
+    public class AssetFileDescriptor : Java.Lang.Object
     {
-        internal static readonly Resources Instance = new();
+        internal AssetFileDescriptor(Java.IO.FileDescriptor fd) => FileDescriptor = fd;
 
-        public string GetString(int id) => global::Device.Device.Resources.GetString(id);
+        public Java.IO.FileDescriptor FileDescriptor { get; }
 
-        public string GetString(int id, params object[] formatArgs) => global::Device.JavaFormat.Format(GetString(id), formatArgs);
+        public Stream CreateInputStream() => FileDescriptor.Stream;
 
-        public string[] GetStringArray(int id) => global::Device.Device.Resources.GetStringArray(id);
-
-        /// <summary>The id of a named resource, 0 when there is none.</summary>
-        public int GetIdentifier(string name, string defType, string defPackage) => global::Device.Device.Resources.Id(defType, name);
-
-        public class NotFoundException(string message) : Exception(message);
+        public void Close() => FileDescriptor.Stream.Dispose();
     }
 }

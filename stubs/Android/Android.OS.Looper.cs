@@ -43,14 +43,4 @@ namespace Android.OS
         /// <summary>Drops every callback this handler posted (the token is always null here).</summary>
         public void RemoveCallbacksAndMessages(Java.Lang.Object token) => global::Device.Device.Main.Remove(null, this);
     }
-
-    /// <summary>A key-value bundle, as activities and fragments keep their state in.</summary>
-    public class Bundle : Java.Lang.Object
-    {
-        internal readonly Dictionary<string, object> map = new();
-
-        public Bundle()
-        {
-        }
-    }
 }

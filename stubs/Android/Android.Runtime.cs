@@ -1,5 +1,5 @@
-// Stands in for Android.Runtime of .NET for Android: the peer interface, handle ownership and the
-// attributes that bindings and the linker read.
+// Stands in for Android.Runtime of .NET for Android: the peer interface, handle ownership, the
+// member table of generated bindings and the attributes that bindings and the linker read.
 using Java.Interop;
 
 namespace Android.Runtime
@@ -7,6 +7,10 @@ namespace Android.Runtime
     public interface IJavaObject : IDisposable
     {
         IntPtr Handle { get; }
+    }
+
+    public class XAPeerMembers(string jniPeerTypeName, Type managedPeerType) : JniPeerMembers(jniPeerTypeName, managedPeerType)
+    {
     }
 
     public enum JniHandleOwnership

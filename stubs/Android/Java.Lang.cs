@@ -5,7 +5,7 @@ using Java.Interop;
 
 namespace Java.Lang
 {
-    public class Object : IJavaObject, IJavaPeerable, IDisposable
+    public partial class Object : IJavaObject, IJavaPeerable, IDisposable
     {
         static readonly Dictionary<IntPtr, WeakReference<Object>> peers = new();
         static long lastHandle;

@@ -17,7 +17,7 @@ namespace MeltaRo
     internal static class ColorHelper
     {
         ///<inheritdoc cref="System.Drawing.Color.FromArgb(int, int, int, int)"/>
-        public static System.Drawing.Color FromHex(string hex)
+        public static System.Drawing.Color FromHex(this string hex)
         {
             // Shorter input, or a length other than 3, 4, 6 or 8 after an optional '#', gives
             // black instead of throwing.

@@ -1,6 +1,6 @@
 using Android.App;
 using Xamarin.Google.UserMesssagingPlatform;
-using Xamarin.Google.UserMesssagingPlatform.UserMessagingPlatform;
+using static Xamarin.Google.UserMesssagingPlatform.UserMessagingPlatform;
 
 namespace MeltaRo;
 

@@ -9,8 +9,10 @@ namespace MeltaRo;
 /// <summary>
 /// Lays out children left to right (mirrored under RTL), wrapping to a new row when the next item
 /// would overflow the width; with center set, each finished row is shifted so it sits centred.
+/// With columns, a row also ends after that many items; with autoFillLast the last item reaches
+/// to the end of its row.
 /// </summary>
-public sealed class WrappingRowLayoutManager(int spacingDp = 4, bool center = false) : RecyclerView.LayoutManager
+public sealed class WrappingRowLayoutManager(int spacingDp = 4, bool center = false, int columns = 0, bool autoFillLast = false) : RecyclerView.LayoutManager
 {
 	bool center = center;
 	readonly int itemSpacingPx = Tools.DpToPxRounded(spacingDp);
@@ -79,11 +81,13 @@ public sealed class WrappingRowLayoutManager(int spacingDp = 4, bool center = fa
 
 				// The x > 0 check keeps an item wider than the parent on its own row instead of
 				// wrapping forever.
-				if (x > 0 && (x + width) > parentWidth)
+				if (x > 0 && ((x + width) > parentWidth || columns > 0 && i % columns == 0))
 				{
 					x = 0;
 					y += lineHeight + itemSpacingPx;
 				}
+				if (autoFillLast && i == itemCount - 1)
+					width = parentWidth - x;
 
 				// Under RTL the same running x is measured from the right edge.
 				int itemX = isRtl ? (parentWidth - x - width) : x;

@@ -15,6 +15,7 @@ namespace WorkingHours
     class ProjectSpinnerAdapter : NoFilterArrayAdapter
     {
         List<Project> items;
+        public ProjectSpinnerAdapter(View anchor, int layout, List<Project> items) : base(anchor, layout, Resource.Id.text, items.Select(x => x?.Name ?? "").ToList()) => this.items = items;
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var view = base.GetView(position, convertView, parent);
@@ -75,6 +76,7 @@ namespace WorkingHours
     class TagSpinnerAdapter : NoFilterArrayAdapter
     {
         IList<Tag> items;
+        public TagSpinnerAdapter(View anchor, int layout, IList<Tag> items) : base(anchor, layout, Resource.Id.text, items.Select(x => x.Value).ToList()) => this.items = items;
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var view = base.GetView(position, convertView, parent);
@@ -104,6 +106,7 @@ namespace WorkingHours
     class LocationsAdapter : NoFilterArrayAdapter
     {
         IList<GooglePlacesStructuredFormat> items;
+        public LocationsAdapter(View anchor, List<GooglePlacesStructuredFormat> items) : base(anchor, Android.Resource.Layout.SimpleListItem2, Android.Resource.Id.Text1, items.Select(x => x.mainText?.text ?? "").ToList()) => this.items = items;
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var view = base.GetView(position, convertView, parent);
@@ -293,7 +296,7 @@ namespace WorkingHours
         LinearLayout.LayoutParams iconParams;
         LinearLayout.LayoutParams textParams;
 
-        public TagGridAdapter(IList<WorkUnitTag> tags, RecyclerViewClickListener listener, bool customValueOnly = false)
+        public TagGridAdapter(IList<WorkUnitTag> tags, RecyclerViewClickListener listener = null, bool customValueOnly = false)
         {
             this.items = tags;
             this.listener = listener;

@@ -28,27 +28,27 @@ internal sealed class AnalyticsFragment :
         legend.SetAdapter(new CheckableTaskAdapter(this));
 
         view.FindViewById<MaterialButtonToggleGroup>(Resource.Id.dataSourceCaption)!.Check(
-            Settings.AnalyticsDataSource == DataSource.Projects ? Resource.Id.projectsBtn : Resource.Id.customersBtn);
+            Settings.AnalyticsDataSource == DataSource.Tasks ? Resource.Id.projectsBtn : Resource.Id.customersBtn);
         // A single listener on one button of each group is enough, since the other choice is its
         // unchecked state. Changing the source needs fresh data and fresh sums.
         view.FindViewById<MaterialButton>(Resource.Id.projectsBtn)!.CheckedChange += (_, e) =>
         {
-            Settings.AnalyticsDataSource = e.P1 ? DataSource.Projects : DataSource.Customers;
+            Settings.AnalyticsDataSource = e.P1 ? DataSource.Tasks : DataSource.Tags;
             RedrawChart(true, true);
         };
         view.FindViewById<MaterialButtonToggleGroup>(Resource.Id.dataTypeCaption)!.Check(
-            Settings.AnalyticsDataType == DataType.Hours ? Resource.Id.hoursBtn : Resource.Id.moneyBtn);
+            Settings.AnalyticsDataType == DataType.Duration ? Resource.Id.hoursBtn : Resource.Id.moneyBtn);
         view.FindViewById<MaterialButton>(Resource.Id.hoursBtn)!.CheckedChange += (_, e) =>
         {
-            Settings.AnalyticsDataType = e.P1 ? DataType.Hours : DataType.Money;
+            Settings.AnalyticsDataType = e.P1 ? DataType.Duration : DataType.Revenue;
             // Hours versus money needs sums taken again over the same data.
             RedrawChart(false, true);
         };
         view.FindViewById<MaterialButtonToggleGroup>(Resource.Id.chartTypeCaption)!.Check(
-            Settings.AnalyticsChartType == ChartType.Bar ? Resource.Id.barBtn : Resource.Id.cakeBtn);
+            Settings.AnalyticsChartType == ChartType.Bars ? Resource.Id.barBtn : Resource.Id.cakeBtn);
         view.FindViewById<MaterialButton>(Resource.Id.barBtn)!.CheckedChange += (_, e) =>
         {
-            Settings.AnalyticsChartType = e.P1 ? ChartType.Bar : ChartType.Cake;
+            Settings.AnalyticsChartType = e.P1 ? ChartType.Bars : ChartType.Lines;
             // Chart type changes only the drawing, so neither the data nor the sums are reloaded.
             RedrawChart(false, false);
         };

@@ -149,6 +149,14 @@ internal sealed class App : Application, Application.IActivityLifecycleCallbacks
 
     public static bool DarkTheme => Helper.IsDarkTheme;
 
+    public static new string GetString(int resId) => Localized.L(resId);
+    public static string GetString(string name) => Localized.L(name);
+
+    /// <summary>
+    /// Part of the synced file's name, so only the same major version shares it.
+    /// </summary>
+    public const int MajorVersion = 1;
+
     public static bool? IsProVersion => IapHelper.IsProVersion;
     private static DateTimeOffset TrialEndDate => MeltaRo.InstallationDateHelper.GetInstallDate().AddDays(7);
     public static bool InTrialPhase => TrialEndDate > DateTimeOffset.UtcNow;

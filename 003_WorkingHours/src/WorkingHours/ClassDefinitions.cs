@@ -2,7 +2,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Android.Graphics;
 using SkiaSharp;
-using WebDav;
 using Task = System.Threading.Tasks.Task;
 
 namespace WorkingHours
@@ -40,10 +39,5 @@ namespace WorkingHours
     internal sealed class WebDavSyncStatus : SyncStatus
     {
         public WebDavResource RemoteFile { get; set; }
-        /// <summary>
-        /// Kept separately from the remote resource so the modification time can be compared
-        /// without it.
-        /// </summary>
-        public DateTimeOffset? RemoteModified { get; set; }
     }
 }

@@ -13,7 +13,6 @@ using FenlaRio.ColorWheelLib.GradientSeekBars;
 using static WorkingHours.ColorDialog;
 using AndroidX.AppCompat.App;
 using MeltaRo;
-using Xamarin.Essentials;
 
 namespace WorkingHours
 {
@@ -39,6 +38,11 @@ namespace WorkingHours
 
             return customDialog;
         }
+
+        /// <summary>
+        /// The custom colour of a colour picker in that mode.
+        /// </summary>
+        public static ColorWheelDialog NewInstance(string mode, string color) => NewInstance(color, Resource.String.select_custom_color);
 
         public override void OnCreate(Bundle savedInstanceState )
         {

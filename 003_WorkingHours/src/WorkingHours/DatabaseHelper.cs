@@ -18,6 +18,7 @@ namespace WorkingHours;
 static class DatabaseHelper // Android
 {
     public const int DB_MIGRATION_VERSION = 5;
+    public const int Version = App.MajorVersion;
     public const string WatchStartedKey = "WatchStarted";
     public const string WatchPausedKey = "WatchPaused";
     public const string DefaultProjectIdKey = "DefaultProjectId";
@@ -963,7 +964,7 @@ static class DatabaseHelper // Android
     }
 
     // manually add tag to a list of units
-    public static void AddToWorkUnits(this Tag tag, List<WorkUnit> workUnits, string? value)
+    public static void AddToWorkUnits(this Tag tag, List<WorkUnit> workUnits, string? value = null)
     {
         if (value is not null && !tag.IsTextualCustomTag)
         {

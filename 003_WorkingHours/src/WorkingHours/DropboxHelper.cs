@@ -268,7 +268,7 @@ static partial class DropboxHelper // API
 			d["code_verifier"] = codeVerifier;
 		}
 
-		using var response = await HttpClient.PostAsync("https://api.dropbox.com/oauth2/token", new FormUrlEncodedContent(d), cancelToken).ConfigureAwait(false);
+		using var response = await Tools.HttpClient.PostAsync("https://api.dropbox.com/oauth2/token", new FormUrlEncodedContent(d), cancelToken).ConfigureAwait(false);
 		var authResponse = (await response.Content.ReadFromJsonAsync(DropboxJsonContext.Default.DropboxOAuthResponse, cancelToken).ConfigureAwait(false))!;
 		authResponse.ThrowIfAccessTokenMissing();
 
@@ -300,7 +300,7 @@ static partial class DropboxHelper // API
 			requestMessage.Content.Headers.TryAddWithoutValidation("Content-Type", "");
 		}
 
-		var response = await HttpClient.SendAsync(requestMessage, cancelToken).ConfigureAwait(false);
+		var response = await Tools.HttpClient.SendAsync(requestMessage, cancelToken).ConfigureAwait(false);
 		if (response.IsSuccessStatusCode)
 		{
 			return response;

@@ -48,7 +48,7 @@ internal sealed class GeneralSettingsFragment : BaseSettingsFragment
                 .SetHour(Settings.BreakStart.Hours)
                 .SetMinute(Settings.BreakStart.Minutes)
                 .Build()!;
-            _ = picker.AddOnPositiveButtonClickListener(new OnClickListener(() =>
+            _ = picker.AddOnPositiveButtonClickListener(new DefaultClickListener(() =>
             {
                 var time = new TimeSpan(picker.Hour, picker.Minute, 0);
                 // A start at or after the current end is dropped without notice, so start always
@@ -71,7 +71,7 @@ internal sealed class GeneralSettingsFragment : BaseSettingsFragment
                 .SetHour(Settings.BreakEnd.Hours)
                 .SetMinute(Settings.BreakEnd.Minutes)
                 .Build()!;
-            _ = picker.AddOnPositiveButtonClickListener(new OnClickListener(() =>
+            _ = picker.AddOnPositiveButtonClickListener(new DefaultClickListener(() =>
             {
                 var time = new TimeSpan(picker.Hour, picker.Minute, 0);
                 // Mirrors the start check: the end must stay strictly after the start, otherwise
@@ -196,7 +196,7 @@ internal sealed class GeneralSettingsFragment : BaseSettingsFragment
     /// </summary>
     private void UpdateRoundingGranularityPreference()
     {
-        roundingGranularityPref!.Visible = Settings.RoundingType is not RoundingType.None;
+        roundingGranularityPref!.Visible = Settings.RoundingType is not RoundingType.NoRounding;
         var name = Settings.RoundingType switch
         {
             RoundingType.Up => Resource.String.rounding_granularity_up,

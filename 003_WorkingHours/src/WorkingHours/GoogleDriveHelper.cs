@@ -16,7 +16,7 @@ static class GoogleDriveHelper
     static string BackupFileName => $"backup_{DateTime.Today:yyyy-MM-dd}_v{DatabaseHelper.Version}.wh";
 
     public const string UserName = "GoogleDrive";
-    public static string RedirectUri = "com.googleusercontent.apps.YOUR_CLIENT_ID:/oauth2redirect";
+    public static string RedirectUri = "com.googleusercontent.apps.your-client-id:/oauth2redirect";
 
     private const string ModifiedDateCustomProperty = "myModifiedDate";
     private const string UrlRoot = "https://www.googleapis.com/drive/v3";

@@ -16,7 +16,6 @@ using AndroidX.Fragment.App;
 using Google.Android.Material.DatePicker;
 using Google.Android.Material.Dialog;
 using MeltaRo;
-using MeltaRo.Data;
 using MeltaRo.Dialogs;
 using System;
 using System.Collections.Generic;
@@ -385,7 +384,7 @@ namespace WorkingHours
         public static CalendarConstraints GetDatePickerConstraints(bool limitRange)
         {
             // With limitRange the picker spans only dates that have work units.
-            var constraints = new CalendarConstraints.Builder().SetFirstDayOfWeek(Settings.FirstDayOfWeek)
+            var constraints = new CalendarConstraints.Builder().SetFirstDayOfWeek((int)Settings.FirstDayOfWeek + 1)
                 .SetStart(Tools.ToAndroidMillis(limitRange ? DatabaseHelper.GetMinWorkUnitDate() : MinDate))
                 .SetEnd(Tools.ToAndroidMillis(limitRange ? DatabaseHelper.GetMaxWorkUnitDate() : MaxDate));
             return constraints.Build();
@@ -411,7 +410,7 @@ namespace WorkingHours
                 };
             }
         }
-        public static TimeSpan MinTimeSpan(TimeSpan v1, TimeSpan v2)
+        public static TimeSpan MinTimeSpan(this TimeSpan v1, TimeSpan v2)
         {
             return v1 < v2 ? v1 : v2;
         }
@@ -431,7 +430,7 @@ namespace WorkingHours
         /// The format comes from the override when one is given, otherwise from the user setting.
         /// Unknown values fall back to TimeSpan.ToString.
         /// </summary>
-        public static string FormatTimeSpan(TimeSpan ts, int? formatOverride = null)
+        public static string FormatTimeSpan(this TimeSpan ts, int? formatOverride = null)
         {
             var format = formatOverride ?? Settings.TimeSpanFormat;
             switch (format)
@@ -580,12 +579,12 @@ namespace WorkingHours
             currFmt.NumberFormat.CurrencySymbol = currency;
             return wage.ToString(format ?? "C2", currFmt);
         }
-        public static string FormatTime(DateTime ts)
+        public static string FormatTime(this DateTime ts)
         {
             // DateTime.MinValue serves as the "now" sentinel and is shown as the localized "Now".
             return ts == DateTime.MinValue ? Localized.L("Now") : Tools.ToShortTimeStringFixed(ts);
         }
-        public static string FormatDateWithWeekday(DateTime dt)
+        public static string FormatDateWithWeekday(this DateTime dt)
         {
             return Tools.GetAbbreviatedDayName(dt) + ", " + FormatDate(dt.Date);
         }
@@ -656,7 +655,7 @@ namespace WorkingHours
                 Settings.CrossPlatformPromptShown = true;
                 // The cross-platform flag is set even when sync is on and no dialog shows, so the
                 // prompt is never offered later.
-                if (Settings.SyncMode == LocationSyncMode.Off)
+                if (Settings.SyncMode == SyncMode.Disabled)
                 {
                     Tools.ShowDialog(Localized.L("LetMeSee"), Localized.L("NotNow"), Localized.L("Android_UWPPromptBody"), Localized.L("Android_UWPPromptHeader"), CrossPlatformLinkClicked);
                 }
@@ -673,7 +672,7 @@ namespace WorkingHours
         private static void ShowBackupPromptIfNeeded()
         {
             // The backup prompt appears at most every 30 days, and only while sync is off.
-            if (DateTimeOffset.UtcNow - Settings.LastBackupPromptShown < TimeSpan.FromDays(30) || Settings.SyncMode != LocationSyncMode.Off)
+            if (DateTimeOffset.UtcNow - Settings.LastBackupPromptShown < TimeSpan.FromDays(30) || Settings.SyncMode != SyncMode.Disabled)
             {
                 return;
             }

@@ -52,7 +52,7 @@ internal static class IapHelper
         IsProVersion = App.InTrialPhase;
     }
 
-    public static void ShowProFeaturePrompt(bool reloadAdOnDismiss = true)
+    public static void ShowProFeaturePrompt(bool showAd = true)
     {
         var activity = Tools.RunningActivity;
         if (activity == null)
@@ -64,7 +64,7 @@ internal static class IapHelper
             .SetPositiveButton(Resource.String.ok, (_, _) => ProVersionDialog.Show(false))
             .SetNegativeButton(Resource.String.maybeLater, (_, _) =>
             {
-                if (reloadAdOnDismiss)
+                if (showAd)
                     (activity as MainActivity)?.TryLoadAd();
             })
             .Show();

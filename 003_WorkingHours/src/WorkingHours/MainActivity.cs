@@ -26,7 +26,7 @@ namespace WorkingHours
     [Activity(LaunchMode = LaunchMode.SingleTask, MainLauncher = true, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.Keyboard)]
     [IntentFilter(new[] { "zenvafen.workinghours.gotodate" }, Categories = new[] { Android.Content.Intent.CategoryDefault })]
     [IntentFilter(new[] { Android.Content.Intent.ActionView }, Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable }, DataScheme = "workinghours", DataHost = "gumroad")]
-    sealed class MainActivity : AppCompatActivity
+    sealed class MainActivity : AppCompatActivity, IAdBannerActivity
     {
         public Fragment CurrentFragment => SupportFragmentManager.FindFragmentById(Resource.Id.fragment);
         MaterialToolbar toolbar;
@@ -319,7 +319,7 @@ namespace WorkingHours
             }
             else if (e.MenuItem.ItemId == Resource.Id.about)
             {
-                StartActivity(new Intent(this, typeof(MeltaRo.AboutActivity)));
+                StartActivity(new Intent(this, typeof(AboutActivity)));
             }
             else if (e.MenuItem.ItemId == Resource.Id.upgrade)
             {
@@ -351,7 +351,7 @@ namespace WorkingHours
             }
             else if (e.MenuItem.ItemId == Resource.Id.sync)
             {
-                if (Settings.SyncMode != SyncMode.None)
+                if (Settings.SyncMode != SyncMode.Disabled)
                 {
                     e.MenuItem.SetEnabled(false);
                     await SyncManager.Sync(true);

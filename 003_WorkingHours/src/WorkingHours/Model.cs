@@ -236,7 +236,7 @@ internal sealed class WorkUnit : ListEntry
 		return unit;
 	}
 
-	public static WorkUnit FromAppointment(AppointmentEntry appointment, int? projectId) => CreateNew(
+	public static WorkUnit FromAppointment(AppointmentEntry appointment, int? projectId = null) => CreateNew(
 		appointment.Start, appointment.End, appointment.End - appointment.Start, 
 		projectId, appointment.Title, appointment.Details);
 
@@ -423,7 +423,7 @@ internal sealed class WorkUnit : ListEntry
 			TimeSpan duration = DurationWithTimerUnrounded;
 
 			// custom rounding
-			if (Settings.RoundingType != RoundingType.Off) 
+			if (Settings.RoundingType != RoundingType.NoRounding) 
 			{
 				int minutes = Helper.RoundingGranularityToMinutes(Settings.RoundingGranularity);
 				duration = Helper.RoundDurationToMinutes(duration, minutes, Settings.RoundingType);

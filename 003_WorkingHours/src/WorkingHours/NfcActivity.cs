@@ -102,7 +102,7 @@ namespace WorkingHours
             base.OnNewIntent(intent);
             // Foreground dispatch relaunches this SingleTask activity with each discovered tag;
             // intents without a tag are ignored.
-            var parcelableExtraCompat = MeltaRo.Tools.GetParcelableExtraCompat<Tag>(intent, NfcAdapter.ExtraTag);
+            var parcelableExtraCompat = MeltaRo.Tools.GetParcelableExtraCompat<Android.Nfc.Tag>(intent, NfcAdapter.ExtraTag);
             if (parcelableExtraCompat == null)
             {
                 return;

@@ -5,7 +5,7 @@ namespace WorkingHours
     /// <summary>
     /// Chart legend row; a null Project stands for the total row.
     /// </summary>
-    public class ProjectInfo : INotifyPropertyChanged
+    internal class ProjectInfo : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         public void RaisePropertyChanged(string name = "")

@@ -356,7 +356,7 @@ internal sealed class Tag : ObservableBase, IComparable, IComparable<Tag>
     }
 
     public bool DarkColor { get => IsDarkColor(Color); }
-    public Android.Graphics.Color PlatformColor { get => GetColor(Color); }
+    public Android.Graphics.Color PlatformColor { get => Tools.GetColor(Color); }
     public System.Drawing.Color SystemColor { get => ColorHelper.FromHex(Color); }
 
     internal bool IsInEditMode { get => isInEditMode; set { isInEditMode = value; RaisePropertyChanged("IsInEditMode"); } }

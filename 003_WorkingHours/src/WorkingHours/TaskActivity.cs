@@ -34,7 +34,7 @@ sealed class TaskActivity : AndroidX.AppCompat.App.AppCompatActivity, IOnColorSe
     protected override void OnCreate(Bundle? savedInstanceState) {
         base.OnCreate(savedInstanceState);
         AndroidX.Activity.EdgeToEdge.Enable(this);
-        SetContentView(Resource.Layout.task);
+        SetContentView(Resource.Layout.activity_task);
         var toolbar = FindViewById<MaterialToolbar>(Resource.Id.toolbar_task)!;
         toolbar.NavigationClick += (_, _) => OnBackPressedDispatcher.OnBackPressed();
         toolbar.MenuItemClick += Toolbar_MenuItemClick;

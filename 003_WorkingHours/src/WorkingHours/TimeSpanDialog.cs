@@ -37,7 +37,7 @@ internal sealed class TimeSpanDialog :
         durationPickerBtn = view.FindViewById<MaterialAutoCompleteTextView>(Resource.Id.durationPicker)!;
         // The list order must match timespanOptions, because DurationPickerBtn_ItemClick maps the
         // clicked position back by index.
-        durationPickerBtn.SetSimpleItems([.. timespanOptions.Select(x => x.Item2.L())]);
+        durationPickerBtn.SetSimpleItems([.. timespanOptions.Select(x => Localized.L(x.Item2))]);
         durationPickerBtn.ItemClick += DurationPickerBtn_ItemClick;
 
         startPicker.Click += (_, _) =>
@@ -112,9 +112,9 @@ internal sealed class TimeSpanDialog :
         endPicker.Text = Helper.FormatDate(Settings.CustomTimeSpanEnd);
         // Passes false so that setting the text does not filter the dropdown list. Find must match
         // a preset for every non-Custom value, or the null-forgiving access throws.
-        durationPickerBtn.SetText((Settings.AnalyticsTimespan == GraphTimeSpan.Custom ?
+        durationPickerBtn.SetText(Localized.L(Settings.AnalyticsTimespan == GraphTimeSpan.Custom ?
             Resource.String.customTimespan :
-            timespanOptions.Find(x => x.Item1 == Settings.AnalyticsTimespan)!.Item2).L(), false);
+            timespanOptions.Find(x => x.Item1 == Settings.AnalyticsTimespan)!.Item2), false);
     }
 
     /// <summary>

@@ -307,7 +307,7 @@ internal sealed class TimelineFragment : Fragment, RecyclerViewClickListener2, R
             else if (e.Item.ItemId == Resource.Id.fetchDetails)
                 this.StartActivity(new Intent(Intent.ActionView, CalendarContract.Events.ContentUri!.BuildUpon()!.AppendPath(ae.ID)!.Build()));
             else if (e.Item.GroupId == 1)
-                this.dataManager.StartWatch(taskId: e.Item.ItemId, title: ae.Title, details: ae.Details);
+                this.dataManager.StartWatch(projectId: e.Item.ItemId, title: ae.Title, details: ae.Details);
             else if (e.Item.GroupId == 2)
                 DatabaseHelper.AddUpdateWorkUnit(WorkUnit.FromAppointment(ae, e.Item.ItemId), true);
         }).Menu!;
@@ -460,10 +460,10 @@ internal sealed class TimelineFragment : Fragment, RecyclerViewClickListener2, R
 
             // Adding a unit from a day header is only offered when the list is ungrouped, and
             // duplicating a day only when ungrouped or grouped by project.
-            if (Settings.ListGrouping != ListGrouping.None)
+            if (Settings.ListGrouping != ListGrouping.ByDay)
                 menu.RemoveItem(Resource.Id.addWorkUnit);
 
-            if (Settings.ListGrouping is not (ListGrouping.None or ListGrouping.ByProject))
+            if (Settings.ListGrouping is not (ListGrouping.ByDay or ListGrouping.ByProject))
                 menu.RemoveItem(Resource.Id.duplicate);
 
             var addToProject = menu.FindItem(Resource.Id.addProjectGroup);

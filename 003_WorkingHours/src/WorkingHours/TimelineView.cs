@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Graphics;
+using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using MeltaRo;

@@ -50,7 +50,7 @@ internal sealed class TimerSettingsFragment : BaseSettingsFragment
             {
                 // Delay by a frame, otherwise the dialog causes an empty list
                 View!.Post(() => notificationModePref.SetValueIndex(4));
-                _ = IapHelper.ShowProFeaturePrompt();
+                IapHelper.ShowProFeaturePrompt();
             }
             else
             {
@@ -151,7 +151,7 @@ internal sealed class TimerSettingsFragment : BaseSettingsFragment
         {
             if (promptForPermissions)
             {
-                Tools.ShowDialog(Localized.L(Resource.String.geofence_permissions_title), Localized.L(Resource.String.geofence_permissions_message), Localized.L(Resource.String.ok), null,
+                Tools.ShowDialog(Localized.L(Resource.String.ok), null, Localized.L(Resource.String.geofence_permissions_message), Localized.L(Resource.String.geofence_permissions_title),
                     positiveAction: () => requestFinePermissions!.Launch(Android.Manifest.Permission.AccessFineLocation), cancelAction: null, negativeAction: null);
             }
             return false;

@@ -17,7 +17,7 @@ namespace WorkingHours;
     DataHost = "auth")]
 [IntentFilter([Intent.ActionView],
     Categories = [Intent.CategoryDefault, Intent.CategoryBrowsable],
-    DataScheme = "db-your-app-key")]
+    DataScheme = "db-your-dropbox-app-key")]
 [IntentFilter([Intent.ActionView],
     Categories = [Intent.CategoryDefault, Intent.CategoryBrowsable],
     DataScheme = "com.googleusercontent.apps.your-client-id")]

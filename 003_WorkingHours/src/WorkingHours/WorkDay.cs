@@ -57,7 +57,7 @@ internal sealed class WorkDay : ListEntry
 		{
 			// The grouping read here is the current setting, not the one this section was built
 			// with.
-			int type = Tag.ConvertToType(Tag.TagType.Adjustment, Settings.ListGrouping switch
+			int type = Tag.ConvertToType((int)TagType.Overtime, Settings.ListGrouping switch
 			{
 				ListGrouping.ByDay => 0,
 				ListGrouping.ByWeek => 1,

@@ -109,7 +109,7 @@ namespace WorkingHours
             dayPicker.Text = Helper.FormatDate(workUnit.Start);
             endPickerWrapper.Visibility = durationWrapper.Visibility = dayPickerWrapper.Visibility = Tools.SetVisible(!workUnit.IsCurrentTimer);
             pauseWrapper.Visibility = Tools.SetVisible(workUnit.ShowPausePanel);
-            pauseWrapper.SetEndIconOnClickListener(new OnClickListener(() =>
+            pauseWrapper.SetEndIconOnClickListener(new DefaultClickListener(() =>
             {
                 // Clearing the break trims start and end to whole minutes first. A break of zero
                 // then gives a duration equal to the span, with no leftover seconds.
@@ -263,7 +263,7 @@ namespace WorkingHours
                     .SetHour(workUnit.PauseRaw.Hours)
                     .SetMinute(workUnit.PauseRaw.Minutes);
             var picker = builder.Build();
-            picker.AddOnPositiveButtonClickListener(new OnClickListener(() =>
+            picker.AddOnPositiveButtonClickListener(new DefaultClickListener(() =>
             {
                 // The chosen input mode is remembered only for start and end, since the duration
                 // and break pickers do not set an input mode.
@@ -513,7 +513,7 @@ namespace WorkingHours
             UpdateEarnings();
         }
 
-        public static Intent GetIntent(Context c, int workUnitId) => new Intent(c, typeof(WorkUnitActivity)).PutExtra("workUnit", workUnitId);
+        public static Intent GetIntent(Context c, int workUnitId = -1) => new Intent(c, typeof(WorkUnitActivity)).PutExtra("workUnit", workUnitId);
 
         void TryLoadAd()
         {

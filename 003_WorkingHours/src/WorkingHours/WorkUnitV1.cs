@@ -8,11 +8,9 @@ using System.Drawing;
 using System.Globalization;
 
 using Android.Graphics;
-using MeltaRo.Purchases;
 using Android.Content;
 using AndroidX.AppCompat.App;
 using Android.App;
-using SQLitePCL;
 using Color = System.Drawing.Color;
 using Android.Views;
 using Google.Android.Material.BottomSheet;

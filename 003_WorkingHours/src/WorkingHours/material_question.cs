@@ -40,7 +40,6 @@ using Object = Java.Lang.Object;
 using PeriodChangedListener = System.Action<System.DateTime, System.DateTime>;
 using Point = Android.Graphics.Point;
 using String = Java.Lang.String;
-using TabOrButtonClickListener = System.Action<WorkingHours.ListType>;
 using View = Android.Views.View;
 
 internal sealed class WorkUnitViewHolder : TimelineViewHolder
@@ -74,9 +73,9 @@ internal sealed class WorkUnitViewHolder : TimelineViewHolder
 
         description.Text = workUnit.Description + workUnit.Separator;
         project.Text = workUnit.Project.Name;
-        time.Visibility = SetVisible(workUnit.ShowTimeInfo);
+        time.Visibility = Tools.SetVisible(workUnit.ShowTimeInfo);
         time.Text = workUnit.ListElementText;
-        duration.Text = FormatTimeSpan(workUnit.DurationWithTimer);
+        duration.Text = Helper.FormatTimeSpan(workUnit.DurationWithTimer);
 
         projectIndicator.BackgroundTintList = workUnit.Project.PlatformColor.ToColorStateList();
 
@@ -91,7 +90,7 @@ internal sealed class WorkUnitViewHolder : TimelineViewHolder
         layoutParams.Width = DpToPxRounded(workUnit.IsCurrentTimer ? 8 : 4);
         projectIndicator.LayoutParameters = layoutParams;
 
-        progressIcon.Visibility = SetVisible(workUnit.IsCurrentTimer);
+        progressIcon.Visibility = Tools.SetVisible(workUnit.IsCurrentTimer);
         if (drawable.IsRunning != workUnit.IsTimerActive)
         {
             if (workUnit.IsTimerActive)
@@ -217,7 +216,7 @@ internal sealed class AddCustomValueDialog : DialogFragment, RecyclerViewClickLi
         {
             valueField.Visibility = ViewStates.Gone;
 
-            durationPicker.Text = FormatTimeSpan(pickedDuration);
+            durationPicker.Text = Helper.FormatTimeSpan(pickedDuration);
             durationPicker.Click += (_, _) =>
             {
                 var picker = new MaterialTimePicker.Builder()
@@ -227,10 +226,10 @@ internal sealed class AddCustomValueDialog : DialogFragment, RecyclerViewClickLi
                     .SetMinute(pickedDuration.Minutes)
                     .Build()!;
 
-                picker.AddOnPositiveButtonClickListener(new OnClickListener(() =>
+                picker.AddOnPositiveButtonClickListener(new DefaultClickListener(() =>
                 {
                     pickedDuration = new TimeSpan(picker.Hour, picker.Minute, 0);
-                    durationPicker.Text = FormatTimeSpan(pickedDuration);
+                    durationPicker.Text = Helper.FormatTimeSpan(pickedDuration);
                 }));
 
                 picker.Show(Activity!.SupportFragmentManager, picker.ToString());
@@ -303,7 +302,7 @@ internal sealed class AddCustomValueDialog : DialogFragment, RecyclerViewClickLi
         {
             double relationValue = suggestions[position].RelationNumberValue;
             toggleButton.Check(relationValue < 0 ? Resource.Id.buttonSub : Resource.Id.buttonAdd);
-            durationPicker.Text = FormatTimeSpan(pickedDuration = TimeSpan.FromMinutes(relationValue).Duration());
+            durationPicker.Text = Helper.FormatTimeSpan(pickedDuration = TimeSpan.FromMinutes(relationValue).Duration());
         }
         else
         {
@@ -318,8 +317,8 @@ internal sealed class ColorDialog : DialogFragment
     public static ColorDialog NewInstance(string mode, string color) => new()
     {
         Arguments =
-        WithString(
-        WithString(new Bundle(2), MODE_KEY, mode)!,
+        Tools.WithString(
+        Tools.WithString(new Bundle(2), MODE_KEY, mode)!,
         SELECTED_COLOR_KEY, color)
     };
 
@@ -340,7 +339,7 @@ internal sealed class ColorDialog : DialogFragment
         if (selectedColorValue == null)
             neutralButton.SetIconResource(Resource.Drawable.ic_done);
 
-        neutralButton.Visibility = SetVisible(mode == "accent" && DynamicColors.IsDynamicColorAvailable);
+        neutralButton.Visibility = Tools.SetVisible(mode == "accent" && DynamicColors.IsDynamicColorAvailable);
         neutralButton.Click += (_, _) =>
         {
             Arguments!.PutString(SELECTED_COLOR_KEY, null); //the selected color is stored in the arguments because it can only be known by the activity after rotating the device. however, the dialog can be rotated
@@ -493,7 +492,7 @@ internal sealed class FilterDialog : BottomSheetDialogFragment
             DismissAllowingStateLoss();
         else
         {
-            var checkbox = e.View!.FindViewById<CheckBox>(Resource.Id.show_project)!;
+            var checkbox = e.View!.FindViewById<CheckBox>(Resource.Id.text)!;
             checkbox.Checked = !checkbox.Checked;
 
             var project = projects[e.Position];
@@ -518,7 +517,7 @@ internal sealed class FilterDialog : BottomSheetDialogFragment
             DismissAllowingStateLoss();
         else
         {
-            var checkbox = e.View!.FindViewById<CheckBox>(Resource.Id.show_project)!;
+            var checkbox = e.View!.FindViewById<CheckBox>(Resource.Id.text)!;
             checkbox.Checked = !checkbox.Checked;
 
             var tag = DatabaseHelper.Tags[e.Position];

@@ -57,6 +57,37 @@ namespace Device
             Resources = ResourceTable.Load(app, Path.Combine(AppContext.BaseDirectory, "Resources"));
         }
 
+        /// <summary>
+        /// Ends the running app (its activities through to destroyed, its services) and forgets what the
+        /// device kept for it (dialogs, receivers, notifications, alarms, jobs, widgets, toasts), as a
+        /// fresh phone before the next Start.
+        /// </summary>
+        public static void Reset() => Main.Invoke(() =>
+        {
+            List<Record> records;
+            lock (stack)
+                records = stack.AsEnumerable().Reverse().ToList();
+            records.ForEach(Destroy);
+            foreach (var service in Services)
+                service.OnDestroy();
+            lock (dialogs)
+                dialogs.Clear();
+            lock (services)
+                services.Clear();
+            receivers.Clear();
+            runningJobs.Clear();
+            systemServices.Clear();
+            Notifications.Clear();
+            Alarms.Clear();
+            Jobs.Clear();
+            Widgets.Clear();
+            BrowserUrls.Clear();
+            Toasts.Clear();
+            Popups.Clear();
+            Crashes.Clear();
+            Application = null;
+        });
+
         /// <summary>Creates the app's [Application] class on the main thread and runs its OnCreate.</summary>
         public static Android.App.Application Start(Assembly app)
         {

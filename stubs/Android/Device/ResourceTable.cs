@@ -53,7 +53,7 @@ namespace Device
                         "declare-styleable" => "styleable",
                         var other => other,
                     };
-                    table.values[(type, name)] = e;
+                    table.values[(type, name.Replace('.', '_'))] = e;
                 }
             }
             return table;
@@ -64,7 +64,7 @@ namespace Device
         public string TypeOf(int id) => names.TryGetValue(id, out var n) ? n.Type : null;
 
         /// <summary>The id of a resource by type and name, 0 when there is none (as getIdentifier answers).</summary>
-        public int Id(string type, string name) => ids.TryGetValue((type, name), out var id) ? id : 0;
+        public int Id(string type, string name) => name != null && ids.TryGetValue((type, name.Replace('.', '_')), out var id) ? id : 0;
 
         /// <summary>The id of a reference such as "@string/app_name" or "@+id/text"; 0 when unknown.</summary>
         public int Id(string reference)
@@ -81,7 +81,7 @@ namespace Device
 
         public XElement Value(int id) => names.TryGetValue(id, out var n) && values.TryGetValue(n, out var e) ? e : null;
 
-        public XElement Value(string type, string name) => values.TryGetValue((type, name), out var e) ? e : null;
+        public XElement Value(string type, string name) => values.TryGetValue((type, name.Replace('.', '_')), out var e) ? e : null;
 
         public string GetString(int id)
         {

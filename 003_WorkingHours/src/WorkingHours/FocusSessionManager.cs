@@ -4,11 +4,9 @@ using Android.App;
 using Android.Content;
 using System.Collections.ObjectModel;
 using Android.Media;
-using Xamarin.Essentials;
 using Color = Android.Graphics.Color;
 using System.Timers;
 using System.Threading.Tasks;
-using static Microsoft.AppCenter.Analytics.Analytics;
 using MeltaRo;
 using Android.OS;
 
@@ -17,7 +15,7 @@ namespace WorkingHours;
 /// <summary>
 /// PomodoroTimer logic
 /// </summary>
-public class PomodoroManager : ObservableBase
+internal sealed class FocusSessionManager : ObservableBase
 {
     /// <summary>
     /// Indicates, whether Pomodoro feature is active
@@ -27,7 +25,7 @@ public class PomodoroManager : ObservableBase
     /// <summary>
     /// Indicates, whether Player is in Pomodoro session
     /// </summary>
-    public bool PomodoroActive => IsActive && CurrentPomodoro.Type == PomodoroItemType.Session;
+    public bool PomodoroActive => IsActive && CurrentPomodoro.Type == PomodoroItemType.Pomodoro;
 
     /// <summary>
     /// Indicates, whether Player is in Pomodoro break
@@ -61,12 +59,12 @@ public class PomodoroManager : ObservableBase
     /// Created lazily through Current; the constructor is still public, so other instances can
     /// exist.
     /// </summary>
-    static PomodoroManager Instance;
+    static FocusSessionManager Instance;
 
     /// <summary>
-    /// Gets the singleton instance of the PomodoroManager
+    /// Gets the singleton instance of the FocusSessionManager
     /// </summary>
-    public static PomodoroManager Current => Instance ??= new PomodoroManager();
+    public static FocusSessionManager Current => Instance ??= new FocusSessionManager();
 
     /// <summary>
     /// Ticks once per second on a pool thread, and each tick is forwarded to the UI thread before
@@ -75,7 +73,7 @@ public class PomodoroManager : ObservableBase
     System.Timers.Timer timer = new System.Timers.Timer(1000);
 
 
-    public PomodoroManager()
+    public FocusSessionManager()
     {
         timer.Elapsed += (s, e) =>
         {
@@ -100,15 +98,15 @@ public class PomodoroManager : ObservableBase
         }
 
         // calculate pomodoro slicing
-        long start = 0;
-        long end = 0;
-        long delta = 0;
+        int start = 0;
+        int end = 0;
+        int delta = 0;
 
         if (Settings.PomodoroStarted > 0)
         {
             // Seconds since the stored start time, used as the starting progress when the list is
             // rebuilt.
-            delta = DateTimeOffset.Now.ToUnixTimeSeconds() - Settings.PomodoroStarted;
+            delta = (int)(DateTimeOffset.Now.ToUnixTimeSeconds() - Settings.PomodoroStarted);
         }
 
         Pomodoros.Clear();
@@ -126,7 +124,7 @@ public class PomodoroManager : ObservableBase
 
             // Start and end are cumulative seconds from the first session; with 25/5 minutes the
             // items span 0-1500, 1500-1800, 1800-3300.
-            end += (long)((type == 0 ? Settings.PomodoroLengthMinutes : Settings.PomodoroBreakLengthMinutes) * 60);
+            end += (int)((type == 0 ? Settings.PomodoroLengthMinutes : Settings.PomodoroBreakLengthMinutes) * 60);
 
             Pomodoros.Add(
                 new PomodoroItem(
@@ -151,7 +149,7 @@ public class PomodoroManager : ObservableBase
         CheckProgress();
         if (Settings.PomodoroStarted != 0)
         {
-            PomodoroService.CheckForegroundService();
+            FocusSessionService.StartForegroundService();
 
             if (!AwaitingUserInteraction)
             {
@@ -176,10 +174,10 @@ public class PomodoroManager : ObservableBase
     {
         Settings.PomodoroStarted = DateTimeOffset.Now.ToUnixTimeSeconds();
 
-        Helper.EnsurePomodoroProgressNotificationChannel(NotificationManager);
-        Helper.EnsurePomodoroNotificationChannel(NotificationManager);
+        Helper.EnsurePomodoroProgressNotificationChannel();
+        Helper.EnsurePomodoroNotificationChannel();
 
-        PomodoroService.CheckForegroundService();
+        FocusSessionService.StartForegroundService();
 
         // With auto start every alarm can be set up front; otherwise only the current one is set,
         // and ContinueTimer sets the next.
@@ -223,35 +221,36 @@ public class PomodoroManager : ObservableBase
     /// <summary>
     /// Stops the pomodoro session.
     /// </summary>
-    public void Stop(bool clearNotifications = true, DateTime? time = null)
+    public void Stop(bool syncTimers = true, DateTime? time = null, bool clearNotifications = true)
     {
         // Returning early makes Stop safe to call again, including from CheckProgress after the
         // last item.
-        if (Settings.PomodoroStarted == 0)
+        var started = Settings.PomodoroStarted;
+        if (started == 0)
         {
             return;
         }
 
-        if (Settings.PomodoroSyncWithTimer)
+        // The stored state is cleared before Init so the rebuild starts from index 0 with no
+        // progress, and before the timer stops, so that stopping does not stop this session again.
+        Settings.PomodoroStarted = 0;
+        Settings.PomodoroCurrentIndex = 0;
+        if (Settings.PomodoroSyncWithTimer && syncTimers)
         {
             DataManager.Current.StopWatch(isLocationStop: false, isInBackground: true, time: time);
         }
 
-        // The stored state is cleared before Init so the rebuild starts from index 0 with no
-        // progress.
-        Settings.PomodoroStarted = 0;
-        Settings.PomodoroCurrentIndex = 0;
         if (clearNotifications)
         {
             NotificationManager.Cancel(2); // cancel notification
             for (int i = 0; i < Pomodoros.Count; i++) // cancel scheduled notifications
             {
                 // The request codes 2+i match the ones used in ScheduleNotification.
-                AlarmManager.Cancel(Helper.GetPendingIntent(2 + i));
+                AlarmManager.Cancel(Helper.GetPendingIntent(2 + i, $"{(started + (long)Pomodoros[i].MaximumSeconds - 3) * 1000}"));
             }
         }
 
-        PomodoroService.CheckForegroundService();
+        FocusSessionService.StartForegroundService();
 
 
         timer.Stop();
@@ -267,7 +266,7 @@ public class PomodoroManager : ObservableBase
 
         // Progress is measured from PomodoroStarted for every item, which is why ContinueTimer
         // moves the start time.
-        CurrentPomodoro.ProgressSeconds = (DateTimeOffset.Now.ToUnixTimeMilliseconds() / 1000d) - Settings.PomodoroStarted;
+        CurrentPomodoro.ProgressSeconds = (int)((DateTimeOffset.Now.ToUnixTimeMilliseconds() / 1000d) - Settings.PomodoroStarted);
 
 
         // pause if next Pomodoro is scheduled
@@ -303,7 +302,7 @@ public class PomodoroManager : ObservableBase
 
                 if (Settings.PomodoroSyncWithTimer)
                 {
-                    if (CurrentPomodoro.Type == PomodoroItemType.Session && !DataManager.Current.IsWatchRunning)
+                    if (CurrentPomodoro.Type == PomodoroItemType.Pomodoro && !DataManager.Current.IsWatchRunning)
                     {
                         DataManager.Current.StartWatch(time: time);
                     }
@@ -323,7 +322,7 @@ public class PomodoroManager : ObservableBase
             {
                 // The final item has ended; notifications are kept so the completion alert stays
                 // visible.
-                Stop(false, time);
+                Stop(time: time, clearNotifications: false);
             }
         }
         else if (!(CurrentPomodoro.AlertScheduled) && CurrentPomodoro.ProgressSeconds + 2 > CurrentPomodoro.MaximumSeconds)
@@ -343,11 +342,11 @@ public class PomodoroManager : ObservableBase
                 }
 
 
-                Helper.EnsurePomodoroNotificationChannel(NotificationManager);
+                Helper.EnsurePomodoroNotificationChannel();
 
                 var notification = new AndroidX.Core.App.NotificationCompat.Builder(Application.Context, "pomodoro_channel")
-                           .SetContentIntent(Helper.GetLaunchIntent(true))
-                           .SetColor(Helper.AccentColor.ToPlatformColor())
+                           .SetContentIntent(Helper.GetLaunchIntent(Application.Context, "pomodoro"))
+                           .SetColor(Tools.GetColor("#5875F7"))
                            .SetSmallIcon(Resource.Drawable.baseline_timer_24)
                            .SetTimeoutAfter(info.NotificationId == "complete" || Settings.PomodoroAutoStart ? 20 * 1000 : 0)
                            .SetContentTitle(info.Heading)
@@ -366,17 +365,17 @@ public class PomodoroManager : ObservableBase
                 {
                     if(!Settings.PomodoroAutoStart)
                     {
-                        largeIcon.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, info.ContinueButtonText, Helper.GetPendingIntent(0, "continuePomodoro")));
+                        largeIcon.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, info.ContinueButtonText, Helper.GetPendingIntent(0, "continueSession")));
                     }
 
-                    largeIcon.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, App.GetString(Resource.String.cancel), Helper.GetPendingIntent(1, "cancelPomodoro")));
+                    largeIcon.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, App.GetString(Resource.String.cancel), Helper.GetPendingIntent(1, "cancelSession")));
                 }
 
                 NotificationManager.Notify(2, largeIcon.Build());
 
 
 
-                if (Settings.PomodoroNotificationSound != PomodoroAlertSound.Off)
+                if (Settings.PomodoroNotificationSound != 0)
                 {
                     PlaySoundAlert();
                 }
@@ -414,7 +413,7 @@ public class PomodoroManager : ObservableBase
     {
         // If breaks are zero minutes long, the next item after a session is always another
         // session.
-        var nextType = item.Type == PomodoroItemType.Session && Settings.PomodoroBreakLengthMinutes > 0 ? PomodoroItemType.Break : PomodoroItemType.Session; // if we have breaks
+        var nextType = item.Type == PomodoroItemType.Pomodoro && Settings.PomodoroBreakLengthMinutes > 0 ? PomodoroItemType.Break : PomodoroItemType.Pomodoro; // if we have breaks
         // Reference comparison; throws if the list is empty.
         var isLast = Pomodoros.Last() == item;
 

@@ -7,34 +7,22 @@ using Android.Content;
 using AndroidX.AppCompat.App;
 using System;
 using Google.Android.Material.Dialog;
-using MeltaRo;
 
-namespace WorkingHours
+namespace MeltaRo
 {
-    public class WebDavDialog : AndroidX.Fragment.App.DialogFragment
+    public class WebDAVDialog : AndroidX.Fragment.App.DialogFragment
     {
         /// <summary>
-        /// True only for the parameterless constructor Android uses on restore; such an instance
-        /// has no callback and dismisses itself.
+        /// Null only for an instance Android recreates on restore; such an instance has no caller
+        /// waiting and dismisses itself.
         /// </summary>
-        bool recreated = false;
-        Action<WebDavCredentials> callback;
-
-        public WebDavDialog(Action<WebDavCredentials> callback)
-        {
-            this.callback = callback;
-        }
-
-        public WebDavDialog()
-        {
-            this.recreated = true;
-        }
+        public TaskCompletionSource<WebDavCredentials> tcs;
 
         public override void SetupDialog(Dialog dialog, int style)
         {
             base.SetupDialog(dialog, style);
 
-            if (this.recreated)
+            if (this.tcs == null)
                 this.DismissAllowingStateLoss();
         }
 
@@ -50,13 +38,16 @@ namespace WorkingHours
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            if (this.recreated)
+            if (this.tcs == null)
                 return base.OnCreateDialog(savedInstanceState);
 
             var layout = LayoutInflater.From(Activity).Inflate(Resource.Layout.dialog_webdav, null);
             var urlBox = layout.FindViewById<TextInputEditText>(Resource.Id.edit_url);
             var usernameBox = layout.FindViewById<TextInputEditText>(Resource.Id.edit_username);
             var passwordBox = layout.FindViewById<TextInputEditText>(Resource.Id.edit_password);
+            urlBox.Text = WebDAV.LastWebDAVUrl;
+            usernameBox.Text = WebDAV.LastWebDAVUserName;
+            passwordBox.Text = WebDAV.LastWebDAVPassword;
             // The dialog cannot be dismissed by tapping outside or pressing back; only the
             // buttons, or destruction, end it.
             this.Cancelable = false;
@@ -83,13 +74,11 @@ namespace WorkingHours
         }
 
         /// <summary>
-        /// The callback is cleared after the first call, so a button press followed by OnDestroy
-        /// reports only once.
+        /// Only the first result counts, so a button press followed by OnDestroy reports once.
         /// </summary>
         void InvokeCallback(WebDavCredentials result)
         {
-            this.callback?.Invoke(result);
-            this.callback = null; //Apparently the callback can be invoked multiple times
+            this.tcs?.TrySetResult(result);
         }
     }
 }

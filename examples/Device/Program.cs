@@ -1,0 +1,9 @@
+// The start: it does the host's part and no more. It hands the app's assembly to the stand-in
+// device, which creates the app's [Application] class and runs its OnCreate, opens the launcher
+// activity (MainActivity, or the activity named on the command line) and reads commands from
+// standard input (see README).
+using System.Reflection;
+
+Device.Device.Start(Assembly.Load("WorkingHours"));
+Device.Device.Launch(args.FirstOrDefault());
+Device.Device.RunCommands(Console.In);

@@ -1,0 +1,127 @@
+// The device's display: the current screen as text. The top activity, every visible view that has
+// an id or text as `id: Type "text"` (plus checked/disabled), list items numbered under their list,
+// the toolbar and drawer menus, and the open popup menu and dialogs on top.
+using System.Text;
+using Android.Views;
+using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+
+namespace Device
+{
+    public static partial class Device
+    {
+        /// <summary>The name of a view id: the app's resource name, else the framework's (button1 ...).</summary>
+        public static string IdName(int id)
+        {
+            if (id <= 0)
+                return null;
+            if (Resources.Name(id) is { } name)
+                return name;
+            var field = typeof(Android.Resource.Id).GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue()! == id);
+            return field == null ? null : char.ToLowerInvariant(field.Name[0]) + field.Name[1..];
+        }
+
+        /// <summary>The id of a view or menu item by name, app ids first.</summary>
+        public static int IdOf(string name)
+        {
+            int id = Resources.Id("id", name);
+            if (id != 0)
+                return id;
+            var field = typeof(Android.Resource.Id).GetFields().FirstOrDefault(f => f.IsLiteral && f.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            return field == null ? 0 : (int)field.GetRawConstantValue()!;
+        }
+
+        public static string Screen() => Main.Invoke(() =>
+        {
+            var sb = new StringBuilder();
+            if (Top is { } top)
+            {
+                sb.Append("== ").Append(top.GetType().Name).Append(" ==\n");
+                Describe(top.Window.DecorView, sb, "");
+            }
+            else
+                sb.Append("== (no activity) ==\n");
+            foreach (var dialog in Dialogs)
+            {
+                sb.Append("== dialog").Append(dialog.title is { Length: > 0 } t ? $" \"{t}\"" : "").Append(" ==\n");
+                Describe(dialog.Window.DecorView, sb, "");
+            }
+            foreach (var popup in Popups.ToList())
+                sb.Append("== popup menu ==\n").Append(MenuText(popup, "")).Append('\n');
+            return sb.ToString().TrimEnd('\n');
+        });
+
+        public static void PrintScreen() => Print(Screen());
+
+        static string MenuText(IMenu menu, string indent) => string.Join("\n", Enumerable.Range(0, menu.Size()).Select(menu.GetItem).Where(i => i.IsVisible)
+            .Select((item, n) => $"{indent}{n}: {IdName(item.ItemId) ?? "item"} \"{item.TitleFormatted}\"" + (item.IsChecked ? " (checked)" : "") + (item.IsEnabled ? "" : " (disabled)")));
+
+        static void Describe(View view, StringBuilder sb, string indent)
+        {
+            if (view == null || view.Visibility != ViewStates.Visible)
+                return;
+            var line = Line(view);
+            if (line != null)
+                sb.Append(indent).Append(line).Append('\n');
+            var menu = view switch
+            {
+                AndroidX.AppCompat.Widget.Toolbar t => t.Menu,
+                Google.Android.Material.Navigation.NavigationView n => n.Menu,
+                _ => null,
+            };
+            if (menu != null && menu.Size() > 0)
+                sb.Append(indent).Append("  menu:\n").Append(MenuText(menu, indent + "    ")).Append('\n');
+            if (view is RecyclerView or AdapterView)
+            {
+                var group = (ViewGroup)view;
+                for (int i = 0; i < group.ChildCount; i++)
+                    sb.Append(indent).Append("  ").Append(i).Append(": ").Append(ItemText(group.GetChildAt(i))).Append('\n');
+                return;
+            }
+            if (view is AndroidX.ViewPager2.Widget.ViewPager2 pager)
+            {
+                Describe(pager.GetChildAt(pager.CurrentItem), sb, indent + "  ");
+                return;
+            }
+            if (view is ViewGroup g)
+                for (int i = 0; i < g.ChildCount; i++)
+                    Describe(g.GetChildAt(i), sb, line == null ? indent : indent + "  ");
+        }
+
+        static string Line(View view)
+        {
+            var name = IdName(view.Id);
+            var text = view is TextView tv ? tv.Text : null;
+            if (name == null && string.IsNullOrEmpty(text))
+                return null;
+            var sb = new StringBuilder((name ?? "-") + ": " + view.GetType().Name);
+            if (!string.IsNullOrEmpty(text))
+                sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+            if (view is CompoundButton { Checked: true })
+                sb.Append(" (checked)");
+            if (!view.Enabled)
+                sb.Append(" (disabled)");
+            return sb.ToString();
+        }
+
+        /// <summary>A list item as one line: the texts of its visible views.</summary>
+        static string ItemText(View item)
+        {
+            var texts = new List<string>();
+            void Walk(View v)
+            {
+                if (v == null || v.Visibility != ViewStates.Visible)
+                    return;
+                if (v is TextView tv && !string.IsNullOrEmpty(tv.Text))
+                    texts.Add(tv.Text.Replace("\n", " ") + (v is CompoundButton { Checked: true } ? " (checked)" : ""));
+                else if (v is CompoundButton { Checked: true })
+                    texts.Add("(checked)");
+                if (v is ViewGroup g)
+                    for (int i = 0; i < g.ChildCount; i++)
+                        Walk(g.GetChildAt(i));
+            }
+            Walk(item);
+            return string.Join(" | ", texts);
+        }
+    }
+}
