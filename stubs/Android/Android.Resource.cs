@@ -7,6 +7,7 @@ namespace Android
         public sealed class Id
         {
             public const int Content = 0x01020002;
+            public const int List = 0x0102000a;
             public const int Text1 = 0x01020014;
             public const int Text2 = 0x01020015;
             public const int Button1 = 0x01020019;

@@ -87,6 +87,8 @@ namespace Android.Views
         }
 
         public int ThemeResId { get; private set; }
+
+        public override void SetTheme(int resid) => ThemeResId = resid;
     }
 
     public interface IViewParent : IJavaObject

@@ -484,7 +484,7 @@ namespace AndroidX.Preference
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ListView = new RecyclerView.Widget.RecyclerView(inflater.Context);
+            ListView = new RecyclerView.Widget.RecyclerView(inflater.Context) { Id = Android.Resource.Id.List };
             ListView.SetLayoutManager(new LinearLayoutManager(inflater.Context));
             return ListView;
         }

@@ -92,8 +92,8 @@ namespace Device
                 return null;
             if (view.Id == id)
                 return view;
-            if (view is AndroidX.ViewPager2.Widget.ViewPager2 pager)
-                return Search(pager.GetChildAt(pager.CurrentItem), id);
+            if (CurrentPage(view) is { } page)
+                return Search(page, id);
             if (view is ViewGroup g)
                 for (int i = 0; i < g.ChildCount; i++)
                     if (Search(g.GetChildAt(i), id) is { } found)
@@ -113,6 +113,11 @@ namespace Device
                     child.PerformLongClick();
                 else
                     adapterView.PerformItemClick(child, n, adapterView.RawAdapter.GetItemId(n));
+                return;
+            }
+            if (view is Google.Android.Material.Tabs.TabLayout tabs)
+            {
+                (tabs.GetTabAt(n) ?? throw new ArgumentException($"{list} has no tab {n}")).Select();
                 return;
             }
             var item = (view as RecyclerView ?? throw new ArgumentException(list + " is no list")).GetChildAt(n) ?? throw new ArgumentException($"{list} has no item {n}");

@@ -78,15 +78,23 @@ namespace Device
                     sb.Append(indent).Append("  ").Append(i).Append(": ").Append(ItemText(group.GetChildAt(i))).Append('\n');
                 return;
             }
-            if (view is AndroidX.ViewPager2.Widget.ViewPager2 pager)
+            if (CurrentPage(view) is { } page)
             {
-                Describe(pager.GetChildAt(pager.CurrentItem), sb, indent + "  ");
+                Describe(page, sb, line == null ? indent : indent + "  ");
                 return;
             }
             if (view is ViewGroup g)
                 for (int i = 0; i < g.ChildCount; i++)
                     Describe(g.GetChildAt(i), sb, line == null ? indent : indent + "  ");
         }
+
+        /// <summary>The page a pager shows; the others are off the screen.</summary>
+        static View CurrentPage(View view) => view switch
+        {
+            AndroidX.ViewPager2.Widget.ViewPager2 p => (p.GetChildAt(0) as ViewGroup)?.GetChildAt(p.CurrentItem),
+            AndroidX.ViewPager.Widget.ViewPager p => p.GetChildAt(p.CurrentItem),
+            _ => null,
+        };
 
         static string Line(View view)
         {
