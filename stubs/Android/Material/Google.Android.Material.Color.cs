@@ -91,9 +91,8 @@ namespace Google.Android.Material.Color
             return theme == null ? null : StyleNamed(theme[(theme.IndexOf('/') + 1)..]);
         }
 
-        /// <summary>A style of the app's resources; the Resource field name has '_' where the style name has '.'.</summary>
-        static XElement StyleNamed(string name) => name == null ? null
-            : global::Device.Device.Resources.Value("style", name) ?? global::Device.Device.Resources.Value("style", name.Replace('_', '.'));
+        /// <summary>A style of the app's resources, by its name or its Resource field name.</summary>
+        static XElement StyleNamed(string name) => name == null ? null : global::Device.Device.Resources.Value("style", name);
 
         static XElement Parent(XElement style)
         {
