@@ -7,6 +7,9 @@ using AndroidX.RecyclerView.Widget;
 
 namespace Device
 {
+    /// <summary>A command the device cannot carry out (no such view, no open dialog, a bad argument); the app is not involved.</summary>
+    public sealed class CommandException(string message) : Exception(message);
+
     public static partial class Device
     {
         /// <summary>Reads commands until quit or the end of the input, printing the screen after each.</summary>
@@ -25,7 +28,7 @@ namespace Device
                     Run(line);
                     PrintScreen();
                 }
-                catch (Exception e) when (e is ArgumentException or InvalidOperationException or FormatException)
+                catch (CommandException e)
                 {
                     Print("? " + e.Message);
                 }
@@ -36,7 +39,7 @@ namespace Device
         public static void Run(string line)
         {
             var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-            string Arg(int i) => i < parts.Length ? parts[i] : throw new ArgumentException($"{parts[0]}: missing argument");
+            string Arg(int i) => i < parts.Length ? parts[i] : throw new CommandException($"{parts[0]}: missing argument");
             switch (parts[0])
             {
                 case "tap": OnMain(() => Visible(Find(Arg(1))).PerformClick()); break;
@@ -44,13 +47,13 @@ namespace Device
                 case "type":
                     OnMain(() =>
                     {
-                        var edit = Find(Arg(1)) as TextView ?? throw new ArgumentException(Arg(1) + " is no text field");
+                        var edit = Find(Arg(1)) as TextView ?? throw new CommandException(Arg(1) + " is no text field");
                         edit.RequestFocus();
                         edit.Text = parts.Length > 2 ? parts[2] : "";
                     });
                     break;
-                case "item": OnMain(() => Item(Arg(1), int.Parse(Arg(2)), false)); break;
-                case "longitem": OnMain(() => Item(Arg(1), int.Parse(Arg(2)), true)); break;
+                case "item": OnMain(() => Item(Arg(1), Number(Arg(2)), false)); break;
+                case "longitem": OnMain(() => Item(Arg(1), Number(Arg(2)), true)); break;
                 case "menu": OnMain(() => Menu(Arg(1))); break;
                 case "back":
                     if (Popups.LastOrDefault() is { } popup)
@@ -61,29 +64,36 @@ namespace Device
                 case "dialog":
                     OnMain(() =>
                     {
-                        var button = Arg(1) switch { "positive" => "button1", "negative" => "button2", "neutral" => "button3", var b => throw new ArgumentException("dialog " + b) };
-                        var dialog = Dialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
-                        Visible(dialog.Window.DecorView.FindViewById(IdOf(button)) ?? throw new ArgumentException("the dialog has no " + Arg(1) + " button")).PerformClick();
+                        var button = Arg(1) switch { "positive" => "button1", "negative" => "button2", "neutral" => "button3", var b => throw new CommandException("dialog " + b) };
+                        var dialog = Dialogs.LastOrDefault() ?? throw new CommandException("no dialog is open");
+                        Visible(dialog.Window.DecorView.FindViewById(IdOf(button)) ?? throw new CommandException("the dialog has no " + Arg(1) + " button")).PerformClick();
                     });
                     break;
-                case "choose": OnMain(() => Choose(int.Parse(Arg(1)))); break;
+                case "choose": OnMain(() => Choose(Number(Arg(1)))); break;
                 case "screen": break;
-                case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(Arg(1), System.Globalization.CultureInfo.InvariantCulture))); break;
-                default: throw new ArgumentException("unknown command " + parts[0]);
+                case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
+                default: throw new CommandException("unknown command " + parts[0]);
             }
             Main.WaitIdle();
         }
 
-        static void OnMain(Action action) => Main.Invoke(action);
+        /// <summary>Runs the finger's action on the main thread; what the app throws there is its crash, as on a phone.</summary>
+        static void OnMain(Action action) => Main.Invoke(() =>
+        {
+            try { action(); }
+            catch (Exception e) when (e is not CommandException) { ReportCrash(e); }
+        });
+
+        static int Number(string text) => int.TryParse(text, out var n) ? n : throw new CommandException("not a number: " + text);
 
         /// <summary>The shown view with that id: in the top dialog first, else in the top activity.</summary>
         static View Find(string name)
         {
             int id = IdOf(name);
             if (id == 0)
-                throw new ArgumentException("no id " + name);
+                throw new CommandException("no id " + name);
             var roots = Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Top?.Window.DecorView).Where(r => r != null);
-            return roots.Select(r => Search(r, id)).FirstOrDefault(v => v != null) ?? throw new ArgumentException(name + " is not on the screen");
+            return roots.Select(r => Search(r, id)).FirstOrDefault(v => v != null) ?? throw new CommandException(name + " is not on the screen");
         }
 
         static View Search(View view, int id)
@@ -101,14 +111,14 @@ namespace Device
             return null;
         }
 
-        static View Visible(View view) => view.Enabled ? view : throw new InvalidOperationException(IdName(view.Id) + " is disabled");
+        static View Visible(View view) => view.Enabled ? view : throw new CommandException(IdName(view.Id) + " is disabled");
 
         static void Item(string list, int n, bool longPress)
         {
             var view = Find(list);
             if (view is AdapterView adapterView)
             {
-                var child = adapterView.GetChildAt(n) ?? throw new ArgumentException($"{list} has no item {n}");
+                var child = adapterView.GetChildAt(n) ?? throw new CommandException($"{list} has no item {n}");
                 if (longPress)
                     child.PerformLongClick();
                 else
@@ -117,10 +127,10 @@ namespace Device
             }
             if (view is Google.Android.Material.Tabs.TabLayout tabs)
             {
-                (tabs.GetTabAt(n) ?? throw new ArgumentException($"{list} has no tab {n}")).Select();
+                (tabs.GetTabAt(n) ?? throw new CommandException($"{list} has no tab {n}")).Select();
                 return;
             }
-            var item = (view as RecyclerView ?? throw new ArgumentException(list + " is no list")).GetChildAt(n) ?? throw new ArgumentException($"{list} has no item {n}");
+            var item = (view as RecyclerView ?? throw new CommandException(list + " is no list")).GetChildAt(n) ?? throw new CommandException($"{list} has no item {n}");
             if (longPress)
                 item.PerformLongClick();
             else
@@ -142,7 +152,7 @@ namespace Device
                         return;
                     }
                 }
-            throw new ArgumentException("no menu item " + name);
+            throw new CommandException("no menu item " + name);
         }
 
         static IEnumerable<IMenu> Menus(View view)
@@ -164,19 +174,19 @@ namespace Device
         {
             if (Dialogs.LastOrDefault() is { } dialog && FirstOf<ListView>(dialog.Window.DecorView) is { } list)
             {
-                list.PerformItemClick(list.GetChildAt(n) ?? throw new ArgumentException("the dialog has no item " + n), n, list.RawAdapter.GetItemId(n));
+                list.PerformItemClick(list.GetChildAt(n) ?? throw new CommandException("the dialog has no item " + n), n, list.RawAdapter.GetItemId(n));
                 return;
             }
             if (Popups.LastOrDefault() is { } popup)
             {
                 var items = Enumerable.Range(0, popup.Size()).Select(popup.GetItem).Where(i => i.IsVisible).ToList();
                 if (n >= items.Count)
-                    throw new ArgumentException("the menu has no item " + n);
+                    throw new CommandException("the menu has no item " + n);
                 if (!((Android.Views.MenuBuilder)popup).PerformItemAction(items[n]))
                     Popups.Remove(popup);
                 return;
             }
-            throw new InvalidOperationException("nothing to choose from");
+            throw new CommandException("nothing to choose from");
         }
 
         static T FirstOf<T>(View view) where T : View
