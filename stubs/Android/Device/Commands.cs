@@ -1,6 +1,6 @@
 // The device's touch: commands read one a line (from a terminal or a pipe), views named by their
 // resource id name. tap ID, longtap ID, type ID TEXT, item LIST N, longitem LIST N, menu ITEM, back,
-// dialog positive|negative|neutral, choose N, screen, wait SECONDS, quit.
+// dialog positive|negative|neutral, choose N, slide ID VALUE, screen, wait SECONDS, quit.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -68,6 +68,10 @@ namespace Device
                         var dialog = Dialogs.LastOrDefault() ?? throw new CommandException("no dialog is open");
                         Visible(dialog.Window.DecorView.FindViewById(IdOf(button)) ?? throw new CommandException("the dialog has no " + Arg(1) + " button")).PerformClick();
                     });
+                    break;
+                case "slide":
+                    OnMain(() => (Visible(Find(Arg(1))) as Google.Android.Material.Slider.BaseSlider ?? throw new CommandException(Arg(1) + " is no slider"))
+                        .Slide(float.TryParse(Arg(2), System.Globalization.CultureInfo.InvariantCulture, out var to) ? to : throw new CommandException("not a number: " + Arg(2))));
                     break;
                 case "choose": OnMain(() => Choose(Number(Arg(1)))); break;
                 case "screen": break;

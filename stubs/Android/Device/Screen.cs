@@ -99,7 +99,7 @@ namespace Device
         static string Line(View view)
         {
             var name = IdName(view.Id);
-            var text = view is TextView tv ? tv.Text : null;
+            var text = view switch { TextView tv => tv.Text, Google.Android.Material.Slider.BaseSlider slider => slider.Label, _ => null };
             if (name == null && string.IsNullOrEmpty(text))
                 return null;
             var sb = new StringBuilder((name ?? "-") + ": " + view.GetType().Name);
