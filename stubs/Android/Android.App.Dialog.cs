@@ -14,6 +14,8 @@ namespace Android.App
         IDialogInterfaceOnCancelListener cancelListener;
         IDialogInterfaceOnDismissListener dismissListener;
         internal string title;
+        /// <summary>The dialog fragment that made the dialog, if any (a picker the device's user sets).</summary>
+        internal Java.Lang.Object owner;
         internal bool cancelable = true, canceledOnTouchOutside = true;
 
         public Dialog(Context context) : this(context, 0)

@@ -139,7 +139,8 @@ namespace Android.App
     }
 
     /// <summary>Posts to the device's notification shade (Device.Notifications) unless the user turned notifications
-    /// off; a new or changed one prints "notification: TITLE - TEXT" (a custom view's subtext as its title).</summary>
+    /// off; a new or changed one prints "notification: TITLE - TEXT" (a custom view's subtext as its title), a cancelled one
+    /// "notification cancelled: TITLE".</summary>
     public class NotificationManager : Java.Lang.Object
     {
         readonly Dictionary<string, NotificationChannel> channels = new();
@@ -164,8 +165,11 @@ namespace Android.App
 
         public void Cancel(int id)
         {
+            Notification old;
             lock (global::Device.Device.Notifications)
-                global::Device.Device.Notifications.Remove(id);
+                global::Device.Device.Notifications.Remove(id, out old);
+            if (old != null)
+                global::Device.Device.Print($"notification cancelled: {old.Title}");
         }
 
         public bool AreNotificationsEnabled() => global::Device.Device.NotificationsEnabled;

@@ -339,6 +339,9 @@ namespace AndroidX.AppCompat.Widget
 
         public IMenu Menu => menu;
 
+        /// <summary>The navigation button; gone until an icon is set.</summary>
+        internal View NavigationButton => navButton;
+
         public void InflateMenu(int resId) => new MenuInflater(Context).Inflate(resId, menu);
 
         public string Title

@@ -264,6 +264,7 @@ namespace AndroidX.Fragment.App
             if (!showsDialog)
                 return base.GetLayoutInflater();
             Dialog = OnCreateDialog(null);
+            Dialog.owner = this;
             SetupDialog(Dialog, 0);
             return LayoutInflater.From(Dialog.Context);
         }

@@ -119,14 +119,29 @@ namespace AndroidX.RecyclerView.Widget
                 RequestLayout();
         }
 
-        /// <summary>Lays the items out again (at once: this device has no frames to wait for).</summary>
+        /// <summary>Lays the items out again (at once: this device has no frames to wait for); while suppressed, at the
+        /// device's next traversal, when the parent lays the recycler out.</summary>
         internal void RequestLayout()
         {
             if (suppressed || inLayout)
             {
                 deferred = true;
+                if (suppressed)
+                    global::Device.Device.RequestTraversal();
                 return;
             }
+            LayOutItems();
+        }
+
+        /// <summary>The parent lays the recycler out: a waiting request or a new size lays out the items, suppressed or not.</summary>
+        internal void OnParentLayout(bool resized)
+        {
+            if ((deferred || resized) && !inLayout)
+                LayOutItems();
+        }
+
+        void LayOutItems()
+        {
             deferred = false;
             if (layout == null || adapter == null)
                 return;

@@ -1,5 +1,5 @@
 // Stands in for the rest of Java.Lang: the boxed values (with .NET for Android's conversions
-// between them and Java.Lang.Object), String and ICharSequence, and the exception types.
+// between them and Java.Lang.Object; a null object converts to 0), String and ICharSequence, and the exception types.
 using System.Collections;
 using System.Text;
 
@@ -14,11 +14,11 @@ namespace Java.Lang
         public static implicit operator Object(double value) => new Double(value);
         public static implicit operator Object(string value) => value == null ? null : new String(value);
 
-        public static explicit operator int(Object value) => Convert.ToInt32(((IValue)value).Value);
-        public static explicit operator long(Object value) => Convert.ToInt64(((IValue)value).Value);
+        public static explicit operator int(Object value) => value == null ? 0 : Convert.ToInt32(((IValue)value).Value);
+        public static explicit operator long(Object value) => value == null ? 0 : Convert.ToInt64(((IValue)value).Value);
         public static explicit operator bool(Object value) => (bool)((IValue)value).Value;
-        public static explicit operator float(Object value) => Convert.ToSingle(((IValue)value).Value);
-        public static explicit operator double(Object value) => Convert.ToDouble(((IValue)value).Value);
+        public static explicit operator float(Object value) => value == null ? 0 : Convert.ToSingle(((IValue)value).Value);
+        public static explicit operator double(Object value) => value == null ? 0 : Convert.ToDouble(((IValue)value).Value);
         public static explicit operator string(Object value) => value?.ToString();
     }
 

@@ -354,6 +354,7 @@ namespace Device
                 return;
             var state = new Bundle();
             a.PerformSaveInstanceState(state);
+            var pages = Pagers(a.Window.DecorView).ToDictionary(p => p.Id, p => p.CurrentItem);
             bool started = a.started, resumed = a.resumed;
             if (resumed)
                 a.PerformPause();
@@ -366,9 +367,20 @@ namespace Device
                 return;
             if (started)
                 r.Instance.PerformStart(false);
+            foreach (var pager in Pagers(r.Instance.Window.DecorView))
+                if (pages.TryGetValue(pager.Id, out int page))
+                    pager.CurrentItem = page;
             if (resumed)
                 r.Instance.PerformResume();
         });
+
+        /// <summary>The pagers with an id, whose current page the view hierarchy's state keeps.</summary>
+        static IEnumerable<AndroidX.ViewPager2.Widget.ViewPager2> Pagers(Android.Views.View view) => view switch
+        {
+            AndroidX.ViewPager2.Widget.ViewPager2 { Id: > 0 } p => [p],
+            Android.Views.ViewGroup g => Enumerable.Range(0, g.ChildCount).SelectMany(i => Pagers(g.GetChildAt(i))),
+            _ => [],
+        };
 
         internal static bool IsTaskRoot(Activity a)
         {

@@ -1,6 +1,7 @@
 // The device's touch: commands read one a line (from a terminal or a pipe), views named by their
-// resource id name. tap ID, longtap ID, type ID TEXT, item LIST N, longitem LIST N, menu ITEM, back,
-// dialog positive|negative|neutral, choose N, slide ID VALUE, screen, wait SECONDS, quit.
+// resource id name. tap ID [N], longtap ID, type ID TEXT, item LIST N [ID], longitem LIST N, menu ITEM,
+// back, dialog positive|negative|neutral, choose N, date YYYY-MM-DD, time HH:MM, slide ID VALUE,
+// touch ID X Y, drag LIST N M, nav, endicon ID, screen, wait SECONDS, quit.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -38,23 +39,25 @@ namespace Device
         /// <summary>Carries out one command and waits until the device is idle again.</summary>
         public static void Run(string line)
         {
-            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string Arg(int i) => i < parts.Length ? parts[i] : throw new CommandException($"{parts[0]}: missing argument");
+            // The text from argument i on, as typed.
+            string Rest(int i) => System.Text.RegularExpressions.Regex.Match(line.Trim(), @"^(\S+\s+){" + i + @"}(.*)$").Groups[2].Value;
             switch (parts[0])
             {
-                case "tap": OnMain(() => Visible(Find(Arg(1))).PerformClick()); break;
+                case "tap": OnMain(() => Visible(parts.Length > 2 ? Child(Arg(1), Number(Arg(2))) : Find(Arg(1))).PerformClick()); break;
                 case "longtap": OnMain(() => Visible(Find(Arg(1))).PerformLongClick()); break;
                 case "type":
                     OnMain(() =>
                     {
                         var edit = Find(Arg(1)) as TextView ?? throw new CommandException(Arg(1) + " is no text field");
                         edit.RequestFocus();
-                        edit.Text = parts.Length > 2 ? parts[2] : "";
+                        edit.Text = Rest(2);
                     });
                     break;
-                case "item": OnMain(() => Item(Arg(1), Number(Arg(2)), false)); break;
-                case "longitem": OnMain(() => Item(Arg(1), Number(Arg(2)), true)); break;
-                case "menu": OnMain(() => Menu(Arg(1))); break;
+                case "item": OnMain(() => Item(Arg(1), Number(Arg(2)), false, parts.Length > 3 ? Arg(3) : null)); break;
+                case "longitem": OnMain(() => Item(Arg(1), Number(Arg(2)), true, null)); break;
+                case "menu": OnMain(() => Menu(Rest(1).Length > 0 ? Rest(1) : Arg(1))); break;
                 case "back":
                     if (Popups.LastOrDefault() is { } popup)
                         Popups.Remove(popup);
@@ -74,6 +77,52 @@ namespace Device
                         .Slide(float.TryParse(Arg(2), System.Globalization.CultureInfo.InvariantCulture, out var to) ? to : throw new CommandException("not a number: " + Arg(2))));
                     break;
                 case "choose": OnMain(() => Choose(Number(Arg(1)))); break;
+                case "date":
+                    OnMain(() =>
+                    {
+                        var day = DateTime.TryParseExact(Arg(1), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d) ? d
+                            : throw new CommandException("not a date: " + Arg(1));
+                        if (!Picker<Google.Android.Material.DatePicker.MaterialDatePicker>().Select(day))
+                            throw new CommandException("the picker does not offer " + Arg(1));
+                    });
+                    break;
+                case "time":
+                    OnMain(() =>
+                    {
+                        if (!TimeSpan.TryParseExact(Arg(1), @"h\:mm", System.Globalization.CultureInfo.InvariantCulture, out var t)
+                            || !Picker<Google.Android.Material.TimePicker.MaterialTimePicker>().SetTime(t.Hours, t.Minutes))
+                            throw new CommandException("not a time of day: " + Arg(1));
+                    });
+                    break;
+                case "touch":
+                    OnMain(() =>
+                    {
+                        Traverse();
+                        var view = Visible(Find(Arg(1)));
+                        float density = view.Resources.DisplayMetrics.Density;
+                        if (!Jvm.JavaView.Touch(view, Number(Arg(2)) * density, Number(Arg(3)) * density))
+                            throw new CommandException(Arg(1) + " takes no touch");
+                    });
+                    break;
+                case "drag":
+                    OnMain(() => Item(Arg(1), Number(Arg(2)), true, null));
+                    Main.WaitIdle();
+                    OnMain(() => Drop(Arg(1), Number(Arg(3))));
+                    break;
+                case "nav":
+                    OnMain(() => Visible(Roots().SelectMany(Shown).OfType<AndroidX.AppCompat.Widget.Toolbar>().Select(t => t.NavigationButton)
+                        .FirstOrDefault(b => b.Visibility == ViewStates.Visible) ?? throw new CommandException("no navigation button on the screen")).PerformClick());
+                    break;
+                case "endicon":
+                    OnMain(() =>
+                    {
+                        var view = Find(Arg(1));
+                        while (view != null && view is not Google.Android.Material.TextField.TextInputLayout)
+                            view = view.Parent as View;
+                        if (!((Google.Android.Material.TextField.TextInputLayout)view)?.ClickEndIcon() ?? true)
+                            throw new CommandException(Arg(1) + " shows no end icon");
+                    });
+                    break;
                 case "screen": break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
                 default: throw new CommandException("unknown command " + parts[0]);
@@ -96,30 +145,63 @@ namespace Device
             int id = IdOf(name);
             if (id == 0)
                 throw new CommandException("no id " + name);
-            var roots = Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Top?.Window.DecorView).Where(r => r != null);
-            return roots.Select(r => Search(r, id)).FirstOrDefault(v => v != null) ?? throw new CommandException(name + " is not on the screen");
+            return Roots().SelectMany(Shown).FirstOrDefault(v => v.Id == id) ?? throw new CommandException(name + " is not on the screen");
         }
 
-        static View Search(View view, int id)
+        /// <summary>The windows on the screen, the top one first: the dialogs, then the top activity.</summary>
+        static IEnumerable<View> Roots() => Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Top?.Window.DecorView).Where(r => r != null);
+
+        /// <summary>The view and its shown descendants, in order; of a pager only the current page.</summary>
+        static IEnumerable<View> Shown(View view)
         {
             if (view == null || view.Visibility != ViewStates.Visible)
-                return null;
-            if (view.Id == id)
-                return view;
-            if (CurrentPage(view) is { } page)
-                return Search(page, id);
-            if (view is ViewGroup g)
-                for (int i = 0; i < g.ChildCount; i++)
-                    if (Search(g.GetChildAt(i), id) is { } found)
-                        return found;
-            return null;
+                yield break;
+            yield return view;
+            var children = CurrentPage(view) is { } page ? [page]
+                : view is ViewGroup g ? Enumerable.Range(0, g.ChildCount).Select(g.GetChildAt) : [];
+            foreach (var child in children)
+                foreach (var v in Shown(child))
+                    yield return v;
+        }
+
+        /// <summary>Child N of the view: a view with no id or text, such as a palette's colour button.</summary>
+        static View Child(string name, int n) => (Find(name) as ViewGroup)?.GetChildAt(n) ?? throw new CommandException($"{name} has no child {n}");
+
+        /// <summary>The field whose drop-down list is open, the top window's first.</summary>
+        static AutoCompleteTextView OpenDropDown() => Roots().SelectMany(Shown).OfType<AutoCompleteTextView>().FirstOrDefault(f => f.IsPopupShowing);
+
+        /// <summary>The picker whose dialog is on top.</summary>
+        static T Picker<T>() where T : class => Dialogs.LastOrDefault()?.owner as T ?? throw new CommandException("no such picker is open");
+
+        /// <summary>The dragged item (a long press started the drag) is dropped at the position.</summary>
+        static void Drop(string list, int position)
+        {
+            var recycler = Find(list) as RecyclerView ?? throw new CommandException(list + " is no list");
+            if (!recycler.decorations.OfType<ItemTouchHelper>().Any(h => h.Drop(position)))
+                throw new CommandException(list + "'s items cannot be dragged");
         }
 
         static View Visible(View view) => view.Enabled ? view : throw new CommandException(IdName(view.Id) + " is disabled");
 
-        static void Item(string list, int n, bool longPress)
+        /// <summary>Taps (or long-presses) item N of a list, tab row or open drop-down, or the view with the id inside the item.</summary>
+        static void Item(string list, int n, bool longPress, string inside)
         {
             var view = Find(list);
+            if (view is AutoCompleteTextView { IsPopupShowing: true } field)
+            {
+                view = field.DropDownList;
+                if (inside == null)
+                {
+                    Complete(field, n);
+                    return;
+                }
+            }
+            if (inside != null)
+            {
+                var row = (view as ViewGroup)?.GetChildAt(n) ?? throw new CommandException($"{list} has no item {n}");
+                Visible(Shown(row).FirstOrDefault(v => v.Id == IdOf(inside)) ?? throw new CommandException($"item {n} has no {inside}")).PerformClick();
+                return;
+            }
             if (view is AdapterView adapterView)
             {
                 var child = adapterView.GetChildAt(n) ?? throw new CommandException($"{list} has no item {n}");
@@ -151,8 +233,7 @@ namespace Device
                     var item = menu.GetItem(i);
                     if (item.IsVisible && (IdName(item.ItemId) == name || string.Equals(item.TitleFormatted?.ToString(), name, StringComparison.OrdinalIgnoreCase)))
                     {
-                        if (!((Android.Views.MenuBuilder)menu).PerformItemAction(item))
-                            Popups.Remove(menu);
+                        Pick(menu, item);
                         return;
                     }
                 }
@@ -173,9 +254,32 @@ namespace Device
                         yield return m;
         }
 
-        /// <summary>Picks item N of the top dialog's list, else of the open popup menu.</summary>
+        /// <summary>Clicks the menu's item; a popup closes, and an item with a submenu opens the submenu as a popup.</summary>
+        static void Pick(IMenu menu, IMenuItem item)
+        {
+            ((Android.Views.MenuBuilder)menu).PerformItemAction(item);
+            Popups.Remove(menu);
+            if (item.HasSubMenu)
+                Popups.Add(item.SubMenu);
+        }
+
+        /// <summary>Completes the field with row N of its open drop-down, as a tap on the row does.</summary>
+        static void Complete(AutoCompleteTextView field, int n)
+        {
+            if (n < 0 || n >= field.Adapter.Count)
+                throw new CommandException("the list has no row " + n);
+            field.ListSelection = n;
+            field.PerformCompletion();
+        }
+
+        /// <summary>Picks row N of the open drop-down, else item N of the top dialog's list, else of the open popup menu.</summary>
         static void Choose(int n)
         {
+            if (OpenDropDown() is { } field)
+            {
+                Complete(field, n);
+                return;
+            }
             if (Dialogs.LastOrDefault() is { } dialog && FirstOf<ListView>(dialog.Window.DecorView) is { } list)
             {
                 list.PerformItemClick(list.GetChildAt(n) ?? throw new CommandException("the dialog has no item " + n), n, list.RawAdapter.GetItemId(n));
@@ -186,8 +290,7 @@ namespace Device
                 var items = Enumerable.Range(0, popup.Size()).Select(popup.GetItem).Where(i => i.IsVisible).ToList();
                 if (n >= items.Count)
                     throw new CommandException("the menu has no item " + n);
-                if (!((Android.Views.MenuBuilder)popup).PerformItemAction(items[n]))
-                    Popups.Remove(popup);
+                Pick(popup, items[n]);
                 return;
             }
             throw new CommandException("nothing to choose from");

@@ -1,5 +1,6 @@
 // The device's display: the current screen as text. The top activity, every visible view that has
-// an id or text as `id: Type "text"` (plus checked/disabled), list items numbered under their list,
+// an id or text as `id: Type "text"` (plus checked/disabled, a touchable Java view's size), list items
+// numbered under their list and an open drop-down's rows under its field,
 // the toolbar and drawer menus, and the open popup menu and dialogs on top.
 using System.Text;
 using Android.Views;
@@ -33,6 +34,7 @@ namespace Device
 
         public static string Screen() => Main.Invoke(() =>
         {
+            Traverse();
             var sb = new StringBuilder();
             if (Top is { } top)
             {
@@ -71,9 +73,9 @@ namespace Device
             };
             if (menu != null && menu.Size() > 0)
                 sb.Append(indent).Append("  menu:\n").Append(MenuText(menu, indent + "    ")).Append('\n');
-            if (view is RecyclerView or AdapterView)
+            if (view is RecyclerView or AdapterView || view is AutoCompleteTextView { DropDownList: not null })
             {
-                var group = (ViewGroup)view;
+                var group = (view as AutoCompleteTextView)?.DropDownList ?? (ViewGroup)view;
                 for (int i = 0; i < group.ChildCount; i++)
                     sb.Append(indent).Append("  ").Append(i).Append(": ").Append(ItemText(group.GetChildAt(i))).Append('\n');
                 return;
@@ -105,8 +107,10 @@ namespace Device
             var sb = new StringBuilder((name ?? "-") + ": " + view.GetType().Name);
             if (!string.IsNullOrEmpty(text))
                 sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
-            if (view is CompoundButton { Checked: true })
+            if (view is CompoundButton { Checked: true } or Google.Android.Material.Button.MaterialButton { Checkable: true, Checked: true })
                 sb.Append(" (checked)");
+            if (Jvm.JavaObject.Of(view) is Jvm.JavaView && view.Resources.DisplayMetrics.Density is var density)
+                sb.Append($" {view.Width / density:0}x{view.Height / density:0}dp");
             if (!view.Enabled)
                 sb.Append(" (disabled)");
             return sb.ToString();
