@@ -109,6 +109,8 @@ namespace Device
                 sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
             if (view is CompoundButton { Checked: true } or Google.Android.Material.Button.MaterialButton { Checkable: true, Checked: true })
                 sb.Append(" (checked)");
+            if (view is Google.Android.Material.Slider.BaseSlider bar)
+                sb.Append($" ({bar.Value:0.##} of {bar.ValueFrom:0.##}..{bar.ValueTo:0.##})");
             if (Jvm.JavaObject.Of(view) is Jvm.JavaView && view.Resources.DisplayMetrics.Density is var density)
                 sb.Append($" {view.Width / density:0}x{view.Height / density:0}dp");
             if (!view.Enabled)
