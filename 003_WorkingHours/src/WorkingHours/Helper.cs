@@ -843,11 +843,12 @@ namespace WorkingHours
         {
             get
             {
-                // OnWeekdays hides on weekends. OnWorkdays hides until something was worked today
-                // or the watch runs. WhenActive hides while no timer is active. Any other value
-                // always shows the notification.
+                // Never always hides it. OnWeekdays hides on weekends. OnWorkdays hides until
+                // something was worked today or the watch runs. WhenActive hides while no timer is
+                // active. Any other value always shows the notification.
                 return Settings.NotificationMode switch
                 {
+                    "Never" => true,
                     "OnWeekdays" => DateTime.Today.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday,
                     "OnWorkdays" => !DataManager.Current.IsWatchRunning && !DataManager.HasWorkedToday,
                     "WhenActive" => !DataManager.Current.IsWatchActive,
