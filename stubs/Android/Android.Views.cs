@@ -258,9 +258,24 @@ namespace Android.Views
 
         internal virtual void ClearFocusTree() => focused = false;
 
-        /// <summary>Asks for the view to be drawn again; this device has no display to draw on.</summary>
+        /// <summary>Asks for the view to be drawn again, at the device's next traversal once it has a size.</summary>
         public void Invalidate()
         {
+            dirty = true;
+            global::Device.Device.RequestTraversal();
+        }
+
+        internal bool dirty;
+
+        /// <summary>The view's last drawing (OnDraw on a bitmap of its size), or null.</summary>
+        internal Android.Graphics.Bitmap drawing;
+
+        internal void Draw()
+        {
+            dirty = false;
+            var bitmap = Android.Graphics.Bitmap.CreateBitmap(Width, Height, Android.Graphics.Bitmap.Config.Argb8888);
+            OnDraw(new Canvas(bitmap));
+            drawing = bitmap;
         }
 
         public void SetPadding(int left, int top, int right, int bottom)

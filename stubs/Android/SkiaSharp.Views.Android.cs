@@ -1,6 +1,6 @@
 // Stands in for SkiaSharp.Views.Android: a view that is drawn with SkiaSharp. When the view is
 // drawn it raises PaintSurface on a raster SKSurface of its size (real SkiaSharp), in dp units
-// when IgnorePixelScaling is set.
+// when IgnorePixelScaling is set; the pixels become the view's drawing.
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
@@ -42,6 +42,11 @@ namespace SkiaSharp.Views.Android
             }
             PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
             surface.Canvas.Flush();
+            using var image = surface.Snapshot();
+            using var pixels = SKBitmap.FromImage(image);
+            var colors = pixels.Pixels;
+            for (int i = 0; i < colors.Length && i < canvas.Bitmap.pixels.Length; i++)
+                canvas.Bitmap.pixels[i] = (int)(uint)colors[i];
         }
     }
 }

@@ -17,14 +17,21 @@ internal sealed class AnalyticsInfo : ObservableBase
 
     public bool IsTotal => project == null && tag == null;
     public bool IsSelected { get; set; } = true;
-    public bool IsRelevant { get; set; }
+    bool relevant;
+    /// <summary>
+    /// Whether the item has something to show in the period; the total always has.
+    /// </summary>
+    public bool IsRelevant { get => relevant || IsTotal; set => relevant = value; }
     /// <summary>
     /// The formatted sum with its separator, e.g. ": 5 h".
     /// </summary>
     public string Sum { get; set; } = "";
     public string Name => project?.Name ?? tag?.Value ?? Localized.L("Total");
     public string Info => Name + Sum;
-    public string? Currency => project?.Currency;
+    /// <summary>
+    /// A task's own currency; a tag's units are summed in the default currency.
+    /// </summary>
+    public string Currency => project?.Currency ?? Helper.DefaultCurrencySymbol;
     public System.Drawing.Color Color => project?.SystemColor ?? tag?.SystemColor ?? System.Drawing.Color.Gray;
 
     /// <summary>

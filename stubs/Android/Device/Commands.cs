@@ -1,7 +1,7 @@
 // The device's touch: commands read one a line (from a terminal or a pipe), views named by their
 // resource id name. tap ID [N], longtap ID, type ID TEXT, item LIST N [ID], longitem LIST N, menu ITEM,
 // back, dialog positive|negative|neutral, choose N, date YYYY-MM-DD, time HH:MM, slide ID VALUE,
-// touch ID X Y, drag LIST N M, nav, endicon ID, screen, wait SECONDS, quit.
+// touch ID X Y, drag LIST N M, nav, endicon ID, png ID FILE, screen, wait SECONDS, quit.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -112,6 +112,13 @@ namespace Device
                 case "nav":
                     OnMain(() => Visible(Roots().SelectMany(Shown).OfType<AndroidX.AppCompat.Widget.Toolbar>().Select(t => t.NavigationButton)
                         .FirstOrDefault(b => b.Visibility == ViewStates.Visible) ?? throw new CommandException("no navigation button on the screen")).PerformClick());
+                    break;
+                case "png":
+                    OnMain(() =>
+                    {
+                        Traverse();
+                        WritePng(Find(Arg(1)), Path.GetFullPath(Rest(2).Length > 0 ? Rest(2) : throw new CommandException("png: missing argument")));
+                    });
                     break;
                 case "endicon":
                     OnMain(() =>

@@ -2,7 +2,8 @@
 // the screen's size, as Android's view root does after a layout request. A view's size is its layout
 // params' size, else (match_parent, wrap_content, a weighted 0dp) its parent's inside less margins; a
 // LinearLayout stacks its children along its orientation; a RecyclerView lays out its items itself,
-// also while its layout is suppressed, when its parent lays it out.
+// also while its layout is suppressed, when its parent lays it out. A view that asked to be drawn
+// (Invalidate), or whose drawing no longer fits, is drawn once it has a size; its drawing is kept.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -39,6 +40,8 @@ namespace Device
         {
             bool changed = view.Width != width || view.Height != height;
             view.Layout(left, top, left + width, top + height);
+            if ((view.dirty || changed && view.drawing != null) && view.Visibility == ViewStates.Visible && width > 0 && height > 0)
+                view.Draw();
             if (view is RecyclerView recycler)
             {
                 recycler.OnParentLayout(changed);
@@ -71,6 +74,17 @@ namespace Device
                 else if (linear != null)
                     x += w + (m?.LeftMargin ?? 0) + (m?.RightMargin ?? 0);
             }
+        }
+
+        /// <summary>Writes the view's last drawing as a PNG file.</summary>
+        static void WritePng(View view, string path)
+        {
+            var drawing = view.drawing ?? throw new CommandException(IdName(view.Id) + " has not been drawn");
+            using var bitmap = new SkiaSharp.SKBitmap(drawing.Width, drawing.Height);
+            bitmap.Pixels = drawing.pixels.Select(p => new SkiaSharp.SKColor((uint)p)).ToArray();
+            using var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
+            File.WriteAllBytes(path, data.ToArray());
+            Print($"png: {path} ({drawing.Width}x{drawing.Height})");
         }
     }
 }
