@@ -125,7 +125,7 @@ internal sealed class ActivityResultCallback(Action<ActivityResult> onResult) : 
 
 /// <summary>
 /// The content a GetContent contract picked; nothing when the pick was cancelled, the error
-/// string as a toast when handling it fails.
+/// string as a toast when handling it fails (a newer database's own message).
 /// </summary>
 internal sealed class ContentResultCallback(Func<Android.Net.Uri, Task> onUri, int errorStringId) : Java.Lang.Object, IActivityResultCallback
 {
@@ -136,6 +136,11 @@ internal sealed class ContentResultCallback(Func<Android.Net.Uri, Task> onUri, i
 		try
 		{
 			await onUri(uri);
+		}
+		catch (SQLiteException e) when (e.Result == SQLite3.Result.SchemaChngd)
+		{
+			// A database of a newer app: its message asks the user to update.
+			Tools.ShowToast(e.Message);
 		}
 		catch (Exception)
 		{

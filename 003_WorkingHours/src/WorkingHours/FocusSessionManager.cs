@@ -208,8 +208,9 @@ internal sealed class FocusSessionManager : ObservableBase
             return;
         }
 
-        // The start is moved back so the current item's progress restarts from zero.
-        Settings.PomodoroStarted = DateTimeOffset.Now.ToUnixTimeSeconds() - (long)CurrentPomodoro.MaximumSeconds;
+        // The start is moved back just past the current item's end, so CheckProgress moves on to
+        // the next item, whose progress starts from zero.
+        Settings.PomodoroStarted = DateTimeOffset.Now.ToUnixTimeSeconds() - (long)CurrentPomodoro.MaximumSeconds - 1;
 
         CheckProgress(true);
         timer.Start();

@@ -71,8 +71,8 @@ namespace Device
                 Google.Android.Material.Navigation.NavigationView n => n.Menu,
                 _ => null,
             };
-            if (menu != null && menu.Size() > 0)
-                sb.Append(indent).Append("  menu:\n").Append(MenuText(menu, indent + "    ")).Append('\n');
+            if (menu != null && MenuText(menu, indent + "    ") is { Length: > 0 } items)
+                sb.Append(indent).Append("  menu:\n").Append(items).Append('\n');
             if (view is RecyclerView or AdapterView || view is AutoCompleteTextView { DropDownList: not null })
             {
                 var group = (view as AutoCompleteTextView)?.DropDownList ?? (ViewGroup)view;
