@@ -14,14 +14,17 @@ static class AppDevice
 
     /// <summary>
     /// Ends the previous run and starts the app in <paramref name="dir"/> as the launcher does: the
-    /// Application, then MainActivity. The app's statics are reloaded through its own means.
+    /// Application, then MainActivity. The app's statics are reloaded through its own means; those
+    /// a new process starts with are set as it would.
     /// </summary>
     public static void Start(string dir)
     {
         Device.Device.Reset();
+        MainActivity.IsStartup = true;
+        IapHelper.IsProVersion = null;
         DatabaseHelper.ClearConnection();
         Device.Device.Dir = dir;
-        App.DatabasePath = Path.Combine(dir, "files", "data.db");
+        App.DatabasePath = Path.Combine(Device.Device.Folder("files"), "data.db");
         Device.Device.Start(typeof(App).Assembly);
         Device.Device.Main.Invoke(DatabaseHelper.Reset);
         Device.Device.Launch();
