@@ -1,6 +1,6 @@
 // Stands in for the notifications and deferred intents of Android.App: Notification with its
 // builder, channels and the NotificationManager (the device keeps the posted ones), PendingIntent,
-// AlarmManager (the device keeps the alarms and fires them on request) and TaskStackBuilder.
+// AlarmManager (the device keeps the alarms and fires them when due) and TaskStackBuilder.
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -268,7 +268,7 @@ namespace Android.App
         ElapsedRealtime = 3,
     }
 
-    /// <summary>Keeps the app's alarms in Device.Alarms; the device fires them on request (Device.FireAlarms).</summary>
+    /// <summary>Keeps the app's alarms in Device.Alarms; the device fires each when due while it runs (or on request, Device.FireAlarms).</summary>
     public class AlarmManager : Java.Lang.Object
     {
         internal AlarmManager()
@@ -280,11 +280,13 @@ namespace Android.App
             var when = type is AlarmType.Rtc or AlarmType.RtcWakeup
                 ? DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis)
                 : DateTimeOffset.UtcNow.AddMilliseconds(triggerAtMillis - SystemClock.ElapsedRealtime());
+            var alarm = new global::Device.Device.Alarm(type, when, operation);
             lock (global::Device.Device.Alarms)
             {
                 global::Device.Device.Alarms.RemoveAll(a => a.Operation == operation);
-                global::Device.Device.Alarms.Add(new(type, when, operation));
+                global::Device.Device.Alarms.Add(alarm);
             }
+            global::Device.Device.WatchAlarm(alarm);
         }
 
         public void Cancel(PendingIntent operation)

@@ -1,6 +1,6 @@
 // Stands in for Android.App.Service (started by the device: one instance per class, OnCreate then
 // OnStartCommand per start, OnDestroy when stopped) and Android.App.Job (JobScheduler keeps the jobs
-// in Device.Jobs; the device runs one on request, Device.RunJob).
+// in Device.Jobs, the persisted ones also in the device directory; the device runs one on request, Device.RunJob).
 using Android.Content;
 using Android.OS;
 
@@ -121,6 +121,7 @@ namespace Android.App.Job
         {
             lock (global::Device.Device.Jobs)
                 global::Device.Device.Jobs[job.Id] = job;
+            global::Device.Device.SaveJobs();
             return ResultSuccess;
         }
 
@@ -128,6 +129,7 @@ namespace Android.App.Job
         {
             lock (global::Device.Device.Jobs)
                 global::Device.Device.Jobs.Remove(jobId);
+            global::Device.Device.SaveJobs();
         }
     }
 

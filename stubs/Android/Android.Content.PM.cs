@@ -1,4 +1,4 @@
-// Stands in for Android.Content.PM: the package manager (the device has only the app installed),
+// Stands in for Android.Content.PM: the package manager (the app and the other apps the user installed),
 // permission results, foreground service types and launcher shortcuts.
 using Android.Graphics.Drawables;
 
@@ -27,7 +27,8 @@ namespace Android.Content.PM
         public string LoadLabel(PackageManager pm) => global::Device.Device.Label(global::Device.Device.ApplicationDeclaration?.Label) ?? global::Device.Device.PackageName;
     }
 
-    /// <summary>The device's packages: the app's own, read from its manifest; no other app is installed.</summary>
+    /// <summary>The device's packages: the app's own, read from its manifest, and the other apps the user installed
+    /// (Device.Install), whose versions the device does not know.</summary>
     public sealed class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Instance = new();
@@ -41,7 +42,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
             if (packageName != global::Device.Device.PackageName)
-                throw new NameNotFoundException(packageName);
+                return global::Device.Device.IsInstalled(packageName) ? new() : throw new NameNotFoundException(packageName);
             var m = global::Device.Device.ManifestElement;
             return new() { VersionName = m.Attribute(global::Device.Device.AndroidNs + "versionName")?.Value };
         }
@@ -84,18 +85,18 @@ namespace Android.Content.PM
         }
     }
 
-    /// <summary>Keeps the app's dynamic shortcuts for the device's launcher.</summary>
+    /// <summary>Keeps the app's dynamic shortcuts for the device's launcher, which keeps them in the device directory.</summary>
     public sealed class ShortcutManager : Java.Lang.Object
     {
         internal ShortcutManager()
         {
         }
 
-        public IList<ShortcutInfo> DynamicShortcuts { get; private set; } = [];
+        public IList<ShortcutInfo> DynamicShortcuts => global::Device.Device.Shortcuts;
 
         public bool SetDynamicShortcuts(IList<ShortcutInfo> shortcutInfoList)
         {
-            DynamicShortcuts = shortcutInfoList.ToList();
+            global::Device.Device.Shortcuts = shortcutInfoList.ToList();
             return true;
         }
     }

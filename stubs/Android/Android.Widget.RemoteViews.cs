@@ -14,6 +14,7 @@ namespace Android.Widget
     {
         readonly List<(int Id, Action<View, Context> Apply)> actions = new();
         readonly Dictionary<int, PendingIntent> templates = new();
+        readonly Dictionary<int, Intent> adapterIntents = new();
         PendingIntent fillInTemplate;
 
         /// <summary>The factory of a bound RemoteViewsService for a collection's intent; the widget host sets it.</summary>
@@ -51,7 +52,12 @@ namespace Android.Widget
 
         public void SetColorStateList(int viewId, string methodName, ColorStateList value) => Add(viewId, (v, _) => Call(v, methodName, value));
 
-        public void SetOnClickPendingIntent(int viewId, PendingIntent pendingIntent) => Add(viewId, (v, _) => v.Click += (_, _) => pendingIntent.Send());
+        /// <summary>A click sends the intent; null leaves the view without one.</summary>
+        public void SetOnClickPendingIntent(int viewId, PendingIntent pendingIntent) => Add(viewId, (v, _) =>
+        {
+            if (pendingIntent != null)
+                v.Click += (_, _) => pendingIntent.Send();
+        });
 
         /// <summary>In a collection's row: a click sends the collection's template with this intent filled in.</summary>
         public void SetOnClickFillInIntent(int viewId, Intent fillInIntent)
@@ -60,11 +66,18 @@ namespace Android.Widget
         public void SetPendingIntentTemplate(int viewId, PendingIntent pendingIntentTemplate) => templates[viewId] = pendingIntentTemplate;
 
         /// <summary>The collection's rows come from the RemoteViewsService the intent names.</summary>
-        public void SetRemoteAdapter(int viewId, Intent intent) => Add(viewId, (v, c) => ((ListView)v).Adapter = new Rows(c, this, viewId, () =>
+        public void SetRemoteAdapter(int viewId, Intent intent)
         {
-            var factory = FactoryFor?.Invoke(intent);
-            return factory == null ? [] : Enumerable.Range(0, factory.Count).Select(i => (factory.GetItemId(i), factory.GetViewAt(i))).ToArray();
-        }));
+            adapterIntents[viewId] = intent;
+            Add(viewId, (v, c) => ((ListView)v).Adapter = new Rows(c, this, viewId, () =>
+            {
+                var factory = FactoryFor?.Invoke(intent);
+                return factory == null ? [] : Enumerable.Range(0, factory.Count).Select(i => (factory.GetItemId(i), factory.GetViewAt(i))).ToArray();
+            }));
+        }
+
+        /// <summary>The intent of the RemoteViewsService that fills the collection view, or null.</summary>
+        internal Intent AdapterIntent(int viewId) => adapterIntents.GetValueOrDefault(viewId);
 
         public void SetRemoteAdapter(int viewId, RemoteCollectionItems items)
             => Add(viewId, (v, c) => ((ListView)v).Adapter = new Rows(c, this, viewId, () => items.items.ToArray()));

@@ -1,7 +1,8 @@
 // The device's activity manager: the task's back stack of activity records, launched from intents
 // (explicit class or intent filters; launch modes, ClearTop, SingleTop, ClearTask, NoHistory),
 // the lifecycle of each activity, results, runtime permissions, the open dialogs, and the device's
-// own apps (browser, calendar, settings, the document picker) for intents no activity of the app takes.
+// own apps (browser, calendar, settings, the document picker) and the other apps installed (Outside.cs)
+// for intents no activity of the app takes.
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -126,6 +127,11 @@ namespace Device
         /// <summary>Resolves now (throwing ActivityNotFoundException) and launches on the main thread, as Android does.</summary>
         internal static void StartActivity(Intent intent, Activity caller, int requestCode)
         {
+            if (OtherApp(intent) is { } other)
+            {
+                PrintIntent("activity to " + other, intent);
+                return;
+            }
             var c = ResolveComponent(intent);
             if (c == null && SystemApp(intent) is { } app)
             {

@@ -1,6 +1,8 @@
 // The device's touch: commands read one a line (from a terminal or a pipe), views named by their
 // resource id name. tap ID, longtap ID, type ID TEXT, item LIST N, longitem LIST N, menu ITEM, back,
-// dialog positive|negative|neutral, choose N, slide ID VALUE, screen, wait SECONDS, quit.
+// dialog positive|negative|neutral, choose N, slide ID VALUE, screen, wait SECONDS, quit; from outside the
+// app (Outside.cs, HomeScreen.cs): intent, open, broadcast, install, home, launch, notifications,
+// notification, widget add|tap, shortcuts, shortcut, job, pick.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -76,6 +78,20 @@ namespace Device
                 case "choose": OnMain(() => Choose(Number(Arg(1)))); break;
                 case "screen": break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
+                case "intent": OnMain(() => IntentCommand(Arg(1), parts.ElementAtOrDefault(2))); break;
+                case "open": OnMain(() => OpenCommand(Arg(1))); break;
+                case "broadcast": BroadcastCommand(Arg(1), parts.ElementAtOrDefault(2)); break;
+                case "install": Install(Arg(1), Words(parts.ElementAtOrDefault(2))); break;
+                case "home": OnMain(Home); break;
+                case "launch": OnMain(() => LaunchCommand(parts.ElementAtOrDefault(1))); break;
+                case "notifications": NotificationsCommand(); break;
+                case "notification": OnMain(() => TapNotification(Number(Arg(1)), parts.ElementAtOrDefault(2))); break;
+                case "widget" when Arg(1) == "add": OnMain(() => AddWidgetCommand(Number(Arg(2)))); break;
+                case "widget" when Arg(1) == "tap": OnMain(() => TapWidget(Words(Arg(2)))); break;
+                case "shortcuts": ShortcutsCommand(); break;
+                case "shortcut": OnMain(() => ShortcutCommand(Arg(1))); break;
+                case "job": OnMain(() => JobCommand(Number(Arg(1)))); break;
+                case "pick": OnMain(() => PickCommand(parts.Length > 2 ? Arg(1) + " " + parts[2] : Arg(1))); break;
                 default: throw new CommandException("unknown command " + parts[0]);
             }
             Main.WaitIdle();
@@ -96,6 +112,8 @@ namespace Device
             int id = IdOf(name);
             if (id == 0)
                 throw new CommandException("no id " + name);
+            if (Top is not { started: true } || PendingPick != null)
+                throw new CommandException("the app is not on the screen");
             var roots = Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Top?.Window.DecorView).Where(r => r != null);
             return roots.Select(r => Search(r, id)).FirstOrDefault(v => v != null) ?? throw new CommandException(name + " is not on the screen");
         }

@@ -81,6 +81,7 @@ namespace Device
             Alarms.Clear();
             Jobs.Clear();
             Widgets.Clear();
+            factories.Clear();
             BrowserUrls.Clear();
             Toasts.Clear();
             Popups.Clear();
@@ -92,6 +93,7 @@ namespace Device
         public static Android.App.Application Start(Assembly app)
         {
             Load(app);
+            LoadJobs();
             return Main.Invoke(() =>
             {
                 var type = app.GetTypes().FirstOrDefault(t => t.IsDefined(typeof(Android.App.ApplicationAttribute), false)) ?? typeof(Android.App.Application);

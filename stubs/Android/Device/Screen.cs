@@ -1,6 +1,7 @@
 // The device's display: the current screen as text. The top activity, every visible view that has
 // an id or text as `id: Type "text"` (plus checked/disabled), list items numbered under their list,
-// the toolbar and drawer menus, and the open popup menu and dialogs on top.
+// the toolbar and drawer menus, and the open popup menu and dialogs on top; the document picker while
+// it is open, and the home screen (HomeScreen.cs) while no activity of the app is started.
 using System.Text;
 using Android.Views;
 using Android.Widget;
@@ -34,14 +35,16 @@ namespace Device
         public static string Screen() => Main.Invoke(() =>
         {
             var sb = new StringBuilder();
-            if (Top is { } top)
+            if (PendingPick is { } pick)
+                sb.Append($"== files: {pick.Action} {pick.Type} {pick.GetStringExtra(Android.Content.Intent.ExtraTitle)}".TrimEnd()).Append(" ==\n");
+            else if (Top is { started: true } top)
             {
                 sb.Append("== ").Append(top.GetType().Name).Append(" ==\n");
                 Describe(top.Window.DecorView, sb, "");
             }
             else
-                sb.Append("== (no activity) ==\n");
-            foreach (var dialog in Dialogs)
+                DescribeHome(sb);
+            foreach (var dialog in Top is { started: true } && PendingPick == null ? Dialogs : [])
             {
                 sb.Append("== dialog").Append(dialog.title is { Length: > 0 } t ? $" \"{t}\"" : "").Append(" ==\n");
                 Describe(dialog.Window.DecorView, sb, "");

@@ -1,6 +1,6 @@
 // The device's system: the services Context.GetSystemService hands out, broadcasts to the app's
-// receivers, its started services and scheduled jobs, the notification shade, alarms, home-screen
-// widgets, the location, NFC tags, and the documents and content providers of content URIs.
+// receivers (and what it sends other packages, printed), its started services and scheduled jobs, the
+// notification shade, alarms, home-screen widgets, the location, NFC tags, and the documents and content providers of content URIs.
 using Android.App;
 using Android.App.Job;
 using Android.Appwidget;
@@ -86,10 +86,16 @@ namespace Device
             return null;
         }
 
-        /// <summary>Delivers on the main thread to the named receiver, else to the manifest and registered receivers whose filter matches.</summary>
+        /// <summary>Delivers on the main thread to the named receiver, else to the manifest and registered receivers whose filter matches;
+        /// one addressed to another package prints.</summary>
         internal static void SendBroadcast(Intent intent)
         {
             intent = new Intent(intent);
+            if ((intent.Component?.PackageName ?? intent.Package) is { } other && other != PackageName)
+            {
+                PrintIntent("broadcast to " + other, intent);
+                return;
+            }
             var targets = new List<Func<BroadcastReceiver>>();
             if (intent.Package == null || intent.Package == PackageName)
             {
@@ -174,8 +180,8 @@ namespace Device
                 if (!runningJobs.Remove(jobId, out s))
                     return;
             lock (Jobs)
-                if (!reschedule && Jobs.TryGetValue(jobId, out var job) && !job.IsPeriodic)
-                    Jobs.Remove(jobId);
+                if (!reschedule && Jobs.TryGetValue(jobId, out var job) && !job.IsPeriodic && Jobs.Remove(jobId) && job.IsPersisted)
+                    SaveJobs();
             s.OnDestroy();
         }
 
@@ -189,7 +195,10 @@ namespace Device
                 Alarms.RemoveAll(due.Contains);
             }
             foreach (var a in due)
+            {
+                Print("alarm: " + a.Operation);
                 a.Operation.Send();
+            }
             return due.Count;
         }
 
