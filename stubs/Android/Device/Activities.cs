@@ -71,10 +71,15 @@ namespace Device
             return Top;
         }
 
-        /// <summary>The back key: the top dialog gets it, else the top activity.</summary>
+        /// <summary>The back key: the open picker is cancelled, else the top dialog gets it, else the top activity
+        /// (on the home screen it does nothing).</summary>
         public static void Back() => Main.Invoke(() =>
         {
-            if (Dialogs.LastOrDefault() is { } d)
+            if (PendingPick != null)
+                PickFile(null);
+            else if (Top is not { started: true })
+                return;
+            else if (Dialogs.LastOrDefault() is { } d)
                 d.OnBackPressed();
             else
                 Top?.OnBackPressed();

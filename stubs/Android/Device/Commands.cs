@@ -162,7 +162,7 @@ namespace Device
         /// <summary>Picks a menu item by id name or title: of the open popup, else of the screen's toolbars and drawer.</summary>
         static void Menu(string name)
         {
-            var menus = Popups.ToList().AsEnumerable().Reverse().Concat(Menus(Top?.Window.DecorView));
+            var menus = Popups.ToList().AsEnumerable().Reverse().Concat(Menus(Top is { started: true } && PendingPick == null ? Top.Window.DecorView : null));
             foreach (var menu in menus)
                 for (int i = 0; i < menu.Size(); i++)
                 {
