@@ -1,7 +1,8 @@
 // The device's activity manager: the task's back stack of activity records, launched from intents
 // (explicit class or intent filters; launch modes, ClearTop, SingleTop, ClearTask, NoHistory),
 // the lifecycle of each activity, results, runtime permissions, the open dialogs, and the device's
-// own apps (browser, calendar, settings, the document picker) for intents no activity of the app takes.
+// own apps (browser, calendar, settings, the document picker) and the other apps installed (Outside.cs)
+// for intents no activity of the app takes.
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -70,10 +71,15 @@ namespace Device
             return Top;
         }
 
-        /// <summary>The back key: the top dialog gets it, else the top activity.</summary>
+        /// <summary>The back key: the open picker is cancelled, else the top dialog gets it, else the top activity
+        /// (on the home screen it does nothing).</summary>
         public static void Back() => Main.Invoke(() =>
         {
-            if (Dialogs.LastOrDefault() is { } d)
+            if (PendingPick != null)
+                PickFile(null);
+            else if (Top is not { started: true })
+                return;
+            else if (Dialogs.LastOrDefault() is { } d)
                 d.OnBackPressed();
             else
                 Top?.OnBackPressed();
@@ -126,6 +132,11 @@ namespace Device
         /// <summary>Resolves now (throwing ActivityNotFoundException) and launches on the main thread, as Android does.</summary>
         internal static void StartActivity(Intent intent, Activity caller, int requestCode)
         {
+            if (OtherApp(intent) is { } other)
+            {
+                PrintIntent("activity to " + other, intent);
+                return;
+            }
             var c = ResolveComponent(intent);
             if (c == null && SystemApp(intent) is { } app)
             {

@@ -1,7 +1,9 @@
 // The device's touch: commands read one a line (from a terminal or a pipe), views named by their
 // resource id name. tap ID [N], longtap ID, type ID TEXT, item LIST N [ID], longitem LIST N, menu ITEM,
 // back, dialog positive|negative|neutral, choose N, date YYYY-MM-DD, time HH:MM, slide ID VALUE,
-// touch ID X Y, drag LIST N M, nav, endicon ID, png ID FILE, screen, wait SECONDS, quit.
+// touch ID X Y, drag LIST N M, nav, endicon ID, png ID FILE, screen, wait SECONDS, quit; from outside
+// the app (Outside.cs, HomeScreen.cs): intent, open, broadcast, install, home, launch, notifications,
+// notification, widget add|tap, shortcuts, shortcut, job, pick.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -132,6 +134,20 @@ namespace Device
                     break;
                 case "screen": break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
+                case "intent": OnMain(() => IntentCommand(Arg(1), Rest(2))); break;
+                case "open": OnMain(() => OpenCommand(Arg(1))); break;
+                case "broadcast": BroadcastCommand(Arg(1), Rest(2)); break;
+                case "install": Install(Arg(1), Words(Rest(2))); break;
+                case "home": OnMain(Home); break;
+                case "launch": OnMain(() => LaunchCommand(parts.ElementAtOrDefault(1))); break;
+                case "notifications": NotificationsCommand(); break;
+                case "notification": OnMain(() => TapNotification(Number(Arg(1)), Rest(2) is { Length: > 0 } target ? target : null)); break;
+                case "widget" when Arg(1) == "add": OnMain(() => AddWidgetCommand(Number(Arg(2)))); break;
+                case "widget" when Arg(1) == "tap": OnMain(() => TapWidget(Words(Rest(2)))); break;
+                case "shortcuts": ShortcutsCommand(); break;
+                case "shortcut": OnMain(() => ShortcutCommand(Arg(1))); break;
+                case "job": OnMain(() => JobCommand(Number(Arg(1)))); break;
+                case "pick": OnMain(() => PickCommand(Rest(1))); break;
                 default: throw new CommandException("unknown command " + parts[0]);
             }
             Main.WaitIdle();
@@ -152,6 +168,8 @@ namespace Device
             int id = IdOf(name);
             if (id == 0)
                 throw new CommandException("no id " + name);
+            if (Top is not { started: true } || PendingPick != null)
+                throw new CommandException("the app is not on the screen");
             return Roots().SelectMany(Shown).FirstOrDefault(v => v.Id == id) ?? throw new CommandException(name + " is not on the screen");
         }
 
@@ -233,7 +251,7 @@ namespace Device
         /// <summary>Picks a menu item by id name or title: of the open popup, else of the screen's toolbars and drawer.</summary>
         static void Menu(string name)
         {
-            var menus = Popups.ToList().AsEnumerable().Reverse().Concat(Menus(Top?.Window.DecorView));
+            var menus = Popups.ToList().AsEnumerable().Reverse().Concat(Menus(Top is { started: true } && PendingPick == null ? Top.Window.DecorView : null));
             foreach (var menu in menus)
                 for (int i = 0; i < menu.Size(); i++)
                 {
