@@ -1,6 +1,7 @@
 // Stands in for Play services' location API (Android.Gms.Location): location settings that are
 // met, and geofencing. The device keeps the registered geofences with their PendingIntents
-// (Device.Geofences) and reports an enter or exit through them, as Play services does.
+// (Device.Geofences), checks them against each new location of the device and reports an enter
+// or exit through them, as Play services does.
 using Android.App;
 using Android.Content;
 
@@ -76,6 +77,7 @@ namespace Android.Gms.Location
             lock (global::Device.Geofences.Registered)
                 foreach (var geofence in geofencingRequest.Geofences)
                     global::Device.Geofences.Registered[geofence.RequestId] = (geofence, pendingIntent);
+            global::Device.Geofences.Added(geofencingRequest);
             return Task.CompletedTask;
         }
 
@@ -83,7 +85,8 @@ namespace Android.Gms.Location
         {
             lock (global::Device.Geofences.Registered)
                 foreach (var id in geofenceRequestIds)
-                    global::Device.Geofences.Registered.Remove(id);
+                    if (global::Device.Geofences.Registered.Remove(id))
+                        global::Device.Geofences.Inside.Remove(id);
             return Task.CompletedTask;
         }
     }
@@ -183,6 +186,9 @@ namespace Device
     {
         internal static readonly Dictionary<string, (IGeofence Geofence, Android.App.PendingIntent PendingIntent)> Registered = new();
 
+        /// <summary>The request ids of the geofences the device is inside of, as of its last location.</summary>
+        internal static readonly HashSet<string> Inside = new();
+
         /// <summary>The request ids of the geofences that have not expired.</summary>
         public static IReadOnlyList<string> Ids
         {
@@ -204,6 +210,54 @@ namespace Device
             var intent = new Android.Content.Intent().PutExtra(GeofencingEvent.TransitionExtra, transition).PutExtra(GeofencingEvent.GeofencesExtra, requestId);
             entry.PendingIntent.Send(Android.App.Application.Context, 0, intent);
             return true;
+        }
+
+        static bool Contains(IGeofence geofence, Android.Locations.Location l)
+        {
+            var region = (GeofenceBuilder.Region)geofence;
+            var distance = new float[1];
+            Android.Locations.Location.DistanceBetween(region.Latitude, region.Longitude, l.Latitude, l.Longitude, distance);
+            return distance[0] <= region.Radius;
+        }
+
+        /// <summary>New geofences start from where the device is; the request's initial trigger reports being inside (enter) or outside (exit) at once.</summary>
+        internal static void Added(GeofencingRequest request)
+        {
+            var location = Device.Location;
+            foreach (var geofence in request.Geofences)
+            {
+                bool inside;
+                lock (Registered)
+                {
+                    inside = location != null && Contains(geofence, location);
+                    if (inside)
+                        Inside.Add(geofence.RequestId);
+                    else
+                        Inside.Remove(geofence.RequestId);
+                }
+                if (location != null && (request.InitialTrigger & (inside ? GeofencingRequest.InitialTriggerEnter : GeofencingRequest.InitialTriggerExit)) != 0)
+                    Report(geofence.RequestId, inside ? Geofence.GeofenceTransitionEnter : Geofence.GeofenceTransitionExit);
+            }
+        }
+
+        /// <summary>The device is at a new location: each geofence it entered or left since the last one reports the transition.</summary>
+        internal static void Moved(Android.Locations.Location location)
+        {
+            var transitions = new List<(string Id, int Transition)>();
+            lock (Registered)
+                foreach (var id in Ids)
+                {
+                    bool inside = Contains(Registered[id].Geofence, location);
+                    if (inside == Inside.Contains(id))
+                        continue;
+                    if (inside)
+                        Inside.Add(id);
+                    else
+                        Inside.Remove(id);
+                    transitions.Add((id, inside ? Geofence.GeofenceTransitionEnter : Geofence.GeofenceTransitionExit));
+                }
+            foreach (var (id, transition) in transitions)
+                Report(id, transition);
         }
     }
 }

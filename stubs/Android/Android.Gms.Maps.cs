@@ -22,7 +22,10 @@ namespace Android.Gms.Maps
     {
         GoogleMap map;
 
-        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => new MapView(inflater.Context);
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => new MapView(inflater.Context) { Fragment = this };
+
+        /// <summary>The map, once GetMapAsync made it.</summary>
+        internal GoogleMap Map => map;
 
         /// <summary>Hands the map to the callback on the main thread, once this fragment's map exists.</summary>
         public void GetMapAsync(IOnMapReadyCallback callback) => global::Device.Device.Main.Post(() => callback.OnMapReady(map ??= new GoogleMap(this)));
@@ -34,6 +37,9 @@ namespace Android.Gms.Maps
         public MapView(Context context) : base(context)
         {
         }
+
+        /// <summary>The fragment that shows this view's map.</summary>
+        internal SupportMapFragment Fragment { get; init; }
     }
 
     public sealed class CameraUpdate : Java.Lang.Object

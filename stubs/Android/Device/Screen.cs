@@ -1,6 +1,6 @@
 // The device's display: the current screen as text. The top activity, every visible view that has
 // an id or text as `id: Type "text"` (plus checked/disabled), list items numbered under their list,
-// the toolbar and drawer menus, and the open popup menu and dialogs on top.
+// the toolbar and drawer menus, a map's markers and circles, and the open popup menu and dialogs on top.
 using System.Text;
 using Android.Views;
 using Android.Widget;
@@ -63,6 +63,8 @@ namespace Device
             var line = Line(view);
             if (line != null)
                 sb.Append(indent).Append(line).Append('\n');
+            if (view is Android.Gms.Maps.MapView map)
+                sb.Append(MapText(map, indent));
             var menu = view switch
             {
                 AndroidX.AppCompat.Widget.Toolbar t => t.Menu,

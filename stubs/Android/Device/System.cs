@@ -205,10 +205,11 @@ namespace Device
             return w.Id;
         }
 
-        /// <summary>The device's position changes (the user moves); location listeners hear of it.</summary>
+        /// <summary>The device's position changes (the user moves); location listeners and geofences hear of it.</summary>
         public static void SetLocation(double latitude, double longitude, float accuracy = 10)
         {
             Location = new Location(LocationManager.GpsProvider) { Latitude = latitude, Longitude = longitude, Accuracy = accuracy };
+            Geofences.Moved(Location);
             var manager = (LocationManager)SystemService(Context.LocationService);
             Main.Post(() =>
             {
