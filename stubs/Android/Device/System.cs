@@ -223,9 +223,12 @@ namespace Device
 
         /// <summary>The user holds an NFC tag to the device: it goes to the activity with foreground dispatch, else to the
         /// activity (or device app) its first record resolves to. Returns the tag, whose message the app may write.</summary>
-        public static Tag TapNfc(NdefMessage message, bool writable = true)
+        public static Tag TapNfc(NdefMessage message, bool writable = true) => TapNfc(new Tag(message, writable));
+
+        /// <summary>The user holds this tag to the device (again), with what is on it now.</summary>
+        public static Tag TapNfc(Tag tag)
         {
-            var tag = new Tag(message, writable);
+            var message = tag.Message;
             if (!NfcEnabled)
                 return tag;
             var nfc = NfcAdapter.Instance;
