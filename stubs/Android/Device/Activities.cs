@@ -133,6 +133,7 @@ namespace Device
                 {
                     "files" => $"{intent.Action} {intent.Type} {intent.GetStringExtra(Intent.ExtraTitle)}".TrimEnd(),
                     "share" => $"{intent.GetStringExtra(Intent.ExtraTitle)} {intent.GetParcelableExtra(Intent.ExtraIntent)}",
+                    "calendar" => ViewEvent(intent.Data),
                     _ => intent.DataString ?? intent.Action,
                 });
                 if (app == "browser")

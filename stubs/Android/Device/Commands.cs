@@ -1,7 +1,8 @@
 // The device's touch: commands read one a line (from a terminal or a pipe), views named by their
 // resource id name. tap ID, longtap ID, type ID TEXT, item LIST N, longitem LIST N, menu ITEM, back,
 // dialog positive|negative|neutral, choose N, slide ID VALUE, location LAT LON, maptap LAT LON,
-// nfc blank|readonly|mime TYPE TEXT|uri URI|again, screen, wait SECONDS, quit.
+// nfc blank|readonly|mime TYPE TEXT|uri URI|again, calendar add NAME, event CALENDAR "TITLE" START END [allday],
+// screen, wait SECONDS, quit.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -78,6 +79,8 @@ namespace Device
                 case "location": GoTo(Arg(1), Arg(2)); break;
                 case "maptap": TapMap(Arg(1), Arg(2)); break;
                 case "nfc": HoldTag(Arg(1), parts.Length > 2 ? parts[2] : null); break;
+                case "calendar": AddCalendar(Arg(1), Arg(2)); break;
+                case "event": AddEvent(Arg(1), Arg(2)); break;
                 case "screen": break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
                 default: throw new CommandException("unknown command " + parts[0]);

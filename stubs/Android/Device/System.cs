@@ -51,7 +51,7 @@ namespace Device
         public static bool NfcEnabled { get; set; } = true;
 
         /// <summary>Content providers by authority: they answer ContentResolver.Query (no provider: null, as on Android).</summary>
-        public static readonly Dictionary<string, Func<Uri, string[], string, string[], string, ICursor>> Providers = new();
+        public static readonly Dictionary<string, Func<Uri, string[], string, string[], string, ICursor>> Providers = new() { [CalendarAuthority] = QueryCalendar };
 
         internal static Java.Lang.Object SystemService(string name)
         {
