@@ -3,7 +3,9 @@
 // back, dialog positive|negative|neutral, choose N, date YYYY-MM-DD, time HH:MM, slide ID VALUE,
 // touch ID X Y, drag LIST N M, nav, endicon ID, png ID FILE, screen, wait SECONDS, quit; from outside
 // the app (Outside.cs, HomeScreen.cs): intent, open, broadcast, install, home, launch, notifications,
-// notification, widget add|tap, shortcuts, shortcut, job, pick.
+// notification, widget add|tap, shortcuts, shortcut, job, pick;
+// location LAT LON, maptap LAT LON, nfc blank|readonly|mime TYPE TEXT|uri URI|again, calendar add NAME,
+// event CALENDAR "TITLE" START END [allday].
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -132,6 +134,11 @@ namespace Device
                             throw new CommandException(Arg(1) + " shows no end icon");
                     });
                     break;
+                case "location": GoTo(Arg(1), Arg(2)); break;
+                case "maptap": TapMap(Arg(1), Arg(2)); break;
+                case "nfc": HoldTag(Arg(1), Rest(2) is { Length: > 0 } tag ? tag : null); break;
+                case "calendar": AddCalendar(Arg(1), Rest(2)); break;
+                case "event": AddEvent(Arg(1), Rest(2)); break;
                 case "screen": break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
                 case "intent": OnMain(() => IntentCommand(Arg(1), Rest(2))); break;

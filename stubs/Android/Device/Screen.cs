@@ -1,7 +1,7 @@
 // The device's display: the current screen as text. The top activity, every visible view that has
 // an id or text as `id: Type "text"` (plus checked/disabled, a touchable Java view's size), list items
 // numbered under their list and an open drop-down's rows under its field, the toolbar and drawer
-// menus, and the open popup menu and dialogs on top; the document picker while it is open, and the
+// menus, a map's markers and circles, and the open popup menu and dialogs on top; the document picker while it is open, and the
 // home screen (HomeScreen.cs) while no activity of the app is started.
 using System.Text;
 using Android.Views;
@@ -68,6 +68,8 @@ namespace Device
             var line = Line(view);
             if (line != null)
                 sb.Append(indent).Append(line).Append('\n');
+            if (view is Android.Gms.Maps.MapView map)
+                sb.Append(MapText(map, indent));
             var menu = view switch
             {
                 AndroidX.AppCompat.Widget.Toolbar t => t.Menu,

@@ -51,7 +51,7 @@ namespace Device
         public static bool NfcEnabled { get; set; } = true;
 
         /// <summary>Content providers by authority: they answer ContentResolver.Query (no provider: null, as on Android).</summary>
-        public static readonly Dictionary<string, Func<Uri, string[], string, string[], string, ICursor>> Providers = new();
+        public static readonly Dictionary<string, Func<Uri, string[], string, string[], string, ICursor>> Providers = new() { [CalendarAuthority] = QueryCalendar };
 
         internal static Java.Lang.Object SystemService(string name)
         {
@@ -214,10 +214,11 @@ namespace Device
             return w.Id;
         }
 
-        /// <summary>The device's position changes (the user moves); location listeners hear of it.</summary>
+        /// <summary>The device's position changes (the user moves); location listeners and geofences hear of it.</summary>
         public static void SetLocation(double latitude, double longitude, float accuracy = 10)
         {
             Location = new Location(LocationManager.GpsProvider) { Latitude = latitude, Longitude = longitude, Accuracy = accuracy };
+            Geofences.Moved(Location);
             var manager = (LocationManager)SystemService(Context.LocationService);
             Main.Post(() =>
             {
@@ -231,9 +232,12 @@ namespace Device
 
         /// <summary>The user holds an NFC tag to the device: it goes to the activity with foreground dispatch, else to the
         /// activity (or device app) its first record resolves to. Returns the tag, whose message the app may write.</summary>
-        public static Tag TapNfc(NdefMessage message, bool writable = true)
+        public static Tag TapNfc(NdefMessage message, bool writable = true) => TapNfc(new Tag(message, writable));
+
+        /// <summary>The user holds this tag to the device (again), with what is on it now.</summary>
+        public static Tag TapNfc(Tag tag)
         {
-            var tag = new Tag(message, writable);
+            var message = tag.Message;
             if (!NfcEnabled)
                 return tag;
             var nfc = NfcAdapter.Instance;
