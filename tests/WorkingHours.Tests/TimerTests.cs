@@ -22,7 +22,8 @@ public class TimerTests
         var units = DatabaseHelper.Db.Table<WorkUnit>().ToList();
         var unit = Assert.Single(units);
         Assert.Equal(DateTime.Today, unit.Start.Date);
-        Assert.InRange(unit.Duration, TimeSpan.FromSeconds(1), elapsed);
+        // Start and end are stored to the second, so the duration may reach one second past the elapsed time.
+        Assert.InRange(unit.Duration, TimeSpan.FromSeconds(1), elapsed + TimeSpan.FromSeconds(1));
         Assert.Equal(unit.Duration, unit.End - unit.Start);
         Assert.Contains($"{unit.Start:ddd, d MMM yyyy}", Device.Device.Screen());
     }
