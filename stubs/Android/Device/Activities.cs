@@ -136,8 +136,12 @@ namespace Device
                     _ => intent.DataString ?? intent.Action,
                 });
                 if (app == "browser")
+                {
                     lock (BrowserUrls)
                         BrowserUrls.Add(intent.DataString);
+                    if (System.Uri.TryCreate(intent.DataString, UriKind.Absolute, out var uri))
+                        Load(uri);
+                }
                 if (app == "files")
                     Main.Post(() => OpenPicker(new Intent(intent), caller, requestCode));
                 return;

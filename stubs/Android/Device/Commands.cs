@@ -74,6 +74,7 @@ namespace Device
                         .Slide(float.TryParse(Arg(2), System.Globalization.CultureInfo.InvariantCulture, out var to) ? to : throw new CommandException("not a number: " + Arg(2))));
                     break;
                 case "choose": OnMain(() => Choose(Number(Arg(1)))); break;
+                case "browse": Browse(Arg(1)); break;
                 case "screen": break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
                 default: throw new CommandException("unknown command " + parts[0]);
