@@ -53,7 +53,7 @@ namespace Servers
                 if (Local(root, path) is not { } local || path.EndsWith('/'))
                     return PathError("path", "malformed_path");
                 if (mode is not ("add" or "overwrite"))
-                    return Results.BadRequest($"Error in call to API function \"files/upload\": unknown mode \"{mode}\"");
+                    return Results.Content($"Error in call to API function \"files/upload\": unknown mode \"{mode}\"", "text/plain", null, 400);
                 var content = await Http.ReadBytes(request);
                 if (Directory.Exists(local) || (mode == "add" && File.Exists(local)))
                     return PathError("path", "conflict");

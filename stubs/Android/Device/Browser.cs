@@ -39,13 +39,13 @@ namespace Device
                     try
                     {
                         using var response = await browser.GetAsync(uri);
-                        if ((int)response.StatusCode is < 300 or >= 400 || !response.Headers.TryGetValues("Location", out var values))
+                        if ((int)response.StatusCode is < 300 or >= 400 || !response.Headers.NonValidated.TryGetValues("Location", out var values))
                         {
                             var text = (await response.Content.ReadAsStringAsync()).ReplaceLineEndings(" ");
                             Print($"browser: {(int)response.StatusCode} {response.ReasonPhrase} {text[..Math.Min(text.Length, 200)]}".TrimEnd());
                             return;
                         }
-                        location = values.First();
+                        location = values.ToString();
                     }
                     catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
                     {
