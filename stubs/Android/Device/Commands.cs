@@ -5,7 +5,7 @@
 // the app (Outside.cs, HomeScreen.cs): intent, open, broadcast, install, home, launch, notifications,
 // notification, widget add|tap, shortcuts, shortcut, job, pick;
 // location LAT LON, maptap LAT LON, nfc blank|readonly|mime TYPE TEXT|uri URI|again, calendar add NAME,
-// event CALENDAR "TITLE" START END [allday].
+// event CALENDAR "TITLE" START END [allday], browse URL.
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -139,6 +139,7 @@ namespace Device
                 case "nfc": HoldTag(Arg(1), Rest(2) is { Length: > 0 } tag ? tag : null); break;
                 case "calendar": AddCalendar(Arg(1), Rest(2)); break;
                 case "event": AddEvent(Arg(1), Rest(2)); break;
+                case "browse": Browse(Arg(1)); break;
                 case "screen": break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.TryParse(Arg(1), System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : throw new CommandException("not a number: " + Arg(1)))); break;
                 case "intent": OnMain(() => IntentCommand(Arg(1), Rest(2))); break;
