@@ -170,7 +170,7 @@ namespace Device
 
         static int Number(string text) => int.TryParse(text, out var n) ? n : throw new CommandException("not a number: " + text);
 
-        /// <summary>The shown view with that id: in the top dialog first, else in the top activity.</summary>
+        /// <summary>The shown view with that id: in the top dialog if one is open, else in the top activity.</summary>
         static View Find(string name)
         {
             int id = IdOf(name);
@@ -181,8 +181,8 @@ namespace Device
             return Roots().SelectMany(Shown).FirstOrDefault(v => v.Id == id) ?? throw new CommandException(name + " is not on the screen");
         }
 
-        /// <summary>The windows on the screen, the top one first: the dialogs, then the top activity.</summary>
-        static IEnumerable<View> Roots() => Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Top?.Window.DecorView).Where(r => r != null);
+        /// <summary>The window a finger reaches: the top dialog, which is modal, else the top activity.</summary>
+        static IEnumerable<View> Roots() => new[] { Dialogs.LastOrDefault()?.Window.DecorView ?? Top?.Window.DecorView }.Where(r => r != null);
 
         /// <summary>The view and its shown descendants, in order; of a pager only the current page.</summary>
         static IEnumerable<View> Shown(View view)
