@@ -56,7 +56,8 @@ namespace Device
                     {
                         var edit = Find(Arg(1)) as TextView ?? throw new CommandException(Arg(1) + " is no text field");
                         edit.RequestFocus();
-                        edit.Text = Rest(2);
+                        // A field that takes only some characters (a digits key listener) drops the others as they are typed.
+                        edit.Text = edit.KeyListener is Android.Text.Method.DigitsKeyListener digits ? string.Concat(Rest(2).Where(digits.Accepted.Contains)) : Rest(2);
                     });
                     break;
                 case "item": OnMain(() => Item(Arg(1), Number(Arg(2)), false, parts.Length > 3 ? Arg(3) : null)); break;
