@@ -56,7 +56,8 @@ namespace Device
                     {
                         var edit = Find(Arg(1)) as TextView ?? throw new CommandException(Arg(1) + " is no text field");
                         edit.RequestFocus();
-                        edit.Text = Rest(2);
+                        // The text as typed after one space, spaces included (a text of spaces is typed too).
+                        edit.Text = System.Text.RegularExpressions.Regex.Match(line, @"^\s*\S+\s+\S+ (.*)$").Groups[1].Value;
                     });
                     break;
                 case "item": OnMain(() => Item(Arg(1), Number(Arg(2)), false, parts.Length > 3 ? Arg(3) : null)); break;
