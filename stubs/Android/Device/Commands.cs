@@ -56,8 +56,10 @@ namespace Device
                     {
                         var edit = Find(Arg(1)) as TextView ?? throw new CommandException(Arg(1) + " is no text field");
                         edit.RequestFocus();
-                        // A field that takes only some characters (a digits key listener) drops the others as they are typed.
-                        edit.Text = edit.KeyListener is Android.Text.Method.DigitsKeyListener digits ? string.Concat(Rest(2).Where(digits.Accepted.Contains)) : Rest(2);
+                        // The text as typed after one space, spaces included (a text of spaces is typed too); a field that
+                        // takes only some characters (a digits key listener) drops the others as they are typed.
+                        var typed = System.Text.RegularExpressions.Regex.Match(line, @"^\s*\S+\s+\S+ (.*)$").Groups[1].Value;
+                        edit.Text = edit.KeyListener is Android.Text.Method.DigitsKeyListener digits ? string.Concat(typed.Where(digits.Accepted.Contains)) : typed;
                     });
                     break;
                 case "item": OnMain(() => Item(Arg(1), Number(Arg(2)), false, parts.Length > 3 ? Arg(3) : null)); break;
