@@ -62,7 +62,7 @@ namespace WorkingHours
             FindViewById(Resource.Id.detailsLayout).SetOnApplyWindowInsetsListener(new KeyboardPaddingListener(null));
 
             description = FindViewById<MaterialAutoCompleteTextView>(Resource.Id.description);
-            description.Adapter = new DescriptionAdapter(description);
+            description.Adapter = new DescriptionAdapter(description, () => descriptionCache);
             description.ItemClick += (_, _) => Tools.HideKeyboard(description);
 
             // Suggestions are rebuilt 250 ms after the last keystroke rather than on every
@@ -579,7 +579,7 @@ namespace WorkingHours
         }
     }
 
-    internal sealed class DescriptionAdapter(View view) : NoFilterArrayAdapter(view, Resource.Layout.suggestion_dropdown, Android.Resource.Id.Text1, []), IOnClickListener
+    internal sealed class DescriptionAdapter(View view, Func<List<string>> descriptionCache) : NoFilterArrayAdapter(view, Resource.Layout.suggestion_dropdown, Android.Resource.Id.Text1, []), IOnClickListener
     {
         public override View GetView(int position, View view, ViewGroup parent)
         {
@@ -599,7 +599,7 @@ namespace WorkingHours
         public void OnClick(View v)
         {
             var suggestion = GetItem((int)v.Tag);
-            DatabaseHelper.AddDescriptionExclusion(suggestion);
+            DatabaseHelper.AddDescriptionExclusion(suggestion, descriptionCache());
             Remove(suggestion);
         }
     }
