@@ -21,9 +21,11 @@ static class AppDevice
         Device.Device.Reset();
         DatabaseHelper.ClearConnection();
         Device.Device.Dir = dir;
-        App.DatabasePath = Path.Combine(dir, "files", "data.db");
+        App.DatabasePath = Path.Combine(Device.Device.Folder("files"), "data.db");
         Device.Device.Start(typeof(App).Assembly);
         Device.Device.Main.Invoke(DatabaseHelper.Reset);
+        // A new process runs MainActivity's first-start checks again.
+        MainActivity.IsStartup = true;
         Device.Device.Launch();
         Device.Device.Main.WaitIdle();
     }
