@@ -27,8 +27,6 @@ static class AppDevice
         App.DatabasePath = Path.Combine(Device.Device.Folder("files"), "data.db");
         Device.Device.Start(typeof(App).Assembly);
         Device.Device.Main.Invoke(DatabaseHelper.Reset);
-        // A new process runs MainActivity's first-start checks again.
-        MainActivity.IsStartup = true;
         Device.Device.Launch();
         Device.Device.Main.WaitIdle();
     }
