@@ -20,6 +20,9 @@ namespace Device
         /// <summary>Reads commands until quit or the end of the input, printing the screen after each.</summary>
         public static void RunCommands(TextReader input)
         {
+            // The first screen shows once the start has settled: what the app loads in the background comes first.
+            Main.WaitIdle();
+            Thread.Sleep(1000);
             Main.WaitIdle();
             PrintScreen();
             while (input.ReadLine() is { } line)
