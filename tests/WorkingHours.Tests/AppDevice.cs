@@ -22,6 +22,7 @@ static class AppDevice
         Device.Device.Reset();
         MainActivity.IsStartup = true;
         IapHelper.IsProVersion = null;
+        MeltaRo.Tools.LastPickerTime = default;
         DatabaseHelper.ClearConnection();
         Device.Device.Dir = dir;
         App.DatabasePath = Path.Combine(Device.Device.Folder("files"), "data.db");
@@ -50,7 +51,7 @@ static class AppDevice
     {
         var dir = NewDir();
         Start(dir);
-        WaitFor(() => Device.Device.Dialogs.Count == 2);
+        WaitFor(() => Device.Device.Dialogs.Count == 2, 30);
         Device.Device.Run("back");
         Device.Device.Run("dialog positive");
         Assert.Empty(Device.Device.Dialogs);

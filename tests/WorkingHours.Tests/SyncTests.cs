@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.Net.Sockets;
 using Xunit;
 
 namespace WorkingHours.Tests;
@@ -10,42 +8,6 @@ namespace WorkingHours.Tests;
 /// </summary>
 public class SyncTests
 {
-    const int Port = 5350;
-
-    /// <summary>Starts the built stand-in servers and points the device's hosts at them.</summary>
-    static Process StartServers()
-    {
-        var output = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
-        var repo = output.Parent!.Parent!.Parent!.Parent!.Parent!.FullName;
-        var dll = Path.Combine(repo, "stubs", "Servers", "bin", output.Parent.Name, output.Name, "Servers.dll");
-        var server = new Process { StartInfo = new("dotnet", [dll, $"{Port}", AppDevice.NewDir()]) { RedirectStandardOutput = true } };
-        var hosts = new TaskCompletionSource<string>();
-        server.OutputDataReceived += (_, e) =>
-        {
-            if (e.Data?.StartsWith("DEVICE_HOSTS=") == true)
-                hosts.TrySetResult(e.Data["DEVICE_HOSTS=".Length..]);
-        };
-        server.Start();
-        server.BeginOutputReadLine();
-        try
-        {
-            Assert.True(hosts.Task.Wait(TimeSpan.FromSeconds(30)), "the servers did not start");
-            Environment.SetEnvironmentVariable("DEVICE_HOSTS", hosts.Task.Result);
-            AppDevice.WaitFor(() =>
-            {
-                using var client = new TcpClient();
-                try { client.Connect("127.0.0.1", Port); return true; }
-                catch (SocketException) { return false; }
-            });
-            return server;
-        }
-        catch
-        {
-            server.Kill(true);
-            throw;
-        }
-    }
-
     static void Run(params string[] commands)
     {
         foreach (var command in commands)
@@ -64,43 +26,35 @@ public class SyncTests
     [Fact]
     public void TwoDevicesSyncTheirUnitsThroughDropbox()
     {
-        using var server = StartServers();
-        try
-        {
-            var first = AppDevice.StartFresh();
-            Run("tap startFab");
-            Thread.Sleep(1000);
-            Run("tap stopFab", "nav", "menu settings", "item tabs 2", "item list 0", "choose 1");
-            AppDevice.WaitFor(() => Settings.SyncedTimestampCloud_Dropbox != DateTimeOffset.MinValue);
-            Assert.Equal("alex@example.com", Settings.CloudUser);
-            Assert.StartsWith("https://www.dropbox.com/oauth2/authorize?", Assert.Single(Device.Device.BrowserUrls));
-            Leave();
+        using var servers = new StubServers();
+        var first = AppDevice.StartFresh();
+        Run("tap startFab");
+        Thread.Sleep(1000);
+        Run("tap stopFab", "nav", "menu settings", "item tabs 2", "item list 0", "choose 1");
+        AppDevice.WaitFor(() => Settings.SyncedTimestampCloud_Dropbox != DateTimeOffset.MinValue);
+        Assert.Equal("alex@example.com", Settings.CloudUser);
+        Assert.StartsWith("https://www.dropbox.com/oauth2/authorize?", Assert.Single(Device.Device.BrowserUrls));
+        Leave();
 
-            // The second device signs in, merges its unit into the first one's database and uploads.
-            // Cloud times are kept to the second and within 2 seconds count as unchanged, so its
-            // upload comes over 3 seconds after the first one's.
-            AppDevice.StartFresh();
-            Run("tap startFab");
-            Thread.Sleep(3000);
-            Run("tap stopFab", "nav", "menu settings", "item tabs 2", "item list 0", "choose 1");
-            AppDevice.WaitFor(() => Settings.SyncedTimestampCloud_Dropbox != DateTimeOffset.MinValue);
-            var both = Starts();
-            Assert.Equal(2, both.Count);
-            Leave();
+        // The second device signs in, merges its unit into the first one's database and uploads.
+        // Cloud times are kept to the second and within 2 seconds count as unchanged, so its
+        // upload comes over 3 seconds after the first one's.
+        AppDevice.StartFresh();
+        Run("tap startFab");
+        Thread.Sleep(3000);
+        Run("tap stopFab", "nav", "menu settings", "item tabs 2", "item list 0", "choose 1");
+        AppDevice.WaitFor(() => Settings.SyncedTimestampCloud_Dropbox != DateTimeOffset.MinValue);
+        var both = Starts();
+        Assert.Equal(2, both.Count);
+        Leave();
 
-            // The first device downloads it at start.
-            AppDevice.Start(first);
-            AppDevice.WaitFor(() => DatabaseHelper.Db.Table<WorkUnit>().Count() == 2);
-            Device.Device.Main.WaitIdle();
-            Assert.Equal(both, Starts());
-            Assert.Equal(2, Device.Device.Screen().Split('\n').Count(x => x.Contains(": No task | ")));
-            Leave();
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("DEVICE_HOSTS", null);
-            server.Kill(true);
-        }
+        // The first device downloads it at start.
+        AppDevice.Start(first);
+        AppDevice.WaitFor(() => DatabaseHelper.Db.Table<WorkUnit>().Count() == 2);
+        Device.Device.Main.WaitIdle();
+        Assert.Equal(both, Starts());
+        Assert.Equal(2, Device.Device.Screen().Split('\n').Count(x => x.Contains(": No task | ")));
+        Leave();
     }
 
     [Fact]
