@@ -29,6 +29,8 @@ static class AppDevice
         Device.Device.Main.Invoke(DatabaseHelper.Reset);
         Device.Device.Launch();
         Device.Device.Main.WaitIdle();
+        // MainActivity's first-start work, which ends by clearing IsStartup, is done before a next Start.
+        WaitFor(() => !MainActivity.IsStartup);
     }
 
     /// <summary>Waits until the condition holds on the main thread, the app's async work included.</summary>
