@@ -28,8 +28,12 @@ static class AppDevice
         App.DatabasePath = Path.Combine(Device.Device.Folder("files"), "data.db");
         Device.Device.Start(typeof(App).Assembly);
         Device.Device.Main.Invoke(DatabaseHelper.Reset);
+        // A new process holds no appointments of an earlier device: they are loaded again.
+        Device.Device.Main.Invoke(CalendarHelper.Reload);
         Device.Device.Launch();
         Device.Device.Main.WaitIdle();
+        // MainActivity's first-start work, which ends by clearing IsStartup, is done before a next Start.
+        WaitFor(() => !MainActivity.IsStartup);
     }
 
     /// <summary>Waits until the condition holds on the main thread, the app's async work included.</summary>

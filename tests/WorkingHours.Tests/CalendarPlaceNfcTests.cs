@@ -21,8 +21,7 @@ public class CalendarPlaceNfcTests
 
     static string Screen() => Device.Device.Screen();
 
-    /// <summary>The titles of the appointments in the timeline's days, in order. The app keeps them in statics a new process starts
-    /// without, so a test that shows them first removes those of an earlier test through the app's own reload.</summary>
+    /// <summary>The titles of the appointments in the timeline's days, in order.</summary>
     static string Appointments() => string.Join(" ", ListManager.List.OfType<WorkDay>().SelectMany(x => x.ChildEntries).OfType<AppointmentEntry>().Select(x => x.Title).Order());
 
     static Project AddTask(string name) => Device.Device.Main.Invoke(() =>
@@ -68,7 +67,6 @@ public class CalendarPlaceNfcTests
     public void DeviceCalendarEventsShowInTheTimelineUntilTheirCalendarIsHidden()
     {
         AppDevice.StartFresh();
-        Device.Device.Main.Invoke(CalendarHelper.Reload);
         var day = $"{DateTime.Today:yyyy-MM-dd}";
         Run("calendar add Work", "calendar add Private",
             $"event Work \"Standup\" {day}T09:00 {day}T09:30", $"event Private \"Dentist\" {day}T11:00 {day}T12:00",
@@ -137,7 +135,6 @@ public class CalendarPlaceNfcTests
     public void OnlyEventsOfTheLastWeekWithATimeAreLoadedAndOneSavesAsAUnitOfItsTimes()
     {
         AppDevice.StartFresh();
-        Device.Device.Main.Invoke(CalendarHelper.Reload);
         var task = AddTask("Client A");
         string At(int days, string time) => $"{DateTime.Today.AddDays(days):yyyy-MM-dd}T{time}";
         Run("calendar add Work",
