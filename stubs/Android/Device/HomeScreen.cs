@@ -19,6 +19,12 @@ namespace Device
         static readonly List<(Intent Intent, RemoteViewsService.IRemoteViewsFactory Factory)> factories = new();
         static (string Dir, List<ShortcutInfo> List) shortcuts;
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<RemoteViews, View> applied = new();
+
+        /// <summary>The views of a notification or widget, applied once per update, as the shade and the launcher do
+        /// (a stopped chronometer keeps the time it showed).</summary>
+        static View Applied(RemoteViews views) => applied.GetValue(views, v => v.Apply(Application, null));
+
         /// <summary>The notification shade: each notification's id, title and text, the views of its custom layout and its actions.</summary>
         static void NotificationsCommand() => Print(Main.Invoke(() =>
         {
@@ -30,7 +36,7 @@ namespace Device
             {
                 sb.Append($"{id}: {n.Title} - {n.Text}\n");
                 if (n.ContentView != null)
-                    Describe(n.ContentView.Apply(Application, null), sb, "  ");
+                    Describe(Applied(n.ContentView), sb, "  ");
                 foreach (var a in n.Actions)
                     sb.Append($"  action: \"{a.Title}\"\n");
             }
@@ -57,7 +63,7 @@ namespace Device
             else
             {
                 int viewId = IdOf(target);
-                var view = viewId == 0 || n.ContentView == null ? null : Shown(n.ContentView.Apply(Application, null)).FirstOrDefault(v => v.Id == viewId);
+                var view = viewId == 0 || n.ContentView == null ? null : Shown(Applied(n.ContentView)).FirstOrDefault(v => v.Id == viewId);
                 Visible(view ?? throw new CommandException($"notification {id} has no {target}")).PerformClick();
             }
         }
@@ -98,7 +104,7 @@ namespace Device
                 if (w.Views.AdapterIntent(id) is { } intent)
                     lock (factories)
                         factories.FirstOrDefault(f => f.Intent.FilterEquals(intent)).Factory?.OnDataSetChanged();
-            var root = w.Views.Apply(Application, null);
+            var root = Applied(w.Views);
             void Fill(View v)
             {
                 if (v is ListView list)
