@@ -3,6 +3,7 @@ using System.Text;
 using System.Text.Json;
 using System.Xml.Linq;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
@@ -12,14 +13,6 @@ namespace WorkingHours.Tests;
 /// </summary>
 public class AnalyticsExportTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
-    static string Screen() => Device.Device.Screen();
-
     /// <summary>
     /// Client A at 50 and Client B at 80 an hour, a tag Urgent; on 2 March 2026 Client A 9-11 and
     /// Client B 13-14:30, both Urgent, on 4 March Client A 10-13.

@@ -12,6 +12,15 @@ static class AppDevice
 {
     public static string NewDir() => Directory.CreateTempSubdirectory("device-").FullName;
 
+    /// <summary>Carries out the commands one after the other, as typed into the start program.</summary>
+    public static void Run(params string[] commands)
+    {
+        foreach (var command in commands)
+            Device.Device.Run(command);
+    }
+
+    public static string Screen() => Device.Device.Screen();
+
     /// <summary>
     /// Ends the previous run and starts the app in <paramref name="dir"/> as the launcher does: the
     /// Application, then MainActivity. The app's statics are reloaded through its own means; those

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using Android.Content;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
@@ -12,14 +13,6 @@ namespace WorkingHours.Tests;
 public class CalendarPlaceNfcTests
 {
     const string Workplace = "48.2085 16.3721";
-
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
-    static string Screen() => Device.Device.Screen();
 
     /// <summary>The titles of the appointments in the timeline's days, in order.</summary>
     static string Appointments() => string.Join(" ", ListManager.List.OfType<WorkDay>().SelectMany(x => x.ChildEntries).OfType<AppointmentEntry>().Select(x => x.Title).Order());

@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using SQLite;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
@@ -10,14 +11,6 @@ namespace WorkingHours.Tests;
 /// </summary>
 public class FocusSettingsDatabaseTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
-    static string Screen() => Device.Device.Screen();
-
     /// <summary>Lets seconds of a running session pass, as the clock would, by moving its start back.</summary>
     static void Pass(int seconds) => Device.Device.Main.Invoke(() => Settings.PomodoroStarted -= seconds);
 

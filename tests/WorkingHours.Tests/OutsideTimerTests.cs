@@ -2,6 +2,7 @@ using System.Globalization;
 using Android.App;
 using Android.Content;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
@@ -12,12 +13,6 @@ namespace WorkingHours.Tests;
 /// </summary>
 public class OutsideTimerTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
     /// <summary>The notification shade as the `notifications` command shows it.</summary>
     static string Shade()
     {

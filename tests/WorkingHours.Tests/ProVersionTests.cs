@@ -2,6 +2,7 @@ using System.Net;
 using System.Text;
 using MeltaRo;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
@@ -11,12 +12,6 @@ namespace WorkingHours.Tests;
 /// </summary>
 public class ProVersionTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
     static void MoveInstallDate(double daysAgo) => Device.Device.Main.Invoke(() => InstallationDateHelper.SetInstallDate(DateTimeOffset.UtcNow.AddDays(-daysAgo), true));
 
     [Fact]

@@ -1,4 +1,5 @@
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
@@ -8,12 +9,6 @@ namespace WorkingHours.Tests;
 /// </summary>
 public class SyncTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
     /// <summary>The user leaves the app, which syncs on leaving; the next device starts once that sync is done.</summary>
     static void Leave()
     {

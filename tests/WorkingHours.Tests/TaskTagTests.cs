@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
@@ -9,14 +10,6 @@ namespace WorkingHours.Tests;
 /// </summary>
 public class TaskTagTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
-    static string Screen() => Device.Device.Screen();
-
     static Tag NewTag(TagType kind, int subtype, double value = 0) => new()
     {
         Value = kind.ToString(), Details = "", Color = "#2196F3",

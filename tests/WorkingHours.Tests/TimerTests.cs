@@ -1,17 +1,12 @@
 using System.Globalization;
 using MeltaRo;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
 public class TimerTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
     [Fact]
     public void TimerRunsOnTheChosenTaskWithoutItsPauseAndAForgottenOneStopsWhenTheAppWasClosed()
     {

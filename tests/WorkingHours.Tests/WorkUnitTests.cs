@@ -1,16 +1,11 @@
 using System.Text.RegularExpressions;
 using Xunit;
+using static WorkingHours.Tests.AppDevice;
 
 namespace WorkingHours.Tests;
 
 public class WorkUnitTests
 {
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Device.Device.Run(command);
-    }
-
     /// <summary>The number of the first list row on the screen that shows the text.</summary>
     static int Row(string text) => int.Parse(Regex.Match(Device.Device.Screen(), @"(?m)^\s+(\d+): .*" + Regex.Escape(text)).Groups[1].Value);
 
