@@ -21,6 +21,15 @@ static class AppDevice
 
     public static string Screen() => Device.Device.Screen();
 
+    /// <summary>A task of that name, saved through the app's own DatabaseHelper.</summary>
+    public static Project NewTask(string name) => Device.Device.Main.Invoke(() =>
+    {
+        var task = Project.CreateNew();
+        task.Name = name;
+        DatabaseHelper.AddUpdateProject(task);
+        return task;
+    });
+
     /// <summary>
     /// Ends the previous run and starts the app in <paramref name="dir"/> as the launcher does: the
     /// Application, then MainActivity. The app's statics are reloaded through its own means; those

@@ -17,14 +17,6 @@ public class CalendarPlaceNfcTests
     /// <summary>The titles of the appointments in the timeline's days, in order.</summary>
     static string Appointments() => string.Join(" ", ListManager.List.OfType<WorkDay>().SelectMany(x => x.ChildEntries).OfType<AppointmentEntry>().Select(x => x.Title).Order());
 
-    static Project AddTask(string name) => Device.Device.Main.Invoke(() =>
-    {
-        var task = Project.CreateNew();
-        task.Name = name;
-        DatabaseHelper.AddUpdateProject(task);
-        return task;
-    });
-
     static WorkUnit AddUnit(Project task, DateTime start, int minutes, params Tag[] tags) => Device.Device.Main.Invoke(() =>
     {
         var unit = WorkUnit.CreateNew(start, start.AddMinutes(minutes), TimeSpan.FromMinutes(minutes), task.ProjectId);
@@ -94,7 +86,7 @@ public class CalendarPlaceNfcTests
     public void AWrittenTagStartsItsTask()
     {
         AppDevice.StartFresh();
-        var task = AddTask("Client A");
+        var task = NewTask("Client A");
         Run("nav", "menu settings", "item tabs 1", "item list 3",
             "tap type_selector", "choose 2", "tap project_selector", "choose 1", "nfc readonly");
         Assert.Contains("Tag is read-only", Device.Device.Toasts);
@@ -110,7 +102,7 @@ public class CalendarPlaceNfcTests
     {
         AppDevice.StartFresh();
         var noTask = DatabaseHelper.Projects.Single();
-        var task = AddTask("Client A");
+        var task = NewTask("Client A");
         var today = DateTime.Today;
         AddUnit(task, today.AddHours(9), 90);
         AddUnit(noTask, today.AddHours(11), 45);
@@ -128,7 +120,7 @@ public class CalendarPlaceNfcTests
     public void OnlyEventsOfTheLastWeekWithATimeAreLoadedAndOneSavesAsAUnitOfItsTimes()
     {
         AppDevice.StartFresh();
-        var task = AddTask("Client A");
+        var task = NewTask("Client A");
         string At(int days, string time) => $"{DateTime.Today.AddDays(days):yyyy-MM-dd}T{time}";
         Run("calendar add Work",
             $"event Work \"Holiday\" {DateTime.Today:yyyy-MM-dd} {DateTime.Today:yyyy-MM-dd} allday",
@@ -169,7 +161,7 @@ public class CalendarPlaceNfcTests
     public void EachTagActionChangesTheTimerAsItsKindSays(string tag, string before, string after)
     {
         AppDevice.StartFresh();
-        var task = AddTask("Client A");
+        var task = NewTask("Client A");
         if (before != "stopped")
             Device.Device.Main.Invoke(() => DataManager.Current.StartWatch(DatabaseHelper.Projects.Single(x => x.Name == before).ProjectId));
 
@@ -181,7 +173,7 @@ public class CalendarPlaceNfcTests
     public void ADaysTotalsCountTagsAndNoOtherDayAndAMalformedDateGetsNoReply()
     {
         AppDevice.StartFresh();
-        var task = AddTask("Client A");
+        var task = NewTask("Client A");
         var plus10 = new Tag
         {
             Value = "+10", Details = "", Color = "#2196F3", AdjustmentValue = 10,

@@ -22,15 +22,8 @@ public class ProVersionTests
         Run("nav");
         Assert.Contains("Currently: Pro version trial (6 days left)", Device.Device.Screen());
         Assert.Equal(0, Device.Device.Main.Invoke(() => Device.Device.Top.FindViewById<Android.Views.ViewGroup>(Resource.Id.ad_container)!.ChildCount));
-        Device.Device.Main.Invoke(() =>
-        {
-            foreach (var name in new[] { "Client A", "Client B", "Client C", "Client D" })
-            {
-                var task = Project.CreateNew();
-                task.Name = name;
-                DatabaseHelper.AddUpdateProject(task);
-            }
-        });
+        foreach (var name in new[] { "Client A", "Client B", "Client C", "Client D" })
+            NewTask(name);
         Run("job 123");
 
         // Eight days later the trial has ended.

@@ -11,14 +11,6 @@ public class WorkUnitTests
 
     static List<WorkUnit> Units() => DatabaseHelper.Db.Table<WorkUnit>().ToList();
 
-    static Project NewTask(string name) => Device.Device.Main.Invoke(() =>
-    {
-        var task = Project.CreateNew();
-        task.Name = name;
-        DatabaseHelper.AddUpdateProject(task);
-        return task;
-    });
-
     static Tag NewTag(string value, Project? task = null, bool autoAssign = false) => Device.Device.Main.Invoke(() =>
     {
         var tag = Tag.CreateNew();
