@@ -14,15 +14,15 @@ namespace WorkingHours.Tests;
 public class AnalyticsExportTests
 {
     /// <summary>
-    /// Client A at 50 and Client B at 80 an hour, a tag Urgent; on 2 March 2026 Client A 9-11 and
-    /// Client B 13-14:30, both Urgent, on 4 March Client A 10-13.
+    /// Client A at 50 and Client B at 80 an hour (in the region's currency, or the one given), a tag
+    /// Urgent; on 2 March 2026 Client A 9-11 and Client B 13-14:30, both Urgent, on 4 March Client A 10-13.
     /// </summary>
-    static List<WorkUnit> Seed() => Device.Device.Main.Invoke(() =>
+    static List<WorkUnit> Seed(string? currency = null) => Device.Device.Main.Invoke(() =>
     {
         Project NewTask(string name, double rate)
         {
             var task = Project.CreateNew();
-            (task.Name, task.HourlyRate) = (name, rate);
+            (task.Name, task.HourlyRate, task.Currency) = (name, rate, currency ?? task.Currency);
             DatabaseHelper.AddUpdateProject(task);
             return task;
         }
@@ -44,7 +44,7 @@ public class AnalyticsExportTests
     public void TheLegendSumsEachTaskAndTheTotalOnlyTheTickedOnes()
     {
         AppDevice.StartFresh();
-        Seed();
+        Seed("€");
         Run("nav", "menu analytics", "tap dateRangePicker", "tap durationPicker", "choose 14", "dialog positive");
         Assert.Contains("0: Client A: 5 h (checked)\n        1: Client B: 1 h 30 min (checked)\n        2: Total: 6 h 30 min (checked)", Screen());
 
@@ -52,7 +52,8 @@ public class AnalyticsExportTests
         Assert.Contains("1: Client B: 1 h 30 min\n        2: Total: 5 h (checked)", Screen());
 
         Run("tap moneyBtn", "tap customersBtn");
-        Assert.Contains("0: Urgent: ¤220.00 (checked)\n        1: Total: ¤220.00 (checked)", Screen());
+        // A tag's sum is in its units' currency.
+        Assert.Contains("0: Urgent: €220.00 (checked)\n        1: Total: €220.00 (checked)", Screen());
     }
 
     [Fact]

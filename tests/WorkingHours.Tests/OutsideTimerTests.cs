@@ -51,8 +51,12 @@ public class OutsideTimerTests
         Run("home", "notification 1 notificationShownPlay");
         AppDevice.WaitFor(() => timer.IsWatchRunning);
         Assert.Contains("notificationShownStopButton", Shade());
-        Run("notification 1 notificationShownStopButton");
+        Run("launch", "back", "nav", "menu timeline", "item timelineList 1", "home", "notification 1 notificationShownStopButton");
         AppDevice.WaitFor(() => timer.IsWatchStopped);
+        // The running unit's details, left open, now show its end, duration and break.
+        Run("launch");
+        Assert.Contains("endPicker:", Screen());
+        Run("home");
 
         Run("widget add 250", "widget tap 1 btnPlay 1");
         AppDevice.WaitFor(() => timer.IsWatchRunning);

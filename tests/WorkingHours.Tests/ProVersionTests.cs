@@ -40,6 +40,7 @@ public class ProVersionTests
 
         Run("dialog positive", "open workinghours://gumroad");
         AppDevice.WaitFor(() => Device.Device.Screen().Contains("license_key_text"));
+        Assert.DoesNotContain("monthly_btn", Device.Device.Screen());
         Run("type license_key_text ABC-123", "endicon license_key_layout");
         AppDevice.WaitFor(() => Device.Device.Toasts.Contains("That license does not exist for the provided product."));
         Assert.False(Settings.IsProVersion);

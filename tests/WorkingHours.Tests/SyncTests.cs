@@ -29,6 +29,12 @@ public class SyncTests
         AppDevice.WaitFor(() => Settings.SyncedTimestampCloud_Dropbox != DateTimeOffset.MinValue);
         Assert.Equal("alex@example.com", Settings.CloudUser);
         Assert.StartsWith("https://www.dropbox.com/oauth2/authorize?", Assert.Single(Device.Device.BrowserUrls));
+        // Reset login keeps Dropbox chosen; the next sync signs in again.
+        Run("item list 2");
+        Assert.Equal((SyncMode.Dropbox, null), (Settings.SyncMode, Settings.CloudUser));
+        Run("item list 1");
+        AppDevice.WaitFor(() => Settings.CloudUser != null);
+        Assert.Equal(2, Device.Device.BrowserUrls.Count);
         Leave();
 
         // The second device signs in, merges its unit into the first one's database and uploads.

@@ -206,6 +206,10 @@ public class WorkUnitTests
 
         ListManager.EnableFilter();
         Assert.Equal("none,x,xy", Passing());
+        // With every tag chosen the AND operator still asks for all of them.
+        ListManager.TagFilterAndOperator = true;
+        Assert.Equal("", Passing());
+        ListManager.TagFilterAndOperator = false;
         ListManager.ProjectsFilterList!.Remove(a);
         Assert.Equal("x", Passing());
         ListManager.TaskFilterInverted = true;

@@ -29,9 +29,9 @@ internal sealed class AnalyticsInfo : ObservableBase
     public string Name => project?.Name ?? tag?.Value ?? Localized.L("Total");
     public string Info => Name + Sum;
     /// <summary>
-    /// A task's own currency; a tag's units are summed in the default currency.
+    /// A task's own currency; a tag's that of its units in the period; the total has none of its own.
     /// </summary>
-    public string Currency => project?.Currency ?? Helper.DefaultCurrencySymbol;
+    public string? Currency => tag != null ? Helper.GetCurrency(GetWorkUnits(Settings.CustomTimeSpanStart, Settings.CustomTimeSpanEnd)) : project?.Currency;
     public System.Drawing.Color Color => project?.SystemColor ?? tag?.SystemColor ?? System.Drawing.Color.Gray;
 
     /// <summary>

@@ -152,7 +152,7 @@ internal sealed class DataManager : ObservableBase
 
     void WatchChanged(WorkUnit? unit)
     {
-        unit?.NotifyChanged();
+        unit?.NotifyChanged(nameof(WorkUnit.IsCurrentTimer));
         RaiseWatchChanged();
         Helper.ReflectWatchChanges(unit);
     }

@@ -183,7 +183,7 @@ internal static class ListManager
     /// <summary>
     /// Whether the unit passes the filter: its task is chosen, its description or details contain
     /// the search term, and it carries any chosen tag (all of them with the AND operator), or,
-    /// inverted, does not. With every tag chosen the tags do not narrow.
+    /// inverted, does not. With every tag chosen and the OR operator the tags do not narrow.
     /// </summary>
     public static bool AppliesFilter(WorkUnit unit)
     {
@@ -191,7 +191,7 @@ internal static class ListManager
             return true;
         if (!unit.Project.IsInFilter || SearchTerm != "" && !unit.Description.Contains(SearchTerm, StringComparison.OrdinalIgnoreCase) && !unit.Details.Contains(SearchTerm, StringComparison.OrdinalIgnoreCase))
             return false;
-        if (AllTagsFilterState && !TagFilterInverted)
+        if (AllTagsFilterState && !TagFilterInverted && !TagFilterAndOperator)
             return true;
         var match = TagFilterAndOperator ? TagFilterList!.All(id => unit.Tags.Any(x => x.TagId == id)) : unit.Tags.Any(x => TagFilterList!.Contains(x.TagId));
         return match != TagFilterInverted;

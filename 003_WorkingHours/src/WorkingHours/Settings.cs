@@ -117,7 +117,7 @@ internal static class Settings
     public static bool ShowWorkInterval { get => Get(false, "pref_showWorkInterval"); set => Set(value, "pref_showWorkInterval"); }
     public static bool SplitDuration { get => Get(false); set => Set(value); }
     public static int StartupCount { get => Get(0); set => Set(value); }
-    public static SyncMode SyncMode { get => Get(SyncMode.Disabled, "pref_sync_mode"); set => Set(value, "pref_sync_mode"); }
+    public static SyncMode SyncMode { get => Get(SyncMode.Disabled); set => Set(value); }
     public static DateTime SyncedTimestamp_Dropbox { get => Get(DateTime.MinValue, "syncedDatabaseTimestampDropbox"); set => Set(value, "syncedDatabaseTimestampDropbox"); }
     public static DateTime SyncedTimestamp_GoogleDrive { get => Get(DateTime.MinValue, "syncedDatabaseTimestampGoogleDrive"); set => Set(value, "syncedDatabaseTimestampGoogleDrive"); }
     public static DateTimeOffset SyncedTimestampCloud_Dropbox { get => Get(DateTimeOffset.MinValue, "syncedDatabaseTimestampCloudDropbox"); set => Set(value, "syncedDatabaseTimestampCloudDropbox"); }
