@@ -52,7 +52,7 @@ namespace Android.Views
     {
         float x, y;
 
-        MotionEvent() { }
+        internal MotionEvent(MotionEventActions action, float x, float y) => (Action, this.x, this.y) = (action, x, y);
 
         public MotionEventActions Action { get; private set; }
         public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
@@ -212,9 +212,16 @@ namespace Android.Views
             return longClick != null && e.Handled;
         }
 
-        /// <summary>A clickable view takes the touch; lifting it inside an enabled view is a click.</summary>
+        /// <summary>A touch reaches the touch listener of an enabled view, else (or when the listener leaves it) OnTouchEvent;
+        /// true when the view takes it.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e) => Enabled && onTouch?.OnTouch(this, e) == true || OnTouchEvent(e);
+
+        /// <summary>The Java view behind a bound peer takes the touch; else a clickable view does, and lifting it inside
+        /// an enabled view is a click.</summary>
         public virtual bool OnTouchEvent(MotionEvent e)
         {
+            if (global::Device.Jvm.JavaView.Touch(this, e))
+                return true;
             if (!Clickable && !LongClickable)
                 return false;
             if (Enabled && e.ActionMasked == MotionEventActions.Up)

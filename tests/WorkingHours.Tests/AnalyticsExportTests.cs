@@ -56,6 +56,28 @@ public class AnalyticsExportTests
     }
 
     [Fact]
+    public void AFingerHeldOnTheChartDrawsThatDaysTrackballUntilLifted()
+    {
+        AppDevice.StartFresh();
+        Seed();
+        var png = Path.Combine(AppDevice.NewDir(), "chart.png");
+        // The chart's three days are 2 to 4 March: a row of pixels across the bar of 4 March, in the right third.
+        string BarOf4March()
+        {
+            Run($"png chart {png}");
+            using var chart = SkiaSharp.SKBitmap.Decode(png);
+            return string.Concat(Enumerable.Range(chart.Width * 2 / 3, chart.Width / 3).Select(x => chart.GetPixel(x, chart.Height * 3 / 5)));
+        }
+        Run("nav", "menu analytics", "tap dateRangePicker", "tap durationPicker", "choose 14", "dialog positive");
+        var untouched = BarOf4March();
+
+        Run("touch chart 300 100");
+        Assert.NotEqual(untouched, BarOf4March());
+        Run("lift");
+        Assert.Equal(untouched, BarOf4March());
+    }
+
+    [Fact]
     public void AnXlsxExportByDayAndTaskHoldsARowPerGroupAndATotalRow()
     {
         AppDevice.StartFresh();

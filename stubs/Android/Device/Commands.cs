@@ -1,7 +1,7 @@
 // The device's touch: commands read one a line (from a terminal or a pipe), views named by their
 // resource id name. tap ID [N], longtap ID, type ID TEXT, item LIST N [ID], longitem LIST N, menu ITEM,
 // back, dialog positive|negative|neutral, choose N, date YYYY-MM-DD, time HH:MM, slide ID VALUE,
-// touch ID X Y, drag LIST N M, nav, endicon ID, png ID FILE, screen, wait SECONDS, quit; from outside
+// touch ID X Y, lift, drag LIST N M, nav, endicon ID, png ID FILE, screen, wait SECONDS, quit; from outside
 // the app (Outside.cs, HomeScreen.cs): intent, open, broadcast, install, home, launch, notifications,
 // notification, widget add|tap, shortcuts, shortcut, job, pick;
 // location LAT LON, maptap LAT LON, nfc blank|readonly|mime TYPE TEXT|uri URI|again, calendar add NAME,
@@ -108,10 +108,22 @@ namespace Device
                     OnMain(() =>
                     {
                         Traverse();
-                        var view = Visible(Find(Arg(1)));
-                        float density = view.Resources.DisplayMetrics.Density;
-                        if (!Jvm.JavaView.Touch(view, Number(Arg(2)) * density, Number(Arg(3)) * density))
+                        var (view, x, y) = (Visible(Find(Arg(1))), Number(Arg(2)), Number(Arg(3)));
+                        // The finger stays down until lift; a touch of the same view moves it, of another lifts it first.
+                        bool held = finger.View == view;
+                        if (!held)
+                            Lift();
+                        if (!Finger(view, held ? MotionEventActions.Move : MotionEventActions.Down, x, y) && !held)
                             throw new CommandException(Arg(1) + " takes no touch");
+                        finger = (view, x, y);
+                    });
+                    break;
+                case "lift":
+                    OnMain(() =>
+                    {
+                        if (finger.View == null)
+                            throw new CommandException("no finger is on the screen");
+                        Lift();
                     });
                     break;
                 case "drag":
@@ -173,6 +185,25 @@ namespace Device
             try { action(); }
             catch (Exception e) when (e is not CommandException) { ReportCrash(e); }
         });
+
+        /// <summary>The view the finger is held on (touch) and where, in dp.</summary>
+        static (View View, int X, int Y) finger;
+
+        /// <summary>The finger's action reaches the view at (x, y) dp; true when the view takes it.</summary>
+        static bool Finger(View view, MotionEventActions action, int x, int y)
+        {
+            float density = view.Resources.DisplayMetrics.Density;
+            return view.DispatchTouchEvent(new MotionEvent(action, x * density, y * density));
+        }
+
+        /// <summary>The held finger, if any, lifts where it is.</summary>
+        static void Lift()
+        {
+            var (view, x, y) = finger;
+            finger = default;
+            if (view != null)
+                Finger(view, MotionEventActions.Up, x, y);
+        }
 
         static int Number(string text) => int.TryParse(text, out var n) ? n : throw new CommandException("not a number: " + text);
 

@@ -85,6 +85,7 @@ namespace Device
             BrowserUrls.Clear();
             Toasts.Clear();
             Popups.Clear();
+            finger = default;
             Crashes.Clear();
             Application = null;
         });

@@ -1,5 +1,5 @@
 // The device's display: the current screen as text. The top activity, every visible view that has
-// an id or text as `id: Type "text"` (plus checked/disabled, a touchable Java view's size), list items
+// an id or text as `id: Type "text"` (plus checked/disabled, a Java view's size, a finger held on it), list items
 // numbered under their list and an open drop-down's rows under its field, the toolbar and drawer
 // menus, a map's markers and circles, and the open popup menu and dialogs on top; the document picker while it is open, and the
 // home screen (HomeScreen.cs) while no activity of the app is started.
@@ -118,6 +118,8 @@ namespace Device
                 sb.Append($" ({bar.Value:0.##} of {bar.ValueFrom:0.##}..{bar.ValueTo:0.##})");
             if (Jvm.JavaObject.Of(view) is Jvm.JavaView && view.Resources.DisplayMetrics.Density is var density)
                 sb.Append($" {view.Width / density:0}x{view.Height / density:0}dp");
+            if (finger.View == view)
+                sb.Append($" (finger at {finger.X},{finger.Y})");
             if (!view.Enabled)
                 sb.Append(" (disabled)");
             return sb.ToString();

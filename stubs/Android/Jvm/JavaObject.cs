@@ -53,12 +53,14 @@ namespace Device.Jvm
     /// <summary>A Java view: the device's touch on its peer reaches it.</summary>
     public abstract class JavaView : JavaObject
     {
-        /// <summary>Touches the view at (x, y) in its own pixels; false when no Java view is behind it.</summary>
-        public static bool Touch(Android.Views.View view, float x, float y)
+        /// <summary>The Java view behind the peer takes the touch: a finger down or moving at (x, y) in the view's own
+        /// pixels; false when no Java view is behind it.</summary>
+        public static bool Touch(Android.Views.View view, Android.Views.MotionEvent e)
         {
             if (Of(view) is not JavaView java)
                 return false;
-            java.OnTouch(x, y, view.Width, view.Height);
+            if (e.ActionMasked is Android.Views.MotionEventActions.Down or Android.Views.MotionEventActions.Move)
+                java.OnTouch(e.GetX(), e.GetY(), view.Width, view.Height);
             return true;
         }
 
