@@ -61,11 +61,11 @@ namespace Device
             }
         }
 
-        /// <summary>Opens an activity as the launcher's icon does: by class name, a MainLauncher one (MainActivity) by default.</summary>
+        /// <summary>Opens a MainLauncher activity as the launcher's icon does: by class name, MainActivity by default.</summary>
         public static Activity Launch(string name = null)
         {
-            var c = Components.Where(c => c.Activity != null && (name == null ? c.Activity.MainLauncher : c.Type.Name == name || c.Type.FullName == name))
-                .OrderByDescending(c => c.Type.Name == "MainActivity").FirstOrDefault() ?? throw new ActivityNotFoundException("No activity " + name);
+            var c = Components.Where(c => c.Activity is { MainLauncher: true } && (name == null || c.Type.Name == name || c.Type.FullName == name))
+                .OrderByDescending(c => c.Type.Name == "MainActivity").FirstOrDefault() ?? throw new ActivityNotFoundException("No launcher activity " + name);
             StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).SetComponent(c.Name).SetFlags(ActivityFlags.NewTask), null, -1);
             Main.Invoke(() => { });
             return Top;

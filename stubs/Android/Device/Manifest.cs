@@ -20,6 +20,11 @@ namespace Device
             public ActivityAttribute Activity => Info as ActivityAttribute;
             public ComponentName Name => new(PackageName, Type.FullName);
 
+            /// <summary>Whether other apps may start it: Exported as set in the attribute, else whether it has an intent
+            /// filter (MainLauncher adds MAIN/LAUNCHER).</summary>
+            public bool Exported => Type.GetCustomAttributesData().Single(a => a.AttributeType == Info.GetType()).NamedArguments
+                .Where(a => a.MemberName == "Exported").Select(a => (bool?)a.TypedValue.Value).FirstOrDefault() ?? Filters.Length > 0 || Activity is { MainLauncher: true };
+
             internal string DeclaredName => Info switch
             {
                 ActivityAttribute a => a.Name,

@@ -98,6 +98,8 @@ namespace Device
         {
             try
             {
+                if (ResolveComponent(intent) is { Exported: false } c)
+                    throw new CommandException(c.Type.Name + " is not exported: no other app can start it");
                 StartActivity(intent, null, -1);
             }
             catch (ActivityNotFoundException e)
