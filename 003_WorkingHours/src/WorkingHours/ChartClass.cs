@@ -168,7 +168,7 @@ internal sealed class Chart
     canvas.DrawLine(minX, footerStart, width, footerStart, axisLinesPaint);
 
     // Determine trackball index
-    var trackballIndex = (int)Math.Round((pointerX - minX) / tickWidth);
+    var trackballIndex = (int)Math.Floor((pointerX - minX) / tickWidth);
     var hasTrackball = trackballIndex >= 0 && trackballIndex < spanCount;
     var midpoints = new List<(float, SKColor)>(); // Points for the trackball circles
 
