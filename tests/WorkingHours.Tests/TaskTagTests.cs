@@ -59,6 +59,21 @@ public class TaskTagTests
     }
 
     [Fact]
+    public void TheColourWheelReportsOpaqueWhite()
+    {
+        AppDevice.Start(AppDevice.NewDir());
+        var reported = Device.Device.Main.Invoke(() =>
+        {
+            var wheel = new FenlaRio.ColorWheelLib.ColorWheel(Android.App.Application.Context);
+            int? rgb = null;
+            wheel.SetColorChangeListener(x => rgb = x);
+            wheel.SetRgb(255, 255, 255);
+            return rgb;
+        });
+        Assert.Equal(-1, reported);
+    }
+
+    [Fact]
     public void RoundingAndEarningsTagsChangeAUnitUntilRemovedFromItsDay()
     {
         AppDevice.StartFresh();

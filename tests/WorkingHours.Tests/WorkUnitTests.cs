@@ -37,10 +37,11 @@ public class WorkUnitTests
         NewTag("Urgent");
         Run("menu add", "type description Design review", "tap projectSelector", $"choose {DatabaseHelper.Projects.IndexOf(task)}",
             "tap dayPicker", "date 2020-03-10", "dialog positive", "tap startPicker", "time 9:00", "dialog positive",
-            "tap endPicker", "time 12:30", "dialog positive", "tap pausePicker", "time 0:30", "dialog positive",
-            "menu menuItemTag", "choose 0", "menu menuItemDone");
+            "tap endPicker", "time 12:30", "dialog positive", "tap durationPicker", "time 5:00", "dialog positive",
+            "tap pausePicker", "time 0:30", "dialog positive", "menu menuItemTag", "choose 0", "menu menuItemDone");
+        // A duration longer than the span moves the start back from the end set last.
         var unit = Assert.Single(Units());
-        Assert.Equal((DateTime.Parse("2020-03-10 9:00"), DateTime.Parse("2020-03-10 12:30"), TimeSpan.FromHours(3), task.ProjectId, "Design review"),
+        Assert.Equal((DateTime.Parse("2020-03-10 7:30"), DateTime.Parse("2020-03-10 12:30"), TimeSpan.FromHours(4.5), task.ProjectId, "Design review"),
             (unit.Start, unit.End, unit.Duration, unit.ProjectId, unit.Description));
         Assert.Single(DatabaseHelper.Db.Table<WorkUnitTag>().Where(x => x.WorkUnitId == unit.WorkUnitId));
 
@@ -126,7 +127,11 @@ public class WorkUnitTests
         Shown("4 May 2020");
         Run("tap tag_filter_invert");
         Shown("10 Mar 2020", "11 Mar 2020");
-        Run("back", "back");
+        // Back leaves filter mode on the timeline shown again, and returns to it from another screen.
+        Run("back", "nav", "menu analytics", "nav", "menu timeline", "back");
+        Assert.False(ListManager.FilterActive);
+        Shown(days);
+        Run("menu filter", "back", "nav", "menu analytics", "menu clear_filter", "back");
         Assert.False(ListManager.FilterActive);
         Shown(days);
     }

@@ -31,8 +31,8 @@ namespace MeltaRo
                 if (result.ResultCode != (int)Android.App.Result.Ok) return;
                 var bytes = getBytes();
                 if (bytes == null) return;
-                // Only a full disk is recognised, by the prefix of the native write error's
-                // message.
+                // A full disk is recognised by the prefix of the native write error's message; any
+                // other error shows its own message.
                 try
                 {
                     using var oStream = Application.Context.ContentResolver.OpenOutputStream(result.Data.Data);
@@ -42,6 +42,10 @@ namespace MeltaRo
                 catch (System.IO.IOException ex) when(ex.Message.StartsWith("write failed: ENOSPC"))
                 {
                     Tools.RunOnUiThread(() => Tools.ShowToast("No space left on device"));
+                }
+                catch (Exception ex)
+                {
+                    Tools.RunOnUiThread(() => Tools.ShowToast(ex.Message ?? "Error"));
                 }
             });
         }

@@ -52,7 +52,7 @@ namespace MeltaRo
 
         /// <summary>
         /// Returns the response undisposed on success; the caller owns it. Any non-success status
-        /// throws, including 404 and 405, which some callers expect.
+        /// disposes it and throws, including 404 and 405, which some callers expect.
         /// </summary>
         private async Task<HttpResponseMessage> Send(string requestUri, HttpMethod method, HttpContent content = null, List<KeyValuePair<string, string>> headers = null, CancellationToken cancellationToken = default)
         {
@@ -67,7 +67,10 @@ namespace MeltaRo
 
             var response = await httpClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
 
-            return response.IsSuccessStatusCode ? response : throw new WebDavException(response, request.RequestUri.AbsoluteUri, method);
+            if (response.IsSuccessStatusCode)
+                return response;
+            response.Dispose();
+            throw new WebDavException(response, request.RequestUri.AbsoluteUri, method);
         }
 
         public async Task<WebDavResource> GetResource(string requestUri, IReadOnlyCollection<XName> customProperties, CancellationToken cancellationToken = default)
@@ -100,7 +103,7 @@ namespace MeltaRo
             var contentStr = new StringContent(MultiStatusParser.ToStringWithDeclaration(new XDocument(new XDeclaration("1.0", "utf-8", null), content)), encoding: null, "application/xml");
 
             // Depth 1 returns the item and its direct children only, not the whole tree.
-            var response = await Send(requestUri, new HttpMethod("PROPFIND"), content: contentStr, new() { new("Depth", "1") }, cancellationToken).ConfigureAwait(false);
+            using var response = await Send(requestUri, new HttpMethod("PROPFIND"), content: contentStr, new() { new("Depth", "1") }, cancellationToken).ConfigureAwait(false);
 
             return (await GetResponses(response, cancellationToken).ConfigureAwait(false))
                 .Select(x =>
@@ -156,7 +159,7 @@ namespace MeltaRo
 
             var contentStr = new StringContent(MultiStatusParser.ToStringWithDeclaration(new XDocument(new XDeclaration("1.0", "utf-8", null), content)), encoding: null, "application/xml");
 
-            var response = await Send(requestUri, new HttpMethod("PROPPATCH"), content: contentStr, cancellationToken: cancellationToken).ConfigureAwait(false);
+            using var response = await Send(requestUri, new HttpMethod("PROPPATCH"), content: contentStr, cancellationToken: cancellationToken).ConfigureAwait(false);
 
             // Flattens every response into one status per property, keeping the propstat status
             // for each.
@@ -183,7 +186,7 @@ namespace MeltaRo
         {
             try
             {
-                await Send(folderPath, new HttpMethod("MKCOL"), cancellationToken: cancellationToken).ConfigureAwait(false);
+                (await Send(folderPath, new HttpMethod("MKCOL"), cancellationToken: cancellationToken).ConfigureAwait(false)).Dispose();
             }
             catch (WebDavException ex) when ((int)ex.StatusCode == 405)
             {
@@ -206,7 +209,7 @@ namespace MeltaRo
             return await response.Content.ReadAsByteArrayAsync(cancellationToken).ConfigureAwait(false);
         }
 
-        public Task Delete(string requestUri, CancellationToken cancellationToken = default) => Send(requestUri, HttpMethod.Delete, cancellationToken: cancellationToken);
+        public async Task Delete(string requestUri, CancellationToken cancellationToken = default) => (await Send(requestUri, HttpMethod.Delete, cancellationToken: cancellationToken).ConfigureAwait(false)).Dispose();
 
         public Task PutFile(string requestUri, byte[] data, CancellationToken cancellationToken = default) => PutFile(requestUri, new ByteArrayContent(data), cancellationToken);
 

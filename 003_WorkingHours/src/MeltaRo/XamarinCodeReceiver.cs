@@ -41,7 +41,7 @@ namespace MeltaRo
         public async Task<AuthorizationCodeResponseUrl> ReceiveCodeAsync(AuthorizationCodeRequestUrl url, CancellationToken taskCancellationToken)
         {
             // Released by either the Error or Completed handler; the method waits on it until the
-            // redirect arrives.
+            // redirect arrives or the caller cancels.
             using var sema = new SemaphoreSlim(0);
 
             // Stays as the thrown message when sign-in ends without a code and no error text was
@@ -94,7 +94,7 @@ namespace MeltaRo
             };
             activity.StartActivity(Authenticator.GetUI(activity));
 
-            await sema.WaitAsync();
+            await sema.WaitAsync(taskCancellationToken);
 
             // Brings the calling activity back over the custom tab, reusing the existing instance
             // instead of stacking a new one.

@@ -50,6 +50,9 @@ namespace WorkingHours
             }
             else
             {
+                if (position != (int)autoCompleteTextView?.Tag)
+                    view.Background = null;
+
                 if (label is CheckBox checkbox)
                 {
                     checkbox.Text = MeltaRo.Localized.L(Resource.String.workinghours_ignoretaskfilter);
@@ -89,7 +92,7 @@ namespace WorkingHours
             {
                 Helper.SetCircleIcon(icon, tag.PlatformColor);
                 // The icon's opacity follows the alpha of the tag colour.
-                icon.Alpha = tag.PlatformColor.A;
+                icon.Alpha = tag.PlatformColor.A / 255f;
             }
 
             var label = view.FindViewById<TextView>(Resource.Id.text);

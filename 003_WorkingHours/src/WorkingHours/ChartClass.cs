@@ -186,7 +186,7 @@ internal sealed class Chart
       foreach (var ser in series)
       {
         paint.Color = ser.Color;
-        var path = new SKPath(); // Create a path for this line
+        using var path = new SKPath(); // Create a path for this line
         for (var i = 0; i < ser.Values.Count; i++)
         {
           var val = ser.Values[i];

@@ -16,7 +16,7 @@ sealed class ChartView : SKCanvasView, View.IOnLongClickListener
    /// <summary>
    /// Creates a new instance of <see cref="ChartView"/>.
    /// </summary>
-   public ChartView(Context? context, IAttributeSet? attributes) : base(context)
+   public ChartView(Context? context, IAttributeSet? attributes) : base(context, attributes)
    {
       this.IgnorePixelScaling = true;
       this.PaintSurface += this.OnPaintCanvas;

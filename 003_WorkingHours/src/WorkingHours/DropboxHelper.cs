@@ -108,10 +108,11 @@ static partial class DropboxHelper
 				var modified = $"{status.AdjustedDbLastWriteTime:s}Z";
 				// The dated backup shares the same bytes; uploads on the same day overwrite that
 				// day's backup.
-				await Task.WhenAll(
+				foreach (var response in await Task.WhenAll(
 					UploadFileAsync(accessToken!, FileName, data, cancelToken, modified),
 					UploadFileAsync(accessToken!, BackupFileName, data, cancelToken)
-				);
+				))
+					response.Dispose();
 
 				// Update local settings
 				feedbackHost.UploadFinished(merge, status, "syncedDatabaseTimestampDropbox", "syncedDatabaseTimestampCloudDropbox");

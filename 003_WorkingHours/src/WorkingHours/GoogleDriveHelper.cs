@@ -77,9 +77,10 @@ static class GoogleDriveHelper
                 // The data file and the dated backup are written in parallel from the same bytes;
                 // the backup name changes daily, so one backup is kept per day and repeat syncs
                 // that day overwrite it.
-                await Task.WhenAll([
+                foreach (var response in await Task.WhenAll([
                     UpdateFile(accessToken, status.RemoteFile!, new() { [ModifiedDateCustomProperty] = status.AdjustedDbLastWriteTime.ToString("o") }, dbData, FileName, status.FolderId, cancelToken),
-                    UpdateFile(accessToken, status.RemoteBackupFile, null, dbData, BackupFileName, status.FolderId, cancelToken)]);
+                    UpdateFile(accessToken, status.RemoteBackupFile, null, dbData, BackupFileName, status.FolderId, cancelToken)]))
+                    response.Dispose();
 
                 feedbackHost.UploadFinished(merge, status, "syncedDatabaseTimestampGoogleDrive", "syncedDatabaseTimestampCloudGoogleDrive");
             }

@@ -242,7 +242,7 @@ namespace WorkingHours
             });
             // Back is handled by the activity on every screen but the timeline; on the timeline it
             // is enabled only in filter mode, see the filter handlers.
-            backHandler.Enabled = fragment is not TimelineFragment;
+            backHandler.Enabled = fragment is not TimelineFragment || ListManager.FilterActive;
         }
 
         void Toolbar_MenuItemClick(object sender, AndroidX.AppCompat.Widget.Toolbar.MenuItemClickEventArgs e)
@@ -301,7 +301,7 @@ namespace WorkingHours
             ListManager.DisableFilter();
             ListManager.ApplyFilters(true);
             toolbar.Menu.FindItem(Resource.Id.clear_filter).SetVisible(false);
-            backHandler.Enabled = false;
+            backHandler.Enabled = CurrentFragment is not TimelineFragment;
         }
 
         // async void for the sync await; the menu item is disabled during the sync so it cannot be

@@ -139,6 +139,7 @@ namespace WorkingHours
             }
             catch (Exception)
             {
+                ndef.Close();
                 MeltaRo.Tools.ShowToast("Error while writing tag");
             }
         }

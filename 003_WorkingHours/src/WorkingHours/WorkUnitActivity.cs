@@ -349,7 +349,7 @@ namespace WorkingHours
             else
             {
                 if (sender == startPicker || sender == endPicker)
-                    lastTimespanPickerUsed = startPicker;
+                    lastTimespanPickerUsed = (MaterialAutoCompleteTextView)sender;
                 
                 // Only the value from the picker that fired is replaced; the other two come from
                 // the current work unit. Example: start 09:00, end 17:00, and the end picker set

@@ -264,12 +264,12 @@ namespace FenlaRio.ColorWheelLib
 		{
 			this.ColorChangeListener = new global::FenlaRio.ColorWheelLib.Implementors.KtFunction1<global::Java.Lang.Integer, global::Kotlin.Unit>(rawRgb =>
 			{
-				// A null boxed value is turned into -1 so it is skipped along with a real -1.
+				// A null boxed value is turned into -1 and skipped.
 				var rgb = rawRgb != null ? ((global::Java.Lang.Integer)rawRgb).IntValue() : -1;
 
-				// A color whose packed value is -1 (for example opaque white, 0xFFFFFFFF) is never
-				// reported, because -1 doubles as the "no value" marker.
-				if (rgb != -1)
+				// Only a missing value is skipped; a packed -1 is opaque white (0xFFFFFFFF), a real
+				// color.
+				if (rawRgb != null)
 				{
 					onColorChage?.Invoke(rgb);
 				}
