@@ -25,6 +25,12 @@ namespace WorkingHours
 
             var task = items[position];
 
+            // Only the row whose position is stored in the text view's Tag keeps its background
+            // highlight. Other rows, the null one included, lose it, because recycled views could
+            // still carry an earlier highlight.
+            if (position != (int)autoCompleteTextView?.Tag)
+                view.Background = null;
+
             // A null entry stands for the "all" or "ignore filter" choice, not for a project.
             if (task != null)
             {
@@ -32,12 +38,6 @@ namespace WorkingHours
                 {
                     Helper.SetCircleIcon(icon, task.PlatformColor);
                 }
-
-                // Only the row whose position is stored in the text view's Tag keeps its
-                // background highlight. Other rows lose it, because recycled views could still
-                // carry an earlier highlight.
-                if (position != (int)autoCompleteTextView?.Tag)
-                    view.Background = null;
 
                 // The same adapter serves two layouts: a checkbox row for the multi-select filter
                 // and a plain label row for single selection.
@@ -50,9 +50,6 @@ namespace WorkingHours
             }
             else
             {
-                if (position != (int)autoCompleteTextView?.Tag)
-                    view.Background = null;
-
                 if (label is CheckBox checkbox)
                 {
                     checkbox.Text = MeltaRo.Localized.L(Resource.String.workinghours_ignoretaskfilter);
