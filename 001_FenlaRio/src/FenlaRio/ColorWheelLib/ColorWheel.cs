@@ -260,18 +260,15 @@ namespace FenlaRio.ColorWheelLib
 		/// Replaces any listener already set; there is one listener slot, shared with the
 		/// ColorChangeListener property.
 		/// </summary>
-		public void SetColorChangeListener(Action<int> onColorChage)
+		public void SetColorChangeListener(Action<int> onColorChange)
 		{
 			this.ColorChangeListener = new global::FenlaRio.ColorWheelLib.Implementors.KtFunction1<global::Java.Lang.Integer, global::Kotlin.Unit>(rawRgb =>
 			{
-				// A null boxed value is turned into -1 and skipped.
-				var rgb = rawRgb != null ? ((global::Java.Lang.Integer)rawRgb).IntValue() : -1;
-
 				// Only a missing value is skipped; a packed -1 is opaque white (0xFFFFFFFF), a real
 				// color.
 				if (rawRgb != null)
 				{
-					onColorChage?.Invoke(rgb);
+					onColorChange?.Invoke(rawRgb.IntValue());
 				}
 				// Kotlin expects a Unit result from a Function1 used as a listener, so
 				// Unit.Instance is returned even when nothing is reported.
