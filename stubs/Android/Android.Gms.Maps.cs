@@ -272,11 +272,3 @@ namespace Android.Gms.Maps.Model
         public float StrokeWidth { get; set; }
     }
 }
-
-namespace Com.Google.Android.Gms.Maps.Model
-{
-    /// <summary>The Maps model's namespace under its Java package name, which a kept file imports.</summary>
-    internal static class Namespace
-    {
-    }
-}

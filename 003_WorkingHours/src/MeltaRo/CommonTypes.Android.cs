@@ -9,7 +9,7 @@ using Android.Util;
 using Android.Content;
 using Android.Content.Res;
 using Android.Provider;
-using Com.Google.Android.Gms.Maps.Model;
+using Android.Gms.Maps.Model;
 using Android.Locations;
 using Android.Hardware;
 using System;

@@ -10,7 +10,6 @@ using Android.Graphics;
 using Google.Android.Material.BottomSheet;
 using Google.Android.Material.BottomNavigation;
 using Google.Android.Material.Button;
-using Google.Android.Material.ButtonToggle;
 using Google.Android.Material.Dialog;
 using Google.Android.Material.MaterialSwitch;
 using Google.Android.Material.Slider;

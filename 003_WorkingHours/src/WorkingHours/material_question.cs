@@ -10,7 +10,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Google.Android.Material.Color;
-using Google.Android.Material.DateTimePicker;
+using Google.Android.Material.DatePicker;
 using Google.Android.Material.Dialog;
 using Google.Android.Material.Tabs;
 using Google.Android.Material.TextField;

@@ -5,17 +5,7 @@ namespace Google.Android.Material.BottomNavigation
     internal static class Namespace { }
 }
 
-namespace Google.Android.Material.ButtonToggle
-{
-    internal static class Namespace { }
-}
-
 namespace Google.Android.Material.Chip
-{
-    internal static class Namespace { }
-}
-
-namespace Google.Android.Material.DateTimePicker
 {
     internal static class Namespace { }
 }
