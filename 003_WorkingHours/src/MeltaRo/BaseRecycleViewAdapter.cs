@@ -18,13 +18,13 @@ namespace MeltaRo
         {
             // RecyclerView reports NO_POSITION (-1) when the holder is no longer bound, so such
             // clicks are dropped rather than passed to handlers with an invalid index.
-            if (args.Position != -1)
+            if (args.Position != RecyclerView.NoPosition)
                 ItemClick?.Invoke(this, args);
         }
 
         protected void OnLongClick(RecyclerClickEventArgs args)
         {
-            if (args.Position != -1)
+            if (args.Position != RecyclerView.NoPosition)
                 ItemLongClick?.Invoke(this, args);
         }
     }

@@ -161,7 +161,7 @@ namespace MeltaRo
         }
 
         /// <summary>
-        /// Converts a System.Color and Android color.
+        /// Converts a System.Color to an Android color.
         /// </summary>
         /// <returns>The converted System.Color as a PlatformColor.</returns>
         public static Android.Graphics.Color ToPlatformColor(this System.Drawing.Color color)

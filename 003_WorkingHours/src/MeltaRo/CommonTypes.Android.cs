@@ -1,6 +1,6 @@
 using Android.OS;
 using App = Android.App;
-using Vh = Android.Views.View.IOnClickListener;
+using IOnClickListener = Android.Views.View.IOnClickListener;
 using Android.Views;
 using Android.Graphics;
 using Android.Runtime;
@@ -29,7 +29,7 @@ namespace MeltaRo
     /// <summary>
     /// Bridges an Android click listener to a plain action; the clicked view is ignored.
     /// </summary>
-    internal sealed class DefaultClickListener(Action callback) : Java.Lang.Object, Vh
+    internal sealed class DefaultClickListener(Action callback) : Java.Lang.Object, IOnClickListener
     {
         private readonly Action clickCallback = callback;
         public void OnClick(View v) => clickCallback();

@@ -14,9 +14,9 @@ sealed class ConsentFlow : Java.Lang.Object, IConsentFormOnConsentFormDismissedL
         UserMessagingPlatform.LoadConsentForm(activity, this, this);
     }
 
-    public void OnConsentFormLoadFailure(FormError p0)
+    public void OnConsentFormLoadFailure(FormError formError)
     {
-        Tools.LogDebug(p0);
+        Tools.LogDebug(formError);
     }
 
     public void OnConsentFormLoadSuccess(IConsentForm consentForm)
@@ -29,7 +29,7 @@ sealed class ConsentFlow : Java.Lang.Object, IConsentFormOnConsentFormDismissedL
         }
     }
 
-    public void OnConsentFormDismissed(FormError p0)
+    public void OnConsentFormDismissed(FormError formError)
     {
         // The banner is retried after dismissal whether or not an error was reported.
         if (Tools.RunningActivity is IAdBannerActivity activity)

@@ -31,10 +31,10 @@ internal sealed class Delayer : IDisposable
         // and the action runs on a thread-pool thread.
         _uiContext = callInUiThread
             ? SynchronizationContext.Current
-            : null;// step 1: figure out the context
+            : null;
         // Created disarmed; nothing fires until Reset.
         _timer = new(_cb, this,
-            Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan); // step 2: set up timer
+            Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
     }
 
     #endregion
@@ -49,7 +49,7 @@ internal sealed class Delayer : IDisposable
     public void Reset()
     {
         _enabled = true;
-        _timer.FireOnce(_delay); // step 3: arm the timer
+        _timer.FireOnce(_delay);
     }
 
     public void Stop()
@@ -68,7 +68,6 @@ internal sealed class Delayer : IDisposable
     {
         // Cleared before the action runs, so the action may call Reset to schedule itself again.
         _enabled = false;
-        // step 4: execute the action
         if (_uiContext == null)
             _action();
         else

@@ -57,9 +57,9 @@ namespace MeltaRo
             FrameLayout container = new FrameLayout(Context);
             // 24dp horizontal and 12dp vertical padding, converted to pixels for the current
             // density.
-            int padding = (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, 24, Resources.DisplayMetrics);
-            int padding2 = (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, 12, Resources.DisplayMetrics);
-            container.SetPadding(padding, padding2, padding, padding2);
+            int horizontalPadding = (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, 24, Resources.DisplayMetrics);
+            int verticalPadding = (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, 12, Resources.DisplayMetrics);
+            container.SetPadding(horizontalPadding, verticalPadding, horizontalPadding, verticalPadding);
             container.AddView(input);
 
             // Enter in the field submits the text just as OK does, and then closes the dialog

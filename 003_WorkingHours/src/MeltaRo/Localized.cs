@@ -7,5 +7,5 @@ public static class Localized
     /// <summary>
     /// Resolves a resource name at run time; an unknown name yields id 0.
     /// </summary>
-    public static string L(string stringId) => L(Context.Resources.GetIdentifier(stringId, "string", Context.PackageName));
+    public static string L(string name) => L(Context.Resources.GetIdentifier(name, "string", Context.PackageName));
 }

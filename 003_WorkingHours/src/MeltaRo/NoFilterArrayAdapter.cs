@@ -22,7 +22,7 @@ namespace MeltaRo
             /// <summary>
             /// Publishing nothing leaves the adapter's entries unchanged after filtering.
             /// </summary>
-            protected override void PublishResults(ICharSequence arg0, FilterResults arg1)
+            protected override void PublishResults(ICharSequence constraint, FilterResults results)
             {
             }
         }

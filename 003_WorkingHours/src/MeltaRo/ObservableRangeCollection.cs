@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -21,7 +20,7 @@ internal class ObservableRangeCollection<T> : ObservableCollection<T>
 		Items.InsertRange(index, items);
 		OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
 		OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-		OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (IList)items, index));
+		OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items, index));
 	}
 }
 
@@ -31,7 +30,7 @@ internal sealed partial class SortedObservableCollection<T>
 	/// The index where item belongs between low and high: after its equals, before the first
 	/// greater item. With ignoreIndex (the item's own place) the items are walked one by one.
 	/// </summary>
-	int Compare(T item, int low, int high, int? ignoreIndex = null)
+	int SearchIndex(T item, int low, int high, int? ignoreIndex = null)
 	{
 		if (ignoreIndex != null) return SearchIndexByIteration(low, high, item, ignoreIndex);
 		while (low <= high)

@@ -15,19 +15,19 @@ internal sealed partial class SortedObservableCollection<T> : ObservableRangeCol
         if (fromIndex == -1) return;
 
         // The item's own index is skipped, so the search finds the slot among the other items.
-        var toIndex = Compare(item, 0, Count - 1, fromIndex);
+        var toIndex = SearchIndex(item, 0, Count - 1, fromIndex);
         // if we move ourselves upward, everything gets moved up for the removal as well
         // therefore we need to compensate for that to actually move the correct spot 
-        var dummyIndex = toIndex > fromIndex ? toIndex - 1 : toIndex;
-        if (fromIndex == dummyIndex) return;
+        var targetIndex = toIndex > fromIndex ? toIndex - 1 : toIndex;
+        if (fromIndex == targetIndex) return;
 
-        Move(fromIndex, dummyIndex);
+        Move(fromIndex, targetIndex);
     }
 
     protected override void InsertItem(int index, T item)
     {
         // The requested index is ignored; the position always comes from the sort order.
-        index = Compare(item, 0, Count - 1);
+        index = SearchIndex(item, 0, Count - 1);
 
         base.InsertItem(index, item);
     }
@@ -81,7 +81,7 @@ internal sealed partial class SortedObservableCollection<T> : ObservableRangeCol
         // Indexes are computed against the collection before any insertion, then shifted by the
         // count already inserted; two groups at 2 and 5 with three items in the first put the
         // second at 8.
-        var startIndexGroups = collection.GroupBy(x => Compare(x, 0, Count - 1)).OrderBy(x => x.Key);
+        var startIndexGroups = collection.GroupBy(x => SearchIndex(x, 0, Count - 1)).OrderBy(x => x.Key);
 
         var shiftIndex = 0;
 

@@ -10,10 +10,10 @@ public static class TimerExtensions
         => t.Change(due ?? millis, millis);
 
     public static void FireOnce(this Timer t, int dueMillis)
-        => t.Change(dueMillis, -1);
+        => t.Change(dueMillis, Timeout.Infinite);
 
     /// <summary>
     /// Disarms without disposing, so the timer can be rearmed later.
     /// </summary>
-    public static void Stop(this Timer t) => t.Change(-1, -1);
+    public static void Stop(this Timer t) => t.Change(Timeout.Infinite, Timeout.Infinite);
 }

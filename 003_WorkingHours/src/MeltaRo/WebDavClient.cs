@@ -81,7 +81,7 @@ namespace MeltaRo
                 // children; this takes that first entry.
                 return (await Propfind(requestUri, customProperties, cancellationToken).ConfigureAwait(false)).FirstOrDefault();
             }
-            catch (WebDavException ex) when ((int)ex.StatusCode == 404)
+            catch (WebDavException ex) when (ex.StatusCode == HttpStatusCode.NotFound)
             {
                 return null;
             }
@@ -188,7 +188,7 @@ namespace MeltaRo
             {
                 (await Send(folderPath, new HttpMethod("MKCOL"), cancellationToken: cancellationToken).ConfigureAwait(false)).Dispose();
             }
-            catch (WebDavException ex) when ((int)ex.StatusCode == 405)
+            catch (WebDavException ex) when (ex.StatusCode == HttpStatusCode.MethodNotAllowed)
             {
             }
         }

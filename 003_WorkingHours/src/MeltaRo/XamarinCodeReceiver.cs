@@ -61,7 +61,7 @@ namespace MeltaRo
             if (Tools.ShowChromeAlertIfNeeded(activity))
                 throw new AuthException(errorMsg);
 
-            AuthorizationCodeResponseUrl authReponseUrl = null;
+            AuthorizationCodeResponseUrl authResponseUrl = null;
 
             Authenticator = new OAuth2Authenticator(
                 clientId + ".apps.googleusercontent.com", // Client ID
@@ -80,11 +80,11 @@ namespace MeltaRo
 
             Authenticator.Completed += (s, e) =>
             {
-                // Only a response carrying both code and state counts; otherwise authReponseUrl
+                // Only a response carrying both code and state counts; otherwise authResponseUrl
                 // stays null and the error path below throws.
                 if (e.IsAuthenticated && e.Account.Properties.ContainsKey("code") && e.Account.Properties.ContainsKey("state"))
                 {
-                    authReponseUrl = new AuthorizationCodeResponseUrl
+                    authResponseUrl = new AuthorizationCodeResponseUrl
                     {
                         Code = e.Account.Properties["code"],
                         State = e.Account.Properties["state"]
@@ -100,9 +100,9 @@ namespace MeltaRo
             // instead of stacking a new one.
             CrossCurrentActivity.Current.Activity.StartActivity(new Intent(activity, activity.GetType()).SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop));
 
-            if (authReponseUrl == null)
+            if (authResponseUrl == null)
                 throw new AuthException(errorMsg);
-            return authReponseUrl;
+            return authResponseUrl;
         }
     }
 }
