@@ -23,13 +23,13 @@ internal static class AdMob
     {
         if (UserMessagingPlatform.GetConsentInformation(activity).CanRequestAds())
         {
-            callback(getAdAction(container, adUnitId));
+            callback(CreateAdView(container, adUnitId));
             return;
         }
 
         var consentInfo = new ConsentInfo(activity, () =>
         {
-            callback(getAdAction(container, adUnitId));
+            callback(CreateAdView(container, adUnitId));
         });
 
         consentInfo.RequestUpdate();
@@ -41,7 +41,7 @@ internal static class AdMob
     /// <param name="container">Target container for the ad view.</param>
     /// <param name="adUnitId">Ad unit identifier.</param>
     /// <returns>Loaded <see cref="AdView"/> instance.</returns>
-    private static AdView getAdAction(FrameLayout container, string adUnitId)
+    private static AdView CreateAdView(FrameLayout container, string adUnitId)
     {
         var sizes = AdSize.GetCurrentOrientationAnchoredAdaptiveBannerAdSize(container.Context, -1);
         var adView = new AdView(container.Context)

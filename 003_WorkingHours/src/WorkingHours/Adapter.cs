@@ -139,11 +139,11 @@ namespace WorkingHours
         {
             return new Java.Lang.String(Localized.L(position == 0 ? Resource.String.workinghours_htmlexport : Resource.String.workinghours_csvexport));
         }
-        public override bool IsViewFromObject(View arg0, Java.Lang.Object arg1)
+        public override bool IsViewFromObject(View view, Java.Lang.Object @object)
         {
             // The object returned by InstantiateItem is the page view itself, so identity is the
             // check.
-            return arg0 == (View)arg1;
+            return view == (View)@object;
         }
     }
 
@@ -196,8 +196,7 @@ namespace WorkingHours
         {
             // Zero gap and zero stop indicator make the track one continuous bar, so adjacent
             // segments read as a single timeline.
-            var progressBar = new LinearProgressIndicator(itemView.Context) { IndicatorTrackGapSize = 0, TrackStopIndicatorSize = 0 };
-            progress = progressBar;
+            progress = new LinearProgressIndicator(itemView.Context) { IndicatorTrackGapSize = 0, TrackStopIndicatorSize = 0 };
             itemView.AddView(progress, new global::Android.Widget.LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
         }
 
@@ -549,8 +548,7 @@ namespace WorkingHours
             switch (viewType)
             {
                 case (int)EntryType.WorkUnit:
-                    // Work units get the shared recycled view pool, which they presumably use for
-                    // nested lists.
+                    // Work units get the shared recycled view pool for their nested tag list.
                     holder = new WorkUnitViewHolder(inflater.Inflate(Resource.Layout.workUnit, parent, false), recycledViewPool, listener); break;
                 case (int)EntryType.WorkDay:
                     holder = new WorkDayViewHolder(inflater.Inflate(Resource.Layout.workDay, parent, false), listener); break;

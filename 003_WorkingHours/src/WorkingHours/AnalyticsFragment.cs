@@ -87,9 +87,9 @@ internal sealed class AnalyticsFragment :
     public void OnItemClick(RecyclerView.ViewHolder viewHolder, int position)
     {
         var checkBox = viewHolder.ItemView!.FindViewById<Android.Widget.CheckBox>(Resource.Id.checkBox)!;
-        var testItem = activeData![position];
+        var item = activeData![position];
         // The toggle is kept in both the model and the checkbox so a recycled row stays in step.
-        checkBox.Checked = testItem.IsSelected = !testItem.IsSelected;
+        checkBox.Checked = item.IsSelected = !item.IsSelected;
 
         // Updates the item at Count - 1, which holds the total that UpdateTotalProjectSum
         // rewrites.

@@ -34,8 +34,7 @@ namespace WorkingHours
             }
             // Must run after the loop because the total reads each item's freshly set IsRelevant.
             UpdateTotalProjectSum(data);
-            // The total item is dropped too unless its IsRelevant was set elsewhere, since this
-            // loop skips it.
+            // The total item is always kept: IsRelevant is always true for it.
             return data.Where(x => x.IsRelevant).ToList();
         }
 
@@ -61,8 +60,8 @@ namespace WorkingHours
         {
             var start = Settings.CustomTimeSpanStart.Date;
             var end = Settings.CustomTimeSpanEnd.Date;
-            // Ranges longer than 31 days are bucketed by month instead of by day; a 31-day range
-            // (start to end 30 days apart) still shows days.
+            // Ranges whose end lies more than 31 days after the start are bucketed by month instead
+            // of by day; a 32-day range (start to end 31 days apart) still shows days.
             bool showMonths = (end - start).TotalDays > 31;
             // The total item is charted only as a line chart; other chart types show just the
             // individual items.

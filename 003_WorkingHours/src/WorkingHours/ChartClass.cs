@@ -131,14 +131,14 @@ internal sealed class Chart
     // Axis indents
     var footerStart = headerHeight + chartHeight;
     // The widest Y label sets where labels right-align; the plot starts 4 pixels further right.
-    var minY = labels.Max(x => x.Item2);
-    var minX = minY + 4;
+    var maxLabelWidth = labels.Max(x => x.Item2);
+    var minX = maxLabelWidth + 4;
 
     // Draw Y labels and lines
     foreach (var (value, labelWidth, label) in labels)
     {
       var yPos = headerHeight + ((niceMax - value) / niceMax * chartHeight);
-      DrawText(canvas, label, minY - labelWidth, yPos + axisLabelAdjust, axisLabelFont, foregroundPaint);
+      DrawText(canvas, label, maxLabelWidth - labelWidth, yPos + axisLabelAdjust, axisLabelFont, foregroundPaint);
       canvas.DrawLine(minX, yPos, width, yPos, helperLinesPaint);
     }
 
@@ -219,24 +219,24 @@ internal sealed class Chart
       for (var i = 0; i < spanCount; i++)
       {
         var xPos = minX + (tickWidth / 2) + (i * tickWidth);
-        var xAcc = 0.0f;
+        var stackOffset = 0.0f;
 
         // Series are stacked in reverse order, so the first series ends up on top of the stack.
-        foreach (var day in series.AsEnumerable().Reverse())
+        foreach (var ser in series.AsEnumerable().Reverse())
         {
-          paint.Color = day.Color;
-          var val = day.Values[i];
+          paint.Color = ser.Color;
+          var val = ser.Values[i];
           if (val != 0)
           {
             // This is the bar height as a negative number, which makes DrawRect extend upward from
             // the running stack offset.
             var value = headerHeight + ((niceMax - val) / niceMax * chartHeight) - footerStart;
-            canvas.DrawRect(xPos - barWidth / 2, footerStart + xAcc, barWidth, value, paint);
-            xAcc += value;
+            canvas.DrawRect(xPos - barWidth / 2, footerStart + stackOffset, barWidth, value, paint);
+            stackOffset += value;
             if (hasTrackball && trackballIndex == i)
             {
               // The circle marks the top edge of each stacked segment.
-              midpoints.Add((footerStart + xAcc, day.Color));
+              midpoints.Add((footerStart + stackOffset, ser.Color));
             }
           }
         }
@@ -262,11 +262,11 @@ internal sealed class Chart
     }
 
     // Draw timestamp
-    var pointyX = 4f; // Padding around the timestamp text
+    var padding = 4f; // Padding around the timestamp text
     var timestampStr = GetLabelForIndex(trackballIndex);
-    var textSize = MeasureText(timestampStr, axisLabelFont);
+    var timestampWidth = MeasureText(timestampStr, axisLabelFont);
     // Keeps the date box from running past the right edge; the left edge is not clamped.
-    var textStart = Math.Min(width - textSize - pointyX, tbX - textSize / 2);
+    var textStart = Math.Min(width - timestampWidth - padding, tbX - timestampWidth / 2);
     var textBaseline = footerStart + labelTextSize + 4;
     using SKPaint rectPaint = new()
     {
@@ -276,7 +276,7 @@ internal sealed class Chart
     };
 
     // Background
-    var rect = new SKRect(textStart - pointyX, textBaseline - axisLabelFont.Metrics.CapHeight - pointyX, textStart + textSize + pointyX, textBaseline + pointyX);
+    var rect = new SKRect(textStart - padding, textBaseline - axisLabelFont.Metrics.CapHeight - padding, textStart + timestampWidth + padding, textBaseline + padding);
     canvas.DrawRoundRect(new SKRoundRect(rect, 2), rectPaint);
     DrawText(canvas, timestampStr, textStart, textBaseline, axisLabelFont, backgroundPaint);
 

@@ -41,7 +41,7 @@ sealed class ColorPreference : Preference, IOnColorSelectedListener
       int accentColor = MaterialColors.GetColor(
       new ContextThemeWrapper(colorButton!.Context, themeId),
       Resource.Attribute.colorPrimary, 0);
-      _ = colorButton!.Focusable = colorButton.Clickable = colorButton.Enabled = false;
+      colorButton.Focusable = colorButton.Clickable = colorButton.Enabled = false;
       colorButton.BackgroundTintList = new Android.Graphics.Color(accentColor).ToColorStateList();
       colorButton.StrokeColor = new Android.Graphics.Color(
             ColorUtils.BlendARGB(accentColor, System.Drawing.Color.Black.ToArgb(), 0.25f))

@@ -76,17 +76,12 @@ namespace WorkingHours
             // For example, (100,50,0) against (200,100,0) gives (0.5 + 0.5) / 2 = 0.5.
             int divCount = 3;
             var rDiv = (float)selectedColor.R / (float)maxColor.R;
-            var bDiv = (float)selectedColor.G / (float)maxColor.G;
-            var gDiv = (float)selectedColor.B / (float)maxColor.B;
+            var gDiv = (float)selectedColor.G / (float)maxColor.G;
+            var bDiv = (float)selectedColor.B / (float)maxColor.B;
 
             if (float.IsNaN(rDiv))
             {
                 rDiv = 0;
-                divCount--;
-            }
-            if (float.IsNaN(bDiv))
-            {
-                bDiv = 0;
                 divCount--;
             }
             if (float.IsNaN(gDiv))
@@ -94,9 +89,14 @@ namespace WorkingHours
                 gDiv = 0;
                 divCount--;
             }
+            if (float.IsNaN(bDiv))
+            {
+                bDiv = 0;
+                divCount--;
+            }
 
             // If all three channels are NaN, divCount is 0 and the offset becomes NaN.
-            seekBar.Offset = (rDiv + bDiv + gDiv) / divCount;
+            seekBar.Offset = (rDiv + gDiv + bDiv) / divCount;
             colorWheel.SetColorChangeListener((int rgb) =>
             {
                 preview.SetCardBackgroundColor(rgb);

@@ -29,12 +29,12 @@ static class DatabaseHelper // Android
 
     static SortType? _tagSorting;
     /// <summary>
-    /// The setting holds the numeric enum value; with no setting the value 6 is used.
+    /// The setting holds the numeric enum value; with no setting Custom is used.
     /// </summary>
-    public static SortType TagSorting => _tagSorting ??= (SortType)(GetSetting(TagSortingKey) is { } val ? int.Parse(val) : 6);
+    public static SortType TagSorting => _tagSorting ??= GetSetting(TagSortingKey) is { } val ? (SortType)int.Parse(val) : SortType.Custom;
 
     static SortType? _taskSorting;
-    public static SortType TaskSorting => _taskSorting ??= (SortType)(GetSetting(TaskSortingKey) is { } val ? int.Parse(val) : 6);
+    public static SortType TaskSorting => _taskSorting ??= GetSetting(TaskSortingKey) is { } val ? (SortType)int.Parse(val) : SortType.Custom;
 
     public static void Reset()
     {
@@ -62,15 +62,15 @@ static class DatabaseHelper // Android
     {
         // The lock with a second null check keeps two threads from opening two connections when
         // both see _db as null.
-        using var locker = DatabaseHelper.locker.EnterScope();
+        using var scope = locker.EnterScope();
         if (_db is not null)
             return _db;
 
         var db = new SQLiteConnection(App.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.ProtectionNone);
 
-        // check if the database contains the "Settings" table
+        // make sure the "Settings" table exists
         db.CreateTable<Setting>();
-        // if not, execute db schema script
+        // a database without the DefaultProjectId setting is new: create the schema
         if (db.Find<Setting>(DefaultProjectIdKey) is null)
         {
             var spId = db.SaveTransactionPoint();
@@ -297,11 +297,10 @@ static class DatabaseHelper // Android
                 }
 
                 // write the in-memory database to our database file
-                var task = Db.Handle;
                 var main = "main";
                 // The backup copies the whole in-memory database over the main database of the
                 // open connection, so the file is replaced page by page without reopening it.
-                var backup = sqlite3_backup_init(task, main, newDb.Handle, main);
+                var backup = sqlite3_backup_init(Db.Handle, main, newDb.Handle, main);
                 if (backup == null) // must not happen due to read-only access
                     throw SQLiteException.New(SQLite3.GetResult(Db.Handle), SQLite3.GetErrmsg(Db.Handle));
                 // Step -1 copies all pages in one call; errors are checked on the destination
@@ -323,7 +322,7 @@ static class DatabaseHelper // Android
         }, cancelToken);
     }
 
-    /// returns a zip stream (to upload)
+    /// returns the gzip-compressed database (to upload)
     public static byte[] GetCompressedDatabaseData(CancellationToken cancelToken = default)
     {
         using var toCompress = new SQLiteConnection("file::memory:", SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Uri | SQLiteOpenFlags.SharedCache, true);
@@ -338,15 +337,15 @@ static class DatabaseHelper // Android
         // Flag 0 makes SQLite return a fresh copy, which must be released with sqlite3_free once
         // it is copied to managed memory.
         var pMem = sqlite3_serialize(toCompress.Handle, "main", out var size, 0);
-        var unmanagedMemoryStream = new byte[size];
-        Marshal.Copy(pMem, unmanagedMemoryStream, 0, (int)size);
+        var databaseBytes = new byte[size];
+        Marshal.Copy(pMem, databaseBytes, 0, (int)size);
         sqlite3_free(pMem);
 
         cancelToken.ThrowIfCancellationRequested();
 
         using var compressedDataStream = new MemoryStream();
         using (var compressionStream = new GZipStream(compressedDataStream, CompressionMode.Compress))
-            compressionStream.Write(unmanagedMemoryStream);
+            compressionStream.Write(databaseBytes);
         cancelToken.ThrowIfCancellationRequested();
         return compressedDataStream.ToArray();
     }
@@ -969,12 +968,12 @@ static class DatabaseHelper // Android
         if (value is not null && !tag.IsTextualCustomTag)
         {
             // for minutes (double) and manual duration (TimeSpan) we parse the values for the user, nothing else (i.e. "invalid" data coming from Tag.ParseCustomValue())
-            if (!Tools.TryParse(value, true, out decimal intValue))
+            if (!Tools.TryParse(value, true, out decimal number))
                 return;
 
             // Numbers are stored with invariant culture so the decimal separator does not depend
             // on the device language.
-            value = intValue.ToString(CultureInfo.InvariantCulture);
+            value = number.ToString(CultureInfo.InvariantCulture);
         }
         AddTagsToUnits(workUnits, [new WorkUnitTag { TagId = tag.TagId, Tag = tag, CustomValue = value }]);
     }

@@ -608,8 +608,8 @@ internal sealed class FilterPagerAdapter : PagerAdapter
         return new String(L(position == 0 ? Resource.String.project : Resource.String.tag));
     }
 
-    public override bool IsViewFromObject(View arg0, Object arg1)
+    public override bool IsViewFromObject(View view, Object @object)
     {
-        return arg0 == (View)arg1;
+        return view == (View)@object;
     }
 }
