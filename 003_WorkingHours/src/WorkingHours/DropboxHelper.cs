@@ -314,10 +314,10 @@ static partial class DropboxHelper // API
 
 	static async Task<SyncStatus> GetSyncStatus(string accessToken, CancellationToken cancelToken)
 	{
-		// The metadata request and the network time lookup run together; loadTime feeds the status
+		// The metadata request and the network time lookup run together; clockOffset feeds the status
 		// comparison.
-		var (file, loadTime) = await SyncManager.GetFileAndNtp(GetRemoteFile(accessToken, cancelToken), cancelToken).ConfigureAwait(false);
-		return new SyncStatus().UpdateSyncStatus(file?.client_modified, loadTime, Settings.SyncedTimestamp_Dropbox, Settings.SyncedTimestampCloud_Dropbox);
+		var (file, clockOffset) = await SyncManager.GetFileAndNtp(GetRemoteFile(accessToken, cancelToken), cancelToken).ConfigureAwait(false);
+		return new SyncStatus().UpdateSyncStatus(file?.client_modified, clockOffset, Settings.SyncedTimestamp_Dropbox, Settings.SyncedTimestampCloud_Dropbox);
 	}
 
 	static async Task<DropboxMetadata?> GetRemoteFile(string accessToken, CancellationToken cancelToken)

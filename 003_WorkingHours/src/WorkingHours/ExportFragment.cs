@@ -43,11 +43,11 @@ internal sealed class ExportFragment : Fragment, IDateRangeChanged
         {
             const int bottomMargin = 16; // dp
             var elevation = Resources!.GetDimension(Resource.Dimension.elevation);
-            var marginDp = Tools.DpToPxRounded(bottomMargin);
+            var marginPx = Tools.DpToPxRounded(bottomMargin);
             // Leaves room at the bottom for the floating buttons: the system inset, twice the
             // elevation and 2.5 times the 16 dp margin. Example: with a 48 px inset, 8 px
             // elevation and 42 px margin, that is 48 + 16 + 105 = 169 px.
-            var pagerInset = (int)(insets.Bottom + elevation * 2 + marginDp * 2.5);
+            var pagerInset = (int)(insets.Bottom + elevation * 2 + marginPx * 2.5);
             export_main_layout!.SetPadding(insets.Left, 0, insets.Right, pagerInset);
             export_select_layout!.SetPadding(insets.Left, 0, insets.Right, pagerInset);
 
@@ -55,9 +55,9 @@ internal sealed class ExportFragment : Fragment, IDateRangeChanged
             var layoutParams = (ViewGroup.MarginLayoutParams)invoiceBtn.LayoutParameters!;
             // The invoice button moves with the insets so it stays clear of the navigation bar and
             // display cutouts.
-            layoutParams.RightMargin = insets.Right + marginDp;
-            layoutParams.LeftMargin = insets.Left + marginDp;
-            layoutParams.BottomMargin = insets.Bottom + marginDp;
+            layoutParams.RightMargin = insets.Right + marginPx;
+            layoutParams.LeftMargin = insets.Left + marginPx;
+            layoutParams.BottomMargin = insets.Bottom + marginPx;
             invoiceBtn.LayoutParameters = layoutParams;
         });
 
@@ -103,7 +103,7 @@ internal sealed class ExportFragment : Fragment, IDateRangeChanged
         formatBox.SetSimpleItems(formatOptions);
         formatBox.SetText(formatOptions[Settings.Format], false);
         formatBox.Tag = Settings.Format;
-        formatBox.ItemClick += (_, e) => formatBox.Tag = (int)e.Position;
+        formatBox.ItemClick += (_, e) => formatBox.Tag = e.Position;
 
         totalRowToggle = view.FindViewById<MaterialSwitch>(Resource.Id.total_row_toggle)!;
         totalRowToggle.Checked = Settings.TotalRow;
@@ -123,7 +123,7 @@ internal sealed class ExportFragment : Fragment, IDateRangeChanged
 
         timeSpanFormatBox.SetText(Helper.TimeSpanOptions[Settings.ExportTimeSpanFormat], false);
         timeSpanFormatBox.Tag = Settings.ExportTimeSpanFormat;
-        timeSpanFormatBox.ItemClick += (_, e) => timeSpanFormatBox.Tag = (int)e.Position;
+        timeSpanFormatBox.ItemClick += (_, e) => timeSpanFormatBox.Tag = e.Position;
 
         timeSpanFormatBoxWrapper.Visibility = Tools.SetVisible(!splitDurationToggle.Checked);
 
@@ -144,10 +144,10 @@ internal sealed class ExportFragment : Fragment, IDateRangeChanged
             // tag selected.
             tagAfterExportBox.SetText(tags[0].Value, false);
 
-            Helper.ExportTagChanged((int)e.Position, () =>
+            Helper.ExportTagChanged(e.Position, () =>
             {
                 Settings.ExportTagId = tags[e.Position].TagId;
-                tagAfterExportBox.Tag = (int)e.Position;
+                tagAfterExportBox.Tag = e.Position;
                 tagAfterExportBox.SetText(tags[e.Position].Value, false);
                 tagAfterExportBoxWrapper.SetStartIconTintList(tags[e.Position].PlatformColor.ToColorStateList());
             });
@@ -220,7 +220,7 @@ internal sealed class ExportFragment : Fragment, IDateRangeChanged
 
     private void GroupingBox_ItemSelected(object? sender, AdapterView.ItemClickEventArgs e)
     {
-        (sender as MaterialAutoCompleteTextView)!.Tag = (int)e.Position;
+        (sender as MaterialAutoCompleteTextView)!.Tag = e.Position;
 
         // The second grouping level only shows when the first box is not at index 0, the "no
         // grouping" entry.
@@ -274,8 +274,8 @@ internal sealed class ExportFragment : Fragment, IDateRangeChanged
             return;
         }
 
-        // Settings are saved before the export runs. This is likely how ExportHelper gets the
-        // current column and grouping choices.
+        // Settings are saved before the export runs, because ExportHelper reads the column and
+        // grouping choices from Settings.
         MyProgressDialog.Show(ChildFragmentManager, Localized.L(Resource.String.export));
 
         SaveExportSettings();

@@ -114,7 +114,7 @@ internal sealed class FocusSessionManager : ObservableBase
         // example, 4 sessions give 7 items.
         for (int i = 0; i < Settings.PomodoroSessionCount * 2 - 1; i++)
         {
-            var type = (PomodoroItemType)(i % 2 == 0 ? 0 : 1);
+            var type = i % 2 == 0 ? PomodoroItemType.Pomodoro : PomodoroItemType.Break;
             // With zero-minute breaks the list holds sessions only, so list indexes no longer
             // match the loop counter i.
             if (type == PomodoroItemType.Break && Settings.PomodoroBreakLengthMinutes == 0)
@@ -124,7 +124,7 @@ internal sealed class FocusSessionManager : ObservableBase
 
             // Start and end are cumulative seconds from the first session; with 25/5 minutes the
             // items span 0-1500, 1500-1800, 1800-3300.
-            end += (int)((type == 0 ? Settings.PomodoroLengthMinutes : Settings.PomodoroBreakLengthMinutes) * 60);
+            end += (int)((type == PomodoroItemType.Pomodoro ? Settings.PomodoroLengthMinutes : Settings.PomodoroBreakLengthMinutes) * 60);
 
             Pomodoros.Add(
                 new PomodoroItem(
@@ -210,12 +210,11 @@ internal sealed class FocusSessionManager : ObservableBase
 
         // The start is moved back just past the current item's end, so CheckProgress moves on to
         // the next item, whose progress starts from zero.
-        Settings.PomodoroStarted = DateTimeOffset.Now.ToUnixTimeSeconds() - (long)CurrentPomodoro.MaximumSeconds - 1;
+        Settings.PomodoroStarted = DateTimeOffset.Now.ToUnixTimeSeconds() - CurrentPomodoro.MaximumSeconds - 1;
 
         CheckProgress(true);
         timer.Start();
-        // Id 2 is the completion alert; id 3 is the ongoing progress notification.
-        NotificationManager.Cancel(2);
+        NotificationManager.Cancel(Helper.POMODORO_NOTIFICATION_ID);
         ScheduleNotification(CurrentPomodoro);
     }
 
@@ -243,11 +242,11 @@ internal sealed class FocusSessionManager : ObservableBase
 
         if (clearNotifications)
         {
-            NotificationManager.Cancel(2); // cancel notification
+            NotificationManager.Cancel(Helper.POMODORO_NOTIFICATION_ID); // cancel notification
             for (int i = 0; i < Pomodoros.Count; i++) // cancel scheduled notifications
             {
                 // The request codes 2+i match the ones used in ScheduleNotification.
-                AlarmManager.Cancel(Helper.GetPendingIntent(2 + i, $"{(started + (long)Pomodoros[i].MaximumSeconds - 3) * 1000}"));
+                AlarmManager.Cancel(Helper.GetPendingIntent(2 + i, $"{(started + Pomodoros[i].MaximumSeconds - 3) * 1000}"));
             }
         }
 
@@ -287,7 +286,7 @@ internal sealed class FocusSessionManager : ObservableBase
 
         CurrentPomodoro.RaisePropertyChanged("ProgressSeconds");
         CurrentPomodoro.RaisePropertyChanged("RemainingDurationString");
-        NotificationManager.Notify(3, Helper.BuildPomodoroNotification(this));
+        NotificationManager.Notify(Helper.POMODORO_PROGRESS_NOTIFICATION_ID, Helper.BuildPomodoroNotification(this));
 
         if (CurrentPomodoro.ProgressSeconds > CurrentPomodoro.MaximumSeconds)
         {
@@ -345,7 +344,7 @@ internal sealed class FocusSessionManager : ObservableBase
 
                 Helper.EnsurePomodoroNotificationChannel();
 
-                var notification = new AndroidX.Core.App.NotificationCompat.Builder(Application.Context, "pomodoro_channel")
+                var notification = new AndroidX.Core.App.NotificationCompat.Builder(Application.Context, Helper.POMODORO_NOTIFICATION_CHANNEL_ID)
                            .SetContentIntent(Helper.GetLaunchIntent(Application.Context, "pomodoro"))
                            .SetColor(Tools.GetColor("#5875F7"))
                            .SetSmallIcon(Resource.Drawable.baseline_timer_24)
@@ -354,7 +353,7 @@ internal sealed class FocusSessionManager : ObservableBase
                            .SetContentText(info.Text)
                            .SetAutoCancel(true);
 
-                var largeIcon = notification.SetLargeIcon(Tools.GetBitmap(info.NotificationId switch
+                notification.SetLargeIcon(Tools.GetBitmap(info.NotificationId switch
                 {
                     "complete" => Resource.Drawable.victory,
                     "break" => Resource.Drawable.coffee,
@@ -366,13 +365,13 @@ internal sealed class FocusSessionManager : ObservableBase
                 {
                     if(!Settings.PomodoroAutoStart)
                     {
-                        largeIcon.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, info.ContinueButtonText, Helper.GetPendingIntent(0, "continueSession")));
+                        notification.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, info.ContinueButtonText, Helper.GetPendingIntent(0, "continueSession")));
                     }
 
-                    largeIcon.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, App.GetString(Resource.String.cancel), Helper.GetPendingIntent(1, "cancelSession")));
+                    notification.AddAction(new AndroidX.Core.App.NotificationCompat.Action(0, App.GetString(Resource.String.cancel), Helper.GetPendingIntent(1, "cancelSession")));
                 }
 
-                NotificationManager.Notify(2, largeIcon.Build());
+                NotificationManager.Notify(Helper.POMODORO_NOTIFICATION_ID, notification.Build());
 
 
 
@@ -391,7 +390,7 @@ internal sealed class FocusSessionManager : ObservableBase
     {
         // The alarm fires 3 seconds before the item ends, in epoch milliseconds; with a start of
         // 1000 and a maximum of 1500, it fires at 2497000.
-        long timeInMillis = (Settings.PomodoroStarted + (long)item.MaximumSeconds - 3) * 1000; // -3 seconds to create delay between alert and actual event
+        long timeInMillis = (Settings.PomodoroStarted + item.MaximumSeconds - 3) * 1000; // -3 seconds to create delay between alert and actual event
 
         // The request code is unique per item so the alarms do not replace one another; the time
         // is passed as extra data.

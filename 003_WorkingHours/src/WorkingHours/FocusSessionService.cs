@@ -22,7 +22,7 @@ sealed class FocusSessionService : Service
          int serviceType = OperatingSystem.IsAndroidVersionAtLeast(34) ? (int)Android.Content.PM.ForegroundService.TypeSpecialUse : 0;
          AndroidX.Core.App.ServiceCompat.StartForeground(
                this,
-               3,
+               Helper.POMODORO_PROGRESS_NOTIFICATION_ID,
                Helper.BuildPomodoroNotification(manager),
                serviceType);
       }

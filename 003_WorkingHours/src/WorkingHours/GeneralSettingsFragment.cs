@@ -59,7 +59,7 @@ internal sealed class GeneralSettingsFragment : BaseSettingsFragment
                     breakStartPref.Summary = Helper.FormatTime(DateTime.Today + Settings.BreakStart);
                 }
             }));
-            // Both break pickers show under the same tag, from picker.ToString().
+            // Each break picker is shown under its own ToString() as the tag.
             picker.Show(ChildFragmentManager, picker.ToString());
         };
         breakEndPref.Summary = Helper.FormatTime(DateTime.Today + Settings.BreakEnd);

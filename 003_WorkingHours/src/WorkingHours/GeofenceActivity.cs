@@ -105,11 +105,11 @@ sealed class GeofenceActivity : AppCompatActivity, IOnMapReadyCallback, ILocatio
 
 				// This runs only after the map is ready; any exception, including a missing map,
 				// is swallowed by the catch below.
-				var inputs = googleMap!.Projection.VisibleRegion;
+				var visibleRegion = googleMap!.Projection.VisibleRegion;
 
 				float[] result = new float[1];
-				var farLeft = inputs.FarLeft;
-				var nearRight = inputs.NearRight;
+				var farLeft = visibleRegion.FarLeft;
+				var nearRight = visibleRegion.NearRight;
 				Location.DistanceBetween(farLeft.Latitude, farLeft.Longitude, nearRight.Latitude, nearRight.Longitude, result);
 				// Half the diagonal of the visible region becomes the search radius; above 50000 m
 				// no location bias is sent at all.
@@ -129,8 +129,8 @@ sealed class GeofenceActivity : AppCompatActivity, IOnMapReadyCallback, ILocatio
 								radius = radius,
 								center = new()
 								{
-									latitude = inputs.LatLngBounds.Center.Latitude,
-									longitude = inputs.LatLngBounds.Center.Longitude,
+									latitude = visibleRegion.LatLngBounds.Center.Latitude,
+									longitude = visibleRegion.LatLngBounds.Center.Longitude,
 								},
 							},
 						},

@@ -24,8 +24,8 @@ internal static class GeofenceHelper
         if (!Settings.UseGeofencing) return;
         // From API 29 on, background location is a separate permission. Geofences need it to fire
         // while the app is not in the foreground.
-        if (!Tools.HasPermission("android.permission.ACCESS_FINE_LOCATION") ||
-            (OperatingSystem.IsAndroidVersionAtLeast(29) && !Tools.HasPermission("android.permission.ACCESS_BACKGROUND_LOCATION")))
+        if (!Tools.HasPermission(Android.Manifest.Permission.AccessFineLocation) ||
+            (OperatingSystem.IsAndroidVersionAtLeast(29) && !Tools.HasPermission(Android.Manifest.Permission.AccessBackgroundLocation)))
         {
             Settings.UseGeofencing = false; // just in case something goes wrong I won't annoy every time the app starts
             return;

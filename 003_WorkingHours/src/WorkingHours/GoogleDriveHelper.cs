@@ -91,8 +91,8 @@ static class GoogleDriveHelper
                 merge = merge || (status.DbLastWriteTime - Settings.SyncedTimestamp_GoogleDrive).Duration() > TimeSpan.FromSeconds(2);
 
                 var downloadUrl = $"{UrlRoot}/files/{status.RemoteFile!.id}?alt=media";
-                using var downloadRequest = await SendRequest(HttpMethod.Get, downloadUrl, accessToken, cancelToken);
-                await using var stream = await downloadRequest.Content.ReadAsStreamAsync(cancelToken);
+                using var downloadResponse = await SendRequest(HttpMethod.Get, downloadUrl, accessToken, cancelToken);
+                await using var stream = await downloadResponse.Content.ReadAsStreamAsync(cancelToken);
                 var applyResult = await DatabaseHelper.ApplyNewDatabase(stream, merge, cancelToken);
                 // A true result means the merged database differs from the remote copy, so the
                 // merged data is pushed back with the refreshed local write time.
@@ -189,9 +189,9 @@ static class GoogleDriveHelper
     {
         var folderId = await GetWorkingHoursFolderId(accessToken, cancelToken).ConfigureAwait(false);
 
-        // The file listing runs together with a time lookup; the returned origin feeds the status
+        // The file listing runs together with a time lookup; the returned clock offset feeds the status
         // comparison.
-        var (filesList, origin) = await SyncManager.GetFileAndNtp(GetRelevantFiles(accessToken, folderId, cancelToken), cancelToken).ConfigureAwait(false);
+        var (filesList, clockOffset) = await SyncManager.GetFileAndNtp(GetRelevantFiles(accessToken, folderId, cancelToken), cancelToken).ConfigureAwait(false);
         var remoteFile = filesList.files.Find(x => x.name == FileName);
         var remoteBackupFile = filesList.files.Find(x => x.name == BackupFileName);
 
@@ -205,7 +205,7 @@ static class GoogleDriveHelper
         }
 
         return new GoogleDriveSyncStatus { FolderId = folderId, RemoteFile = remoteFile, RemoteBackupFile = remoteBackupFile }
-            .UpdateSyncStatus(remoteModified, origin, Settings.SyncedTimestamp_GoogleDrive, Settings.SyncedTimestampCloud_GoogleDrive);
+            .UpdateSyncStatus(remoteModified, clockOffset, Settings.SyncedTimestamp_GoogleDrive, Settings.SyncedTimestampCloud_GoogleDrive);
     }
 
     static async Task<string?> GetAccessToken(bool isRefresh, string? exchangeToken, CancellationToken cancelToken)
