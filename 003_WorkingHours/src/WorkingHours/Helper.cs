@@ -175,7 +175,7 @@ namespace WorkingHours
             int counter = item.Type == PomodoroItemType.Break ? 0 : (mgr.Pomodoros.IndexOf(item) / (Settings.PomodoroBreakLengthMinutes == 0 ? 1 : 2)) + 1;
             // Only a focus session shows the "(n/total)" counter in the title. A break shows just
             // its localized name.
-            var title = Localized.L(item.Type == PomodoroItemType.Pomodoro ? Resource.String.Pomodoro_Pomodoro : Resource.String.Break) + (item.Type == PomodoroItemType.Pomodoro ? $" ({counter}/{Settings.PomodoroSessionCount - (int)(item.Type == PomodoroItemType.Pomodoro ? 0 : 1)})" : "");
+            var title = Localized.L(item.Type == PomodoroItemType.Pomodoro ? Resource.String.Pomodoro_Pomodoro : Resource.String.Break) + (item.Type == PomodoroItemType.Pomodoro ? $" ({counter}/{Settings.PomodoroSessionCount - (item.Type == PomodoroItemType.Pomodoro ? 0 : 1)})" : "");
             var builder = new Notification.Builder(Android.App.Application.Context, POMODORO_PROGRESS_NOTIFICATION_CHANNEL_ID).SetContentIntent(GetLaunchIntent(Android.App.Application.Context, "pomodoro")).SetContentTitle(title).SetSubText(Localized.L(Resource.String.Pomodoro_Pomodoro))
             .SetShowWhen(false).SetOngoing(true).SetContentText(item.RemainingDurationString).SetProgress(item.DurationSeconds, item.RelativeProgressSeconds, false);
             var notificationInfo = mgr.GetNotificationInfo(item);

@@ -223,9 +223,9 @@ namespace WorkingHours
         void CheckToolbar(Fragment fragment)
         {
             // Filters apply only to the timeline, analytics and export screens.
-            var tabLayout = fragment is TimelineFragment or AnalyticsFragment or ExportFragment;
-            toolbar.Menu.FindItem(Resource.Id.clear_filter).SetVisible(tabLayout && ListManager.FilterActive);
-            toolbar.Menu.FindItem(Resource.Id.filter).SetVisible(tabLayout);
+            var supportsFilter = fragment is TimelineFragment or AnalyticsFragment or ExportFragment;
+            toolbar.Menu.FindItem(Resource.Id.clear_filter).SetVisible(supportsFilter && ListManager.FilterActive);
+            toolbar.Menu.FindItem(Resource.Id.filter).SetVisible(supportsFilter);
             toolbar.Menu.FindItem(Resource.Id.sort).SetVisible(fragment is TasksFragment or TagsFragment);
             toolbar.Menu.FindItem(Resource.Id.add).SetVisible(fragment is TimelineFragment);
             // Every fragment placed in the container must be listed here, or this throws

@@ -16,15 +16,15 @@ internal static class Migration
 
         using var memDb = new SQLiteConnection(":memory:", true);
         
-        var result = raw.sqlite3_backup_init(memDb.Handle, "main", db.Handle, "main");
-        if (result == null)
+        var backup = raw.sqlite3_backup_init(memDb.Handle, "main", db.Handle, "main");
+        if (backup == null)
         {
             throw SQLiteException.New(SQLite3.GetResult(memDb.Handle), SQLite3.GetErrmsg(memDb.Handle));
         }
         // Step count -1 copies all pages in one call; the outcome is checked only after finish,
         // through the destination handle.
-        raw.sqlite3_backup_step(result, -1);
-        raw.sqlite3_backup_finish(result);
+        raw.sqlite3_backup_step(backup, -1);
+        raw.sqlite3_backup_finish(backup);
 
         var code = SQLite3.GetResult(memDb.Handle);
 
@@ -65,13 +65,13 @@ internal static class Migration
 
         // Overwrites the whole file database with the migrated in-memory copy; nothing here is
         // written to the file before this point.
-        result = raw.sqlite3_backup_init(db.Handle, "main", memDb.Handle, "main");
-        if (result == null)
+        backup = raw.sqlite3_backup_init(db.Handle, "main", memDb.Handle, "main");
+        if (backup == null)
         {
             throw SQLiteException.New(SQLite3.GetResult(db.Handle), SQLite3.GetErrmsg(db.Handle));
         }
-        raw.sqlite3_backup_step(result, -1);
-        raw.sqlite3_backup_finish(result);
+        raw.sqlite3_backup_step(backup, -1);
+        raw.sqlite3_backup_finish(backup);
 
         code = SQLite3.GetResult(db.Handle);
 

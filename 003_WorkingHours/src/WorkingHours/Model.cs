@@ -188,23 +188,23 @@ internal sealed class WorkUnit : ListEntry
 			// more than a minute ago; otherwise use a one-hour default window.
 			if (lastUnit.End.Date == nowDay && lastUnit.End > now.AddHours(-4) && now - lastUnit.End > TimeSpan.FromMinutes(1))
 			{
-				// 600_000_000 ticks is one minute, so times are trimmed to whole minutes.
-				start = lastUnit.End.Trim(600_000_000);
-				end = now.Trim(600_000_000);
+				// Times are trimmed to whole minutes.
+				start = lastUnit.End.Trim(TimeSpan.TicksPerMinute);
+				end = now.Trim(TimeSpan.TicksPerMinute);
 			}
 			else
 			{
 				// One hour back from now when that stays on the same day, else one hour forward,
 				// so the default window never crosses midnight backwards. Example: at 00:30 the
 				// window is 00:30-01:30.
-				start = (nowDay < now.AddHours(-1) ? now.AddHours(-1) : now).Trim(600_000_000);
-				end = (nowDay < now.AddHours(-1) ? now : now.AddHours(1)).Trim(600_000_000);
+				start = (nowDay < now.AddHours(-1) ? now.AddHours(-1) : now).Trim(TimeSpan.TicksPerMinute);
+				end = (nowDay < now.AddHours(-1) ? now : now.AddHours(1)).Trim(TimeSpan.TicksPerMinute);
 			}
 		}
 		else
 		{
-			start = (nowDay < now.AddHours(-1) ? now.AddHours(-1) : now).Trim(600_000_000);
-			end = (nowDay < now.AddHours(-1) ? now : now.AddHours(1)).Trim(600_000_000);
+			start = (nowDay < now.AddHours(-1) ? now.AddHours(-1) : now).Trim(TimeSpan.TicksPerMinute);
+			end = (nowDay < now.AddHours(-1) ? now : now.AddHours(1)).Trim(TimeSpan.TicksPerMinute);
 		}
 
 		return CreateNew(start, end, end - start);
@@ -221,10 +221,10 @@ internal sealed class WorkUnit : ListEntry
 		// Falls back to the default project when the id is null or matches no project.
 		unit.Project ??= DatabaseHelper.GetDefaultProject();
 		unit.ProjectId = unit.Project!.ProjectId;
-		// 10_000_000 ticks is one second; stored values are trimmed to whole seconds.
-		unit.Start = start.Trim(10_000_000);
-		unit.End = end.Trim(10_000_000);
-		unit.Duration = duration.Trim(10_000_000);
+		// Stored values are trimmed to whole seconds.
+		unit.Start = start.Trim(TimeSpan.TicksPerSecond);
+		unit.End = end.Trim(TimeSpan.TicksPerSecond);
+		unit.Duration = duration.Trim(TimeSpan.TicksPerSecond);
 		unit.Description = description ?? "";
 		unit.Details = details ?? "";
 		unit.SubtractBreak = true;

@@ -20,7 +20,7 @@ namespace WorkingHours
             binder.RService = this;
         }
 
-        // raises whent he service is being bound.
+        // raises when the service is being bound.
         public override IBinder OnBind(Intent intent)
         {
             return binder;

@@ -102,12 +102,12 @@ namespace WorkingHours
             base.OnNewIntent(intent);
             // Foreground dispatch relaunches this SingleTask activity with each discovered tag;
             // intents without a tag are ignored.
-            var parcelableExtraCompat = MeltaRo.Tools.GetParcelableExtraCompat<Android.Nfc.Tag>(intent, NfcAdapter.ExtraTag);
-            if (parcelableExtraCompat == null)
+            var tag = MeltaRo.Tools.GetParcelableExtraCompat<Android.Nfc.Tag>(intent, NfcAdapter.ExtraTag);
+            if (tag == null)
             {
                 return;
             }
-            var ndef = Ndef.Get(parcelableExtraCompat);
+            var ndef = Ndef.Get(tag);
             if (ndef == null)
             {
                 MeltaRo.Tools.ShowToast("NFC tag is not NDEF formatted");
@@ -128,7 +128,7 @@ namespace WorkingHours
                 ndef.Connect();
                 ndef.WriteNdefMessage(new(
                 [
-                    new(NdefRecord.TnfMimeMedia, Encoding.UTF8.GetBytes("application/zenvafen.workinghours"), [], payload),
+                    new(NdefRecord.TnfMimeMedia, Encoding.UTF8.GetBytes(NfcModes.MimeType), [], payload),
                     NdefRecord.CreateUri($"https://workinghours.example/nfc?task={taskId}&action={nfcOptions[selectorIndex].Key}")
                 ]));
                 MeltaRo.Tools.ShowToast(Resource.String.nfc_write_success);

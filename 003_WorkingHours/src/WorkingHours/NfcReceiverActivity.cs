@@ -26,11 +26,11 @@ namespace WorkingHours
 						string? projectId;
 						if (mimeType == NfcModes.MimeType)
 						{
-							var languageCodeAndContentBytes = record.GetPayload();
+							var payload = record.GetPayload();
 							// Payloads of this MIME type are "action|projectId", for example
 							// "startstop|42"; other records are read as a URI with action and task
 							// parameters.
-							var payloadResult = new Java.Lang.String(languageCodeAndContentBytes, "UTF-8").ToString()!.Split('|');
+							var payloadResult = new Java.Lang.String(payload, "UTF-8").ToString()!.Split('|');
 							actionName = payloadResult[0];
 							projectId = payloadResult[1];
 						}
@@ -68,7 +68,7 @@ namespace WorkingHours
 							DataManager.Current.StartStopFromBackground(newState, args);
 							if (!Settings.GoToDetails)
 							{
-								await SyncManager.Sync(showError: false, updateSatus: true);
+								await SyncManager.Sync(showError: false, fromBackground: true);
 							}
 						});
 						// Only the first usable record is acted on.

@@ -21,16 +21,16 @@ internal static class SyncManager
 	static readonly string[] logins = [DropboxHelper.UserName, GoogleDriveHelper.UserName, WebDavHelper.UserName];
 
 	/// <summary>
-	/// updateSatus is false only while the app is in front; otherwise no sign-in page can open.
+	/// fromBackground is false only while the app is in front; otherwise no sign-in page can open.
 	/// </summary>
-	public static async Task<SyncResult> Sync(bool showError = true, bool? updateSatus = false, bool forceSync = false)
+	public static async Task<SyncResult> Sync(bool showError = true, bool? fromBackground = false, bool forceSync = false)
 	{
 		if (Settings.SyncMode == SyncMode.Disabled || !await running.WaitAsync(forceSync ? Timeout.Infinite : 0))
 			return SyncResult.NoData;
 
 		try
 		{
-			var host = new SyncFeedbackHost(showError, updateSatus ?? true);
+			var host = new SyncFeedbackHost(showError, fromBackground ?? true);
 			await (Settings.SyncMode switch
 			{
 				SyncMode.Dropbox => DropboxHelper.Sync(host),
