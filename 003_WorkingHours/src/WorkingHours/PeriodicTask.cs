@@ -46,13 +46,13 @@ sealed class PeriodicTask : JobService
    {
       // A periodic job cannot be triggered in less than 15 minutes
       const int Period = 1000 * 60 * 15;
-      var builder = new JobInfo.Builder(123, new ComponentName(Application.Context, Java.Lang.Class.FromType(typeof(PeriodicTask))))
+      var jobInfo = new JobInfo.Builder(123, new ComponentName(Application.Context, Java.Lang.Class.FromType(typeof(PeriodicTask))))
          .SetPeriodic(Period)
          .SetRequiredNetworkType(NetworkType.Any)
          .SetPersisted(true)
          .Build();
 
       var jobScheduler = (JobScheduler?)Application.Context.GetSystemService(Context.JobSchedulerService);
-      jobScheduler?.Schedule(builder);
+      jobScheduler?.Schedule(jobInfo);
    }
 }

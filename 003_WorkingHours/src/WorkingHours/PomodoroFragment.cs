@@ -169,8 +169,7 @@ internal sealed class PomodoroFragment : Fragment
 
         // A new adapter is built on every session change, so the segment list is always rebuilt
         // from the session's full list.
-        var adapter = new PomodoroSegmentAdapter(FocusSessionManager.Current.Pomodoros);
-        segmentList.SetAdapter(adapter);
+        segmentList.SetAdapter(new PomodoroSegmentAdapter(FocusSessionManager.Current.Pomodoros));
 
         // Resource id 0 clears the icon when no break is running.
         currentItemIcon.SetImageResource(session.BreakActive ? Resource.Drawable.mug_hot : 0);

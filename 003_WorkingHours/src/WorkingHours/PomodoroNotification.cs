@@ -18,8 +18,7 @@ internal sealed class PomodoroNotification
         {
             // Picks the button label for the item that comes next: a break gets the start-break
             // text, any other type gets the start-session text.
-            var t = Localized.L(NextItemType == PomodoroItemType.Break ? "FocusSession_StartBreak" : "FocusSession_StartSession");
-            return t;
+            return Localized.L(NextItemType == PomodoroItemType.Break ? "FocusSession_StartBreak" : "FocusSession_StartSession");
         }
     }
 }

@@ -36,9 +36,9 @@ internal sealed class Project: ObservableBase, IComparable, IComparable<Project>
         
         WorkUnits.ForEach(wu => { wu.RaisePropertyChanged(); });
         
-        foreach (var wUnit in WorkUnits.Select(x=>x.WorkDay).ToHashSet())
+        foreach (var workDay in WorkUnits.Select(x=>x.WorkDay).ToHashSet())
         {
-            wUnit.RaisePropertyChanged();
+            workDay.RaisePropertyChanged();
         }
     }
 

@@ -69,9 +69,9 @@ namespace WorkingHours
 		protected override async void OnActivityResult(int requestCode, Android.App.Result resultCode, Android.Content.Intent? data)
 		{
 			base.OnActivityResult(requestCode, resultCode, data);
-			// Only code 8234 with an Ok result continues into geofencing; "f1" is the tag
+			// Only LOCATION_SETTINGS with an Ok result continues into geofencing; "f1" is the tag
 			// ViewPager2 gives the fragment at position 1, which must be TimerSettingsFragment.
-			if (requestCode == 8234 && resultCode == Android.App.Result.Ok)
+			if (requestCode == Helper.LOCATION_SETTINGS && resultCode == Android.App.Result.Ok)
 			{
 				if (SupportFragmentManager.FindFragmentByTag("f1") is TimerSettingsFragment settings)
 				{

@@ -68,9 +68,9 @@ namespace WorkingHours
 			duration2.Text = L(Resource.String.work_unit_duration) + " 2: " + Helper.FormatTimeSpan(workUnit.Duration - time);
 		}
 
-		public string GetFormattedValue(float p0)
+		public string GetFormattedValue(float value)
 		{
-			return Helper.FormatTime(DateTime.Today + TimeSpan.FromMinutes(p0));
+			return Helper.FormatTime(DateTime.Today + TimeSpan.FromMinutes(value));
 		}
 	}
 }

@@ -65,10 +65,10 @@ internal sealed class Tag : ObservableBase, IComparable, IComparable<Tag>
     public bool Hidden { get; set; }
 
     /// <summary>
-    /// Adjustment subtypes from 5 upward take their value per work unit instead of from
+    /// Adjustment subtypes from VariableEquals upward take their value per work unit instead of from
     /// AdjustmentValue.
     /// </summary>
-    public bool IsCustomValueTag => TagType == TagType.CustomValue || ((int)AdjustmentType) >= 5;
+    public bool IsCustomValueTag => TagType == TagType.CustomValue || AdjustmentType >= AdjustmentType.VariableEquals;
 
     public bool IsTextualCustomTag
     {
@@ -100,10 +100,10 @@ internal sealed class Tag : ObservableBase, IComparable, IComparable<Tag>
             switch (TagType)
             {
                 case TagType.AdjustWorkTime:
-                    // Subtypes below 5 show a fixed amount: minutes formatted as time, or the raw
+                    // Subtypes below VariableEquals show a fixed amount: minutes formatted as time, or the raw
                     // number for the variable plus-minus and multiply kinds; higher ones show the
                     // variable label.
-                    var valueString = ((int)AdjustmentType) < 5 ?
+                    var valueString = AdjustmentType < AdjustmentType.VariableEquals ?
                                     (AdjustmentType == AdjustmentType.VariablePlusMinus || AdjustmentType == AdjustmentType.VariableMultiply ? $"{AdjustmentSymbol} {AdjustmentValueText}" : $"{AdjustmentSymbol} {TimeSpan.FromMinutes(AdjustmentValue).FormatTimeSpan()}") :
                                     $"{AdjustmentSymbol} {L("VariableEarningsAdjustment")}";
                     return $"({L("WorkingTime")} {valueString})";
@@ -123,17 +123,17 @@ internal sealed class Tag : ObservableBase, IComparable, IComparable<Tag>
         }
     }
 
-    public string RoundingTypeText => L(GetRoundingTypStringKey(RoundingType));
+    public string RoundingTypeText => L(GetRoundingTypeStringKey(RoundingType));
 
     public string AdjustmentValueText
     {
         get
         {
-            return ((int)AdjustmentType) < 5 ? AdjustmentValue.ToString(Tools.CurrentCulture) : L("VariableEarningsAdjustment");
+            return AdjustmentType < AdjustmentType.VariableEquals ? AdjustmentValue.ToString(Tools.CurrentCulture) : L("VariableEarningsAdjustment");
         }
     }
 
-    public static string GetRoundingTypStringKey(RoundingType roundingType)
+    public static string GetRoundingTypeStringKey(RoundingType roundingType)
     {
         switch (roundingType)
         {
@@ -280,32 +280,32 @@ internal sealed class Tag : ObservableBase, IComparable, IComparable<Tag>
 
             // Scans all work units on each read, so the cost grows with the database.
             var assignedWorkUnits = DatabaseHelper.AllWorkUnits.Values.Where(x => x.Tags.Any(y => y.TagId == TagId));
-            var totalHours = assignedWorkUnits.Sum(x => x.DurationWithTimer.Ticks);
-            int divider;
+            var totalTicks = assignedWorkUnits.Sum(x => x.DurationWithTimer.Ticks);
+            int periodCount;
             switch (OvertimeType)
             {
                 case OvertimeType.Daily:
                     // Standard hours count once per distinct day, week or month that has at least
                     // one assigned unit; days without work add no standard hours.
-                    divider = assignedWorkUnits.GroupBy(x => x.Start.Date).Count();
+                    periodCount = assignedWorkUnits.GroupBy(x => x.Start.Date).Count();
                     break;
                 case OvertimeType.Weekly:
-                    divider = assignedWorkUnits.GroupBy(x => Helper.StartOfWeek(x.Start)).Count();
+                    periodCount = assignedWorkUnits.GroupBy(x => Helper.StartOfWeek(x.Start)).Count();
                     break;
                 case OvertimeType.Monthly:
-                    divider = assignedWorkUnits.GroupBy(x => x.Start.StartOfMonth()).Count();
+                    periodCount = assignedWorkUnits.GroupBy(x => x.Start.StartOfMonth()).Count();
                     break;
                 case OvertimeType.Total:
-                    divider = 1;
+                    periodCount = 1;
                     break;
                 // Unknown subtypes get no standard hours, so all logged time counts as overtime.
                 default:
-                    divider = 0; break;
+                    periodCount = 0; break;
             }
             // Example: Daily with 8 h, units on 3 days totalling 26 h gives 24 h standard and +2 h
             // overtime.
-            var regularHours = divider * AdjustmentValue;
-            var overtime = new TimeSpan(totalHours) - TimeSpan.FromHours(regularHours);
+            var regularHours = periodCount * AdjustmentValue;
+            var overtime = new TimeSpan(totalTicks) - TimeSpan.FromHours(regularHours);
             return new Overtime
             {
                 Text = OvertimeFromValue(overtime),

@@ -106,9 +106,8 @@ sealed class TaskActivity : AndroidX.AppCompat.App.AppCompatActivity, IOnColorSe
             var menu = new AndroidX.AppCompat.Widget.PopupMenu(this, addTagBtn);
             menu.SetForceShowIcon(true);
             foreach (var tag in Helper.TagsToAddToTask(project)) {
-                // Tag ids are narrowed to int to serve as menu item ids, so -1 stays reserved for
-                // the "add tag" entry.
-                menu.Menu!.Add(0, (int)tag.TagId, 0, tag.Value)!.SetCircleIcon(tag.PlatformColor);
+                // Tag ids serve as menu item ids, so -1 stays reserved for the "add tag" entry.
+                menu.Menu!.Add(0, tag.TagId, 0, tag.Value)!.SetCircleIcon(tag.PlatformColor);
             }
             menu.Menu!.Add(0, -1, 0, Resource.String.addTag)!.SetIcon(Resource.Drawable.ic_add);
             menu.MenuItemClick += (_, e) => {

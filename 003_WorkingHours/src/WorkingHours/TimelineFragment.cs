@@ -458,8 +458,8 @@ internal sealed class TimelineFragment : Fragment, RecyclerViewClickListener2, R
                 }
             }).Menu!;
 
-            // Adding a unit from a day header is only offered when the list is ungrouped, and
-            // duplicating a day only when ungrouped or grouped by project.
+            // Adding a unit from a day header is only offered when the list is grouped by day, and
+            // duplicating a day only when grouped by day or by project.
             if (Settings.ListGrouping != ListGrouping.ByDay)
                 menu.RemoveItem(Resource.Id.addWorkUnit);
 

@@ -35,10 +35,10 @@ internal sealed class TimerSettingsFragment : BaseSettingsFragment
         notificationModePref = (FindPreference("notificationMode") as ListPreference)!;
         notificationModePref.PreferenceChange += (_, e) =>
         {
-            // Choosing "Never" removes the ongoing notification with id 1 at once.
+            // Choosing "Never" removes the ongoing timer notification at once.
             if ((string)e.NewValue! == "Never")
             {
-                Helper.NotificationManager.Cancel(1);
+                Helper.NotificationManager.Cancel(Helper.TIMER_NOTIFICATION_ID);
             }
             else if (!Helper.NotificationManager.AreNotificationsEnabled())
             {
@@ -188,7 +188,7 @@ internal sealed class TimerSettingsFragment : BaseSettingsFragment
                 .Build();
             var locationSettingsRequest = new Android.Gms.Location.LocationSettingsRequest.Builder()!.AddLocationRequest(locationRequest)!.Build();
             // Throws ApiException when location settings are unmet; a resolvable one opens the
-            // system dialog, with 8234 as its request code.
+            // system dialog, with LOCATION_SETTINGS as its request code.
             await Android.Gms.Location.LocationServices.GetSettingsClient(Activity!).CheckLocationSettingsAsync(locationSettingsRequest);
 
             setWorkplacePref!.Visible = Settings.UseGeofencing = true;
@@ -196,7 +196,7 @@ internal sealed class TimerSettingsFragment : BaseSettingsFragment
         }
         catch (Android.Gms.Common.Apis.ApiException exception)
         {
-            (exception as Android.Gms.Common.Apis.ResolvableApiException)?.StartResolutionForResult(Activity, 8234);
+            (exception as Android.Gms.Common.Apis.ResolvableApiException)?.StartResolutionForResult(Activity, Helper.LOCATION_SETTINGS);
             useGeofencingPref!.Checked = false;
         }
     }

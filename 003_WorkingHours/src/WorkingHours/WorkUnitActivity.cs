@@ -233,7 +233,7 @@ namespace WorkingHours
             base.OnActivityResult(requestCode, resultCode, data);
             // The project list is rebuilt after returning from project creation, so a newly added
             // project appears.
-            if (requestCode == 27743)
+            if (requestCode == Helper.CREATE_TASK_REQUEST_CODE)
                 InitTaskPicker();
         }
 
@@ -445,8 +445,7 @@ namespace WorkingHours
                 var menu = new AndroidX.AppCompat.Widget.PopupMenu(this, v);
                 menu.SetForceShowIcon(true);
                 
-                var addableTags = workUnit.GetAddableTags();
-                foreach (var tag in addableTags)
+                foreach (var tag in workUnit.GetAddableTags())
                     menu.Menu.Add(0, tag.TagId, 0, tag.Value).SetCircleIcon(tag.PlatformColor);
                 // The id -1 marks the entry for editing tags. Every other id is a tag id.
                 menu.Menu.Add(0, -1, 0, Resource.String.editTags).SetIcon(Resource.Drawable.ic_coloricon);
