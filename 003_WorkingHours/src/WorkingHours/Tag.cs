@@ -65,8 +65,8 @@ internal sealed class Tag : ObservableBase, IComparable, IComparable<Tag>
     public bool Hidden { get; set; }
 
     /// <summary>
-    /// Adjustment subtypes from VariableEquals upward take their value per work unit instead of from
-    /// AdjustmentValue.
+    /// Adjustment subtypes from VariableEquals upward take their value per work unit instead of
+    /// from AdjustmentValue.
     /// </summary>
     public bool IsCustomValueTag => TagType == TagType.CustomValue || AdjustmentType >= AdjustmentType.VariableEquals;
 
@@ -100,9 +100,9 @@ internal sealed class Tag : ObservableBase, IComparable, IComparable<Tag>
             switch (TagType)
             {
                 case TagType.AdjustWorkTime:
-                    // Subtypes below VariableEquals show a fixed amount: minutes formatted as time, or the raw
-                    // number for the variable plus-minus and multiply kinds; higher ones show the
-                    // variable label.
+                    // Subtypes below VariableEquals show a fixed amount: minutes formatted as time,
+                    // or the raw number for the variable plus-minus and multiply kinds; higher ones
+                    // show the variable label.
                     var valueString = AdjustmentType < AdjustmentType.VariableEquals ?
                                     (AdjustmentType == AdjustmentType.VariablePlusMinus || AdjustmentType == AdjustmentType.VariableMultiply ? $"{AdjustmentSymbol} {AdjustmentValueText}" : $"{AdjustmentSymbol} {TimeSpan.FromMinutes(AdjustmentValue).FormatTimeSpan()}") :
                                     $"{AdjustmentSymbol} {L("VariableEarningsAdjustment")}";
