@@ -23,8 +23,8 @@ namespace WorkingHours
             {
                 // Every chart point is assumed to be a DayData with AnalyticsInfo set.
                 var data = x.ChartDataPoint as DayData;
-                // Duration shows hours as a time span, and Revenue shows
-                // earnings. A missing currency falls back to the trackball currency.
+                // Duration shows hours as a time span, and Revenue shows earnings. A missing
+                // currency falls back to the trackball currency.
                 x.Label = data.AnalyticsInfo.Name + ": " + (Settings.AnalyticsDataType == DataType.Duration ?
                     Helper.FormatTimeSpan(TimeSpan.FromHours(data.Hours)) :
                     Helper.FormatWage(data.Earnings, data.AnalyticsInfo.Currency ?? AnalyticsHelper.TrackballCurrency));
